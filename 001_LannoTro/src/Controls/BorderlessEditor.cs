@@ -1,0 +1,10 @@
+using Microsoft.Maui.Controls;
+
+namespace LannoTro.Controls;
+
+public class BorderlessEditor : Editor
+{
+    public BorderlessEditor()
+    {
+    }
+}

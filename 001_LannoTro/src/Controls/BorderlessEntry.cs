@@ -1,0 +1,9 @@
+using Microsoft.Maui.Controls;
+
+namespace LannoTro.Controls;
+public class BorderlessEntry : Entry
+{
+    public BorderlessEntry()
+    {
+    }
+}

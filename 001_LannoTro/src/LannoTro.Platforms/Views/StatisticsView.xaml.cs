@@ -1,0 +1,14 @@
+using LannoTro.Controls;
+using LannoTro.ViewModels;
+
+namespace LannoTro.Views;
+
+public partial class StatisticsView : AppContentPage
+{
+    public StatisticsView(StatisticsViewModel viewModel)
+        : base(bypassAuthentication: true, titleKey: "Statistics")
+    {
+        BindingContext = viewModel;
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace LannoTro.Controls;
+
+public partial class AlertItemSkeleton : ContentView
+{
+    public AlertItemSkeleton()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,6 @@
+namespace LannoTro.Services;
+
+public interface ISessionWatcher
+{
+    Task CheckAsync();
+}

@@ -1,0 +1,8 @@
+using LannoTro.Models ;
+ 
+namespace LannoTro.Services;
+
+public interface IAboutInfoProvider
+{
+    IEnumerable<AboutInfoItem> GetItems();
+}

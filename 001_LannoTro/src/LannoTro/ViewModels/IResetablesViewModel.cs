@@ -1,0 +1,5 @@
+namespace LannoTro.ViewModels;
+public interface IResettableViewModel
+{
+    void Cleanup();
+}

@@ -1,0 +1,14 @@
+using Microsoft.Maui.Controls;
+using LannoTro.Controls;
+using LannoTro.Helpers;
+using LannoTro.ViewModels;
+
+namespace LannoTro.Views;
+
+public partial class TagStatisticsView : AppContentPage
+{
+    internal static BindingBase CreateIsApplyingPickerBinding()
+    {
+        return new Binding(nameof(TagStatisticsViewModel.IsApplyingPicker));
+    }
+}

@@ -1,0 +1,6 @@
+namespace ObleVexUI.Services;
+
+public interface IKeyboardService
+{
+    void HideKeyboard();
+}

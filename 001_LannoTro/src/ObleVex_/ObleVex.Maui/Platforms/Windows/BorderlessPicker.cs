@@ -1,0 +1,5 @@
+namespace LannoTro.Controls;
+
+public class BorderlessPicker : Microsoft.Maui.Controls.Picker
+{
+}

@@ -1,0 +1,15 @@
+using System;
+using Microsoft.Maui.Controls;
+using ObleVex.Core.Entities;
+using LannoTro.Controls;
+using LannoTro.ViewModels;
+
+namespace LannoTro.Views;
+
+public partial class TagStatisticsView : AppContentPage
+{
+    private void OnAfterRender(object sender, EventArgs e)
+    {
+        WordCloudGraphicsView.Invalidate();
+    }
+}

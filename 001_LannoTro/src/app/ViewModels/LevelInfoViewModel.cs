@@ -1,0 +1,98 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using ObleVex.Core.Languages;
+using ObleVex.Core.Models.Responses;
+using ObleVex.Core.Services;
+
+namespace LannoTro.ViewModels;
+
+public partial class LevelInfoViewModel : ObservableObject
+{
+    private const int LevelCount = 6;
+
+    private readonly ISessionService      _sessionService;
+    private readonly ISubscriptionService _subscriptionService;
+    private int                           _serverRefreshVersion;
+
+    public LevelInfoViewModel(ISessionService sessionService, ISubscriptionService subscriptionService)
+    {
+        _sessionService      = sessionService;
+        _subscriptionService = subscriptionService;
+        Refresh();
+    }
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsFreeCurrent))]
+    [NotifyPropertyChangedFor(nameof(IsBasicCurrent))]
+    [NotifyPropertyChangedFor(nameof(IsAdvancedCurrent))]
+    [NotifyPropertyChangedFor(nameof(IsTopCurrent))]
+    [NotifyPropertyChangedFor(nameof(IsUltraCurrent))]
+    [NotifyPropertyChangedFor(nameof(IsMaxCurrent))]
+    private int currentLevel;
+
+    [ObservableProperty]
+    public partial string MarkerText { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string SummaryTitle { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string SummarySubtitle { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasSummaryExtra))]
+    public partial string SummaryExtra { get; set; } = string.Empty;
+
+    public bool HasSummaryExtra  => !string.IsNullOrEmpty(SummaryExtra);
+    public bool IsFreeCurrent    => CurrentLevel == 0;
+    public bool IsBasicCurrent   => CurrentLevel == 1;
+    public bool IsAdvancedCurrent => CurrentLevel == 2;
+    public bool IsTopCurrent     => CurrentLevel == 3;
+    public bool IsUltraCurrent   => CurrentLevel == 4;
+    public bool IsMaxCurrent     => CurrentLevel == 5;
+
+    public void Refresh()
+    {
+        var l = Math.Min((int)_sessionService.Level, LevelCount - 1);
+        CurrentLevel    = l;
+        MarkerText      = string.Format(Language.UI_LevelMarkerText, l + 1);
+        SummaryTitle    = GetLevelName(l) + " · " + LevelSizes[l];
+        SummaryExtra    = l > 0 ? string.Format(Language.UI_LevelFreeSpaceExtraText, LevelSizes[0]) : string.Empty;
+        SummarySubtitle = string.Format(Language.UI_LevelPositionText, l + 1, LevelCount);
+    }
+
+    public async Task<bool> RefreshFromServerAsync()
+    {
+        var version = ++_serverRefreshVersion;
+
+        try
+        {
+            SubscriptionInfoResult? info = await _subscriptionService.GetInfo(_sessionService.UniqueId);
+            if (info is null || version != _serverRefreshVersion)
+                return false;
+            if (info.Level == _sessionService.Level)
+                return false;
+
+            _sessionService.Level = info.Level;
+            Refresh();
+            return true;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+    public void CancelServerRefresh() => _serverRefreshVersion++;
+
+    private static string GetLevelName(int level) => level switch
+    {
+        1 => Language.UI_LevelBasicText,
+        2 => Language.UI_LevelAdvancedText,
+        3 => Language.UI_LevelTopText,
+        4 => Language.UI_LevelUltraText,
+        5 => Language.UI_LevelMaxText,
+        _ => Language.UI_LevelFreeText,
+    };
+
+    private static readonly string[] LevelSizes = ["1 GB", "10 GB", "25 GB", "50 GB", "100 GB", "1 TB"];
+}

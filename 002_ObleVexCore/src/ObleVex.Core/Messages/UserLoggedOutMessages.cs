@@ -1,0 +1,3 @@
+namespace ObleVex.Core.Messages;
+
+public record UserLoggedOutMessage (bool IsLoggedOut);

@@ -1,0 +1,6 @@
+namespace ObleVex.Core.Models;
+
+public class PageCaller
+{
+    public string PageName { get; set; } = string.Empty;
+}

@@ -1,0 +1,8 @@
+namespace ObleVex.Core.Models.Requests;
+
+/// <summary>
+/// Represents a request to retrieve the alerts of the authenticated user.
+/// </summary>
+public class AlertsRequest : AuthenticatedRequest
+{
+}

@@ -1,0 +1,3 @@
+namespace ObleVex.Core.Models;
+
+public sealed record SearchFilters(string? NameContains, DateTime? UploadFromUtc, DateTime? UploadToUtc, string? Extensions);

@@ -1,0 +1,10 @@
+namespace ObleVex.Core.Services;
+
+public interface IAlertsCountService
+{
+    bool HasAlerts { get; }
+
+    event Action Changed;
+
+    Task RefreshAsync();
+}

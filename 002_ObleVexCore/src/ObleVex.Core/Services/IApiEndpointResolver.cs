@@ -1,0 +1,7 @@
+namespace ObleVex.Core.Services;
+
+public interface IApiEndpointResolver
+{
+    string GetBaseUrl();
+    string GetBaseUrlWithTrace();
+}

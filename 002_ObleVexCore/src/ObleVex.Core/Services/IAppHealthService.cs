@@ -1,0 +1,6 @@
+namespace ObleVex.Core.Services;
+
+public interface IAppHealthService
+{
+    Task<HealthReport> RunCriticalCheckAsync();
+}

@@ -1,0 +1,6 @@
+namespace ObleVex.Core.Services;
+
+public interface IKeyboardService
+{
+   void HideKeyboard();
+}

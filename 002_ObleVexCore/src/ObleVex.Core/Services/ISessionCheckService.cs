@@ -1,0 +1,8 @@
+using ObleVex.Core.Models.Responses;
+
+namespace ObleVex.Core.Services;
+
+public interface ISessionCheckService
+{
+    Task<ServiceOperationResult> CheckSession(string keyauth);
+}

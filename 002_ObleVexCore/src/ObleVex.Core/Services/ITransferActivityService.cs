@@ -1,0 +1,7 @@
+namespace ObleVex.Core.Services;
+
+public interface ITransferActivityService
+{
+    void BeginTransfer();
+    void EndTransfer();
+}
