@@ -1,0 +1,194 @@
+// Stand-in for Microsoft.Maui.Controls: Application (Current, resources, theme, windows, OnStart/OnResume),
+// Window (its page is shown: the old page disappears, the new one appears; Created/Activated as the host opens it;
+// the WinUI window as its handler's PlatformView) and TitleBar.
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Handlers;
+using Microsoft.Maui.LifecycleEvents;
+
+namespace Microsoft.Maui.Controls
+{
+    public partial class AppThemeChangedEventArgs : EventArgs
+    {
+        public AppThemeChangedEventArgs(AppTheme appTheme) => RequestedTheme = appTheme;
+        public AppTheme RequestedTheme { get; }
+    }
+
+    public partial class Application : Element, IApplication
+    {
+        readonly List<Window> _windows = new();
+        ResourceDictionary _resources;
+        AppTheme _userAppTheme;
+        bool _started;
+
+        public Application() => Current = this;
+
+        public static Application Current { get; set; }
+
+        public event EventHandler<AppThemeChangedEventArgs> RequestedThemeChanged;
+
+        public ResourceDictionary Resources
+        {
+            get => _resources ??= new ResourceDictionary();
+            set => _resources = value;
+        }
+
+        /// <summary>The theme of the host system: the stand-in host shows a light desktop.</summary>
+        public AppTheme PlatformAppTheme => AppTheme.Light;
+
+        public AppTheme RequestedTheme => _userAppTheme != AppTheme.Unspecified ? _userAppTheme : PlatformAppTheme;
+
+        public AppTheme UserAppTheme
+        {
+            get => _userAppTheme;
+            set
+            {
+                var before = RequestedTheme;
+                _userAppTheme = value;
+                OnPropertyChanged();
+                if (RequestedTheme != before)
+                    RequestedThemeChanged?.Invoke(this, new AppThemeChangedEventArgs(RequestedTheme));
+            }
+        }
+
+        public IReadOnlyList<Window> Windows
+        {
+            get { lock (_windows) return _windows.ToList(); }
+        }
+
+        protected virtual void OnStart() { }
+        protected virtual void OnSleep() { }
+        protected virtual void OnResume() { }
+
+        protected virtual Window CreateWindow(IActivationState activationState)
+            => throw new NotImplementedException("Override CreateWindow to give the application its window.");
+
+        /// <summary>What the host does to open the application: makes the window, then opens it (Created, OnStart, page shown, Activated).</summary>
+        IWindow IApplication.CreateWindow(IActivationState activationState)
+        {
+            var window = CreateWindow(activationState);
+            OpenWindow(window, activationState?.Context?.Services);
+            return window;
+        }
+
+        public void OpenWindow(Window window) => OpenWindow(window, null);
+
+        void OpenWindow(Window window, IServiceProvider services)
+        {
+            ArgumentNullException.ThrowIfNull(window);
+            lock (_windows) _windows.Add(window);
+            AddLogicalChild(window);
+            window.Open(services ?? IPlatformApplication.Current?.Services);
+        }
+
+        internal void SendStart()
+        {
+            if (_started)
+                return;
+            _started = true;
+            OnStart();
+        }
+
+        public void SendSleep() => OnSleep();
+        public void SendResume() => OnResume();
+    }
+
+    public partial class Window : NavigableElement, IWindow
+    {
+        Page _page;
+
+        public Window() { }
+        public Window(Page page) => Page = page;
+
+        public event EventHandler Created;
+        public event EventHandler Activated;
+        public event EventHandler Deactivated;
+        public event EventHandler Stopped;
+        public event EventHandler Resumed;
+        public event EventHandler Destroying;
+        public event EventHandler SizeChanged;
+
+        public string Title { get; set; }
+        public TitleBar TitleBar { get; set; }
+        public double X { get; set; }
+        public double Y { get; set; }
+        public double Width { get; private set; } = 1280;
+        public double Height { get; private set; } = 800;
+        public bool IsCreated { get; private set; }
+
+        public Page Page
+        {
+            get => _page;
+            set
+            {
+                if (_page == value)
+                    return;
+                var old = _page;
+                _page = value;
+                if (old != null)
+                {
+                    old.HideFromWindow();
+                    RemoveLogicalChild(old);
+                }
+                if (value != null)
+                {
+                    AddLogicalChild(value);
+                    if (IsCreated)
+                        Show(value);
+                }
+                OnPropertyChanged();
+            }
+        }
+
+        void Show(Page page)
+        {
+            Console.WriteLine($"[page] {page.GetType().Name}");
+            page.ShowIn(this);
+        }
+
+        internal void Open(IServiceProvider services)
+        {
+            Handler ??= new WindowHandler();
+            IsCreated = true;
+            Created?.Invoke(this, EventArgs.Empty);
+            var platformWindow = Handler?.PlatformView as Microsoft.UI.Xaml.Window;
+            services?.GetService<ILifecycleEventService>()?.InvokeEvents<WindowsLifecycle.OnWindowCreated>(
+                nameof(WindowsLifecycle.OnWindowCreated), del => del(platformWindow));
+            (Parent as Application)?.SendStart();
+            if (_page != null)
+                Show(_page);
+            Activated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>What resizing the host window does: new size, pages sized, SizeChanged.</summary>
+        public void Resize(double width, double height)
+        {
+            Width = width;
+            Height = height;
+            _page?.Arrange(width, height);
+            SizeChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void SendDeactivated() => Deactivated?.Invoke(this, EventArgs.Empty);
+        public void SendStopped()
+        {
+            Stopped?.Invoke(this, EventArgs.Empty);
+            (Parent as Application)?.SendSleep();
+        }
+
+        public void SendResumed()
+        {
+            Resumed?.Invoke(this, EventArgs.Empty);
+            (Parent as Application)?.SendResume();
+        }
+        public void SendDestroying() => Destroying?.Invoke(this, EventArgs.Empty);
+    }
+
+    public partial class TitleBar : ContentView
+    {
+        public string Title { get; set; }
+        public string Subtitle { get; set; }
+        public Color ForegroundColor { get; set; }
+    }
+}

@@ -1,0 +1,131 @@
+// Stand-in for Microsoft.Maui.Controls: Page / ContentPage (appearing and disappearing as pages are shown,
+// back button, size from the window) and the page dialogs, which write one line to standard output;
+// a confirm dialog answers as the host sets it (accept unless Page.ConfirmAnswer or OBLEVEX_CONFIRM=no says otherwise).
+namespace Microsoft.Maui.Controls
+{
+    public partial class Page : VisualElement
+    {
+        public static readonly BindableProperty TitleProperty = Bp.Create<Page, string>(nameof(Title));
+        public static readonly BindableProperty IsBusyProperty = Bp.Create<Page, bool>(nameof(IsBusy));
+        public static readonly BindableProperty PaddingProperty = Bp.Create<Page, Thickness>(nameof(Padding));
+
+        public event EventHandler Appearing;
+        public event EventHandler Disappearing;
+
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
+        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+        public ImageSource IconImageSource { get; set; }
+        public ImageSource BackgroundImageSource { get; set; }
+
+        /// <summary>True while the page is the one shown.</summary>
+        public bool IsAppearing { get; private set; }
+
+        /// <summary>
+        /// The answer every confirm dialog gives. Null: accept, unless the environment variable
+        /// OBLEVEX_CONFIRM is "no" (or "false"/"0"/"cancel").
+        /// </summary>
+        public static bool? ConfirmAnswer { get; set; }
+
+        static bool Confirm()
+        {
+            if (ConfirmAnswer.HasValue)
+                return ConfirmAnswer.Value;
+            var env = Environment.GetEnvironmentVariable("OBLEVEX_CONFIRM")?.Trim().ToLowerInvariant();
+            return env is not ("no" or "n" or "false" or "0" or "cancel");
+        }
+
+        protected virtual void OnAppearing() { }
+        protected virtual void OnDisappearing() { }
+        protected virtual bool OnBackButtonPressed() => false;
+
+        public void SendAppearing()
+        {
+            if (IsAppearing)
+                return;
+            IsAppearing = true;
+            SetLoaded(true);
+            OnAppearing();
+            Appearing?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void SendDisappearing()
+        {
+            if (!IsAppearing)
+                return;
+            IsAppearing = false;
+            OnDisappearing();
+            Disappearing?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>What the system back button does: the page may handle it, else the shell goes back.</summary>
+        public bool SendBackButtonPressed()
+        {
+            if (OnBackButtonPressed())
+                return true;
+            var shell = Shell.Current;
+            if (shell != null && shell.NavigationStackCount > 0)
+            {
+                _ = shell.GoToAsync("..");
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>Shows the page in the window: it takes the window's size and appears.</summary>
+        internal virtual void ShowIn(Window window)
+        {
+            if (window != null)
+                Arrange(window.Width, window.Height);
+            SendAppearing();
+        }
+
+        /// <summary>The page leaves the window: it disappears and is unloaded.</summary>
+        internal virtual void HideFromWindow()
+        {
+            SendDisappearing();
+            SetLoaded(false);
+        }
+
+        public Task DisplayAlert(string title, string message, string cancel) => DisplayAlertAsync(title, message, cancel);
+
+        public Task<bool> DisplayAlert(string title, string message, string accept, string cancel) => DisplayAlertAsync(title, message, accept, cancel);
+
+        public Task DisplayAlertAsync(string title, string message, string cancel)
+        {
+            Console.WriteLine($"[alert] {title}: {message} [{cancel}]");
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> DisplayAlertAsync(string title, string message, string accept, string cancel)
+        {
+            var answer = Confirm();
+            Console.WriteLine($"[confirm] {title}: {message} [{accept}/{cancel}] -> {(answer ? accept : cancel)}");
+            return Task.FromResult(answer);
+        }
+    }
+
+    [ContentProperty(nameof(Content))]
+    public partial class ContentPage : Page
+    {
+        public static readonly BindableProperty ContentProperty = Bp.Create<ContentPage, View>(nameof(Content),
+            changed: (b, o, n) => ((ContentPage)b).ContentChanged((Element)o, (Element)n));
+
+        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public bool HideSoftInputOnTapped { get; set; }
+
+        void ContentChanged(Element oldContent, Element newContent)
+        {
+            RemoveLogicalChild(oldContent);
+            AddLogicalChild(newContent);
+        }
+    }
+
+    public partial class NavigationPage : Page
+    {
+        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
+
+        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
+        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
+    }
+}
