@@ -219,6 +219,9 @@ namespace Microsoft.Maui.Controls
         public double ScrollX { get; private set; }
         public double ScrollY { get; private set; }
 
+        /// <summary>Nothing is laid out: the content's size is what it requests.</summary>
+        public Size ContentSize => Content?.Measure(double.PositiveInfinity, double.PositiveInfinity) ?? Size.Zero;
+
         void ContentChanged(Element oldContent, Element newContent)
         {
             RemoveLogicalChild(oldContent);
