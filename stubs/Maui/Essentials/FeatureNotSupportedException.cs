@@ -1,0 +1,12 @@
+// Stand-in for Microsoft.Maui.Essentials: FeatureNotSupportedException (Microsoft.Maui.ApplicationModel),
+// thrown by a device API that this device does not have.
+namespace Microsoft.Maui.ApplicationModel;
+
+public partial class FeatureNotSupportedException : NotSupportedException
+{
+    public FeatureNotSupportedException() { }
+
+    public FeatureNotSupportedException(string message) : base(message) { }
+
+    public FeatureNotSupportedException(string message, Exception innerException) : base(message, innerException) { }
+}
