@@ -4,7 +4,7 @@ namespace ObleVex.Core.Services;
 
 public interface IThumbnailService
 {
-    Task<(Thumbnail small, Thumbnail large)> GeneratePreviewsAsync(
+    Task<(Thumbnail tiny, Thumbnail full)> GeneratePreviewsAsync(
      string filePath,
      string uuid = "");
 }

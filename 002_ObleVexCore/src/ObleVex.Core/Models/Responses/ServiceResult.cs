@@ -13,5 +13,11 @@ public enum ServiceErrorKind
     InvalidResponse,
     ClientError,
     SessionExpired,
-    Canceled
+    Canceled,
+    Connectivity = NoInternet,
+    Busy = RateLimited,
+    ServiceUnavailable = ServerUnreachable,
+    RequestRejected = ServerError,
+    AuthenticationRequired = SessionExpired,
+    Unknown = ClientError
 }

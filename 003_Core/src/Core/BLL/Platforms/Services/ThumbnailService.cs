@@ -22,7 +22,7 @@ public class ThumbnailService : IThumbnailService
     private const int FullSize = 1920;
     private const int Quality = 75; // Ottimale per WebP: qualità percepita alta con dimensioni ridotte
 
-    public async Task<(Thumbnail? Tiny, Thumbnail? Full)> GeneratePreviewsAsync(string filePath, string uuid = "")
+    public async Task<(Thumbnail? tiny, Thumbnail? full)> GeneratePreviewsAsync(string filePath, string uuid = "")
     {
         return await Task.Run(() =>
         {
