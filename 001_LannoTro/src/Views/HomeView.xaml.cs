@@ -10,7 +10,7 @@ public partial class HomeView : LannoTro.Controls.AppContentPage
     private readonly HomeViewModel _viewModel;
 
     public HomeView(HomeViewModel viewModel)
-        : base(isWelcomePage: true)
+        : base(true)
     {
         InitializeComponent();
         _viewModel = viewModel;

@@ -90,6 +90,21 @@ public partial class LevelInfoView : AppContentPage
 		ApplyScale(finalScale);
 	}
 
+	/// <summary>
+	/// Applies the scale factor to the panel padding, the row spacing and each level bar.
+	/// </summary>
+	private void ApplyScale(double scale)
+	{
+		LevelPanel.Padding = new Thickness(BasePanelPadding.Left * scale, BasePanelPadding.Top * scale,
+			BasePanelPadding.Right * scale, BasePanelPadding.Bottom * scale);
+		LevelRows.Spacing = BaseRowSpacing * scale;
+
+		foreach (var bar in LevelRows.Children.OfType<LevelBarView>())
+		{
+			bar.UiScale = scale;
+		}
+	}
+
 	private async void OnBackTapped(object sender, TappedEventArgs e)
 	{
 		if (Shell.Current is null)

@@ -1,7 +1,6 @@
 using CommunityToolkit.Maui.Converters;
 using CommunityToolkit.Mvvm.Messaging;
 using LannoTro.ViewModels;
-using LannoTro.Messages;
 using LannoTro.Controls;
 
 namespace LannoTro.Views;

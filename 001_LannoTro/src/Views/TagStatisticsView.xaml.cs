@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Maui.Controls;
-using ObleVex.Core.Entities;
 using LannoTro.Controls;
 using LannoTro.ViewModels;
 

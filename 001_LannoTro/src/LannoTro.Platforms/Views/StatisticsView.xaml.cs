@@ -6,7 +6,7 @@ namespace LannoTro.Views;
 public partial class StatisticsView : AppContentPage
 {
     public StatisticsView(StatisticsViewModel viewModel)
-        : base(bypassAuthentication: true, titleKey: "Statistics")
+        : base(true, "Statistics")
     {
         BindingContext = viewModel;
         InitializeComponent();

@@ -3,7 +3,6 @@ using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Classification;
 using ObleVex.Core.Models;
 using LannoTro.Helpers;
-using ObleVexUI.Helpers;
 
 namespace LannoTro.Controls;
 

@@ -123,7 +123,7 @@ public partial class AccountViewModel : ObservableObject
             if (result.RetCode == 1)
             {
                 await _alertService.ShowWarningSnackbar(Language.UI_AccountDeletedWarningText, duration: 15);
-                await _authSessionService.LogoutAsync(resetAppSession: false);
+                await _authSessionService.LogoutAsync(false);
             }
             else
             {

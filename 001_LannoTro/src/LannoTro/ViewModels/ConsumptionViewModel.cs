@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ObleVex.Core.Helpers.Interfaces;
 using ObleVex.Core.Models.Requests;
 using ObleVex.Core.Services;
 using LannoTro.Services;
@@ -15,6 +14,7 @@ using ObleVex.Core.Helpers;
 
 using LannoTro.Services;
 using Microsoft.Maui.ApplicationModel;
+using MAUI = Microsoft.Maui.Controls;
 
 namespace LannoTro.ViewModels;
 

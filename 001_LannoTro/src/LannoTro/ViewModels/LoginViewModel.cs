@@ -9,7 +9,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
-using ObleVex.Core.Helpers.Security;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;

@@ -3,10 +3,8 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
-using ObleVex.Core.Interfaces;
 using ObleVex.Core.Models;
 using ObleVex.Core.Services;
-using ObleVex.Core.Uploads;
 
 namespace LannoTro.ViewModels;
 

@@ -13,7 +13,7 @@ public partial class AlertsView : AppContentPage
     private CancellationTokenSource? _skeletonAnimationCts;
 
     public AlertsView(AlertsViewModel viewModel)
-        : base(useScrollView: true, title: "Alerts")
+        : base(true, "Alerts")
     {
         BindingContext = _viewModel = viewModel;
         InitializeComponent();

@@ -17,7 +17,7 @@ public partial class ChangeMobileNumberView : AppContentPage
     private readonly ChangeMobileNumberViewModel _viewModel;
     private View? _focusedField;
     private IDispatcherTimer? _resizeFocusRestoreTimer;
-    public ChangeMobileNumberView(ChangeMobileNumberViewModel viewModel) : base(showFooter: true)
+    public ChangeMobileNumberView(ChangeMobileNumberViewModel viewModel) : base(true)
     {
         InitializeComponent();
         _viewModel = viewModel;

@@ -12,7 +12,7 @@ public partial class CouponEntryView : AppContentPage
     private IDispatcherTimer? _resizeFocusRestoreTimer;
     private CameraBarcodeReaderView? _reader;
 
-    public CouponEntryView(CouponEntryViewModel viewModel) : base(showBackButton: false)
+    public CouponEntryView(CouponEntryViewModel viewModel) : base(false)
     {
         InitializeComponent();
         _viewModel = viewModel;

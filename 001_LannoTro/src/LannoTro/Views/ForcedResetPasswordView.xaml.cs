@@ -17,7 +17,7 @@ public partial class ForcedResetPasswordView : AppContentPage
     private bool _isConfirmationValid;
     private View? _focusedField;
 
-    public ForcedResetPasswordView(ForcedResetPasswordViewModel viewModel) : base(showMenuButton: false)
+    public ForcedResetPasswordView(ForcedResetPasswordViewModel viewModel) : base(false)
     {
         InitializeComponent();
 

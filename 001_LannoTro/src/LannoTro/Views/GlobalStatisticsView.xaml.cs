@@ -7,7 +7,7 @@ namespace LannoTro.Views
         private readonly GlobalStatisticsViewModel _viewModel;
 
         public GlobalStatisticsView(GlobalStatisticsViewModel viewModel)
-            : base(isBannerEnabled: true, initialTitle: "Statistics")
+            : base(true, "Statistics")
         {
             InitializeComponent();
 

@@ -15,7 +15,7 @@ public partial class LostPhoneView : AppContentPage
     private View? _focusedField;
     private IDispatcherTimer? _resizeFocusRestoreTimer;
 
-    public LostPhoneView(LostPhoneViewModel viewModel) : base(showBackButton: true)
+    public LostPhoneView(LostPhoneViewModel viewModel) : base(true)
     {
         InitializeComponent();
         _viewModel = viewModel;

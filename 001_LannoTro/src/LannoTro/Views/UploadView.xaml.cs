@@ -7,7 +7,7 @@ public partial class UploadView : Controls.AppContentPage
 {
     private readonly UploadViewModel _viewModel;
 
-    public UploadView(UploadViewModel viewModel) : base(showBackButton: true, title: "Upload")
+    public UploadView(UploadViewModel viewModel) : base(true, "Upload")
     {
         InitializeComponent();
         _viewModel = viewModel;

@@ -20,7 +20,7 @@ public partial class SearchView : AppContentPage
 {
     private readonly SearchViewModel _viewModel;
 
-    public SearchView(SearchViewModel viewModel) : base(useBottomPadding: true, title: "Search")
+    public SearchView(SearchViewModel viewModel) : base(true, "Search")
     {
         InitializeComponent();
         _viewModel = viewModel;

@@ -4,8 +4,6 @@ using CommunityToolkit.Maui.Converters;
 using LannoTro.Controls;
 using LannoTro.Models;
 using LannoTro.ViewModels;
-using LannoTro.Constants;
-using LannoTro.Resources.Strings;
 using Microsoft.Maui.Layouts;
 
 namespace LannoTro.Views;

@@ -13,7 +13,7 @@ public partial class ResultsGridView : AppContentPage
     private readonly ResultsGridViewModel _viewModel;
 
     public ResultsGridView(ResultsGridViewModel viewModel)
-        : base(showNavigationBar: true)
+        : base(true)
     {
         _viewModel = viewModel;
         BindingContext = _viewModel;

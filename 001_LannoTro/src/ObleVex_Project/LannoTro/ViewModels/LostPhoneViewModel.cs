@@ -8,7 +8,6 @@ using ObleVex.Core.Services;
 using ObleVex.Core.Models;
 using LannoTro.Core.Messages;
 using ObleVex.Core.Models.Responses;
-using LannoTro.Extensions;
 using LannoTro.Services;
 using ObleVex.Core.Languages;
 
