@@ -6,13 +6,15 @@ namespace LannoTro.Views;
 
 public partial class TagStatisticsView : AppContentPage
 {
-    public TagStatisticsView()
+    public TagStatisticsView(TagStatisticsViewModel viewModel)
     {
         InitializeComponent();
-        BindingContext = new TagStatisticsViewModel();
+        BindingContext = viewModel;
+        viewModel.RedrawRequested += OnAfterRender;
+        Helpers.ThemeSync.Track(WordCloudGraphicsView, viewModel.SetTheme);
 
         // Subscribe to language changes
-        MessagingCenter.Subscribe<object>(this, "LanguageChanged", (sender) => OnLanguageChanged());
+        LocalizationResourceManager.Instance.PropertyChanged += (sender, e) => OnLanguageChanged();
     }
 
     protected override void OnAppearing()
@@ -20,13 +22,20 @@ public partial class TagStatisticsView : AppContentPage
         base.OnAppearing();
         if (BindingContext is TagStatisticsViewModel viewModel)
         {
+            viewModel.AttachChromeListener();
             // Defer loading to ensure UI has rendered with theme colors first
             Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread()?.Dispatch(async () =>
             {
                 await Task.Delay(50); // Small delay to ensure theme is fully rendered
-                await viewModel.LoadStatisticsAsync();
+                await viewModel.LoadTagsAsync();
             });
         }
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        (BindingContext as TagStatisticsViewModel)?.DetachChromeListener();
     }
 
     private void OnLanguageChanged()
@@ -36,7 +45,7 @@ public partial class TagStatisticsView : AppContentPage
         {
             Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread()?.Dispatch(() =>
             {
-                viewModel.UpdateTranslations();
+                _ = viewModel.LoadTagsAsync();
             });
         }
     }

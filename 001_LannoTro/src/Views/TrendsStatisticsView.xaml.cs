@@ -5,10 +5,26 @@ namespace LannoTro.Views;
 
 public partial class TrendsStatisticsView : AppContentPage
 {
+    private readonly TrendsStatisticsViewModel _viewModel;
+
     public TrendsStatisticsView(TrendsStatisticsViewModel viewModel)
     {
         InitializeComponent();
 
+        _viewModel = viewModel;
         BindingContext = viewModel;
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        _viewModel.AttachChromeListener();
+        _ = _viewModel.LoadTrendsAsync();
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        _viewModel.DetachChromeListener();
     }
 }

@@ -10,6 +10,12 @@ namespace LannoTro.Views;
 
 public partial class PrivacyPolicyView : AppContentPage
 {
+    private ScrollView MainScrollView;
+    private CheckBox PrivacyCheckBox;
+    private Button ContinueButton;
+    private ActivityIndicator ContinueBusyIndicator;
+    private Label AbandonLabel;
+
     public PrivacyPolicyView()
     {
         InitializeComponent();

@@ -8,9 +8,6 @@ namespace LannoTro.Views;
 
 [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("Views\\TagStatisticsView.xaml")]
 [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "10.0.0.0")]
-[global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.Data.INotifyPropertyChanged")]
-[global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.LannoTroVtableClasses.LannoTro_Views_CouponViewWinRTTypeDetails))]
-[global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
 public partial class TagStatisticsView : global::LannoTro.Controls.AppContentPage
 {
     /// <summary>
