@@ -1,0 +1,12 @@
+using System.Globalization;
+
+namespace LannoTro.Converters;
+
+public class InvertBoolConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        => !(value is bool b && b);
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        => !(value is bool b && b);
+}
