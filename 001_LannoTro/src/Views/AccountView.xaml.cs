@@ -16,7 +16,7 @@ public partial class AccountView : AppContentPage
     private Grid DeleteAccountTapArea;
     private Label DeleteAccountLabel;
 
-    public AccountView(MainPageViewModel viewModel)
+    public AccountView(AccountViewModel viewModel)
     {
         InitializeComponent();
         BindingContext = viewModel;
@@ -393,5 +393,58 @@ public partial class AccountView : AppContentPage
     private void SetThemeResource(BindableObject target, BindableProperty property, string lightKey, string darkKey)
     {
         target.SetAppTheme<object>(property, Resource(lightKey), Resource(darkKey));
+    }
+
+    private double _lastScrollY;
+
+    /// <summary>A view model given after construction loads its account data at once.</summary>
+    private void OnBindingContextChanged(object? sender, EventArgs e)
+    {
+        (BindingContext as AccountViewModel)?.ResetForm();
+    }
+
+    /// <summary>Reloads the account data each time the page is shown.</summary>
+    private void OnViewLoaded(object? sender, EventArgs e)
+    {
+        (BindingContext as AccountViewModel)?.ResetForm();
+    }
+
+    private void OnViewUnloaded(object? sender, EventArgs e)
+    {
+        _lastScrollY = 0;
+        _ = RootScrollView.ScrollToAsync(0, 0, false);
+        ExpandBottomBar(false);
+    }
+
+    /// <summary>Collapses the bottom bar while scrolling down the form and restores it when scrolling up.</summary>
+    private void OnRootScrollViewScrolled(object? sender, ScrolledEventArgs e)
+    {
+        if (e.ScrollY > _lastScrollY && !IsBottomBarCollapsed)
+            CollapseBottomBar();
+        else if (e.ScrollY < _lastScrollY && IsBottomBarCollapsed)
+            ExpandBottomBar();
+
+        _lastScrollY = e.ScrollY;
+    }
+
+    private async void OnRequestPukTapArea_Tapped(object? sender, TappedEventArgs e)
+    {
+        if (BindingContext is AccountViewModel viewModel)
+            await viewModel.RequestPukAsync();
+    }
+
+    private async void OnDeleteAccountTapArea_Tapped(object? sender, TappedEventArgs e)
+    {
+        if (BindingContext is not AccountViewModel viewModel || !viewModel.IsDeleteAccountEnabled)
+            return;
+
+        var confirmed = await DisplayAlertAsync(
+            ObleVex.Core.Languages.Language.UI_DeleteAccountConfirmTitleText,
+            ObleVex.Core.Languages.Language.UI_DeleteAccountWarningText,
+            ObleVex.Core.Languages.Language.UI_YesUpperText,
+            ObleVex.Core.Languages.Language.UI_NoUpperText);
+
+        if (confirmed)
+            await viewModel.DeleteAccountAsync();
     }
 }
