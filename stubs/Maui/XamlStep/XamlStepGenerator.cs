@@ -21,16 +21,16 @@ namespace XamlStep
     [Generator(LanguageNames.CSharp)]
     public sealed class XamlStepGenerator : IIncrementalGenerator
     {
-        private static readonly DiagnosticDescriptor MalformedXaml = new DiagnosticDescriptor(
+        internal static readonly DiagnosticDescriptor MalformedXaml = new DiagnosticDescriptor(
             "XAMLSTEP001", "XAML cannot be read", "{0}", "XamlStep", DiagnosticSeverity.Error, true);
 
-        private static readonly DiagnosticDescriptor MalformedMarkup = new DiagnosticDescriptor(
+        internal static readonly DiagnosticDescriptor MalformedMarkup = new DiagnosticDescriptor(
             "XAMLSTEP002", "Markup extension cannot be read", "{0}", "XamlStep", DiagnosticSeverity.Error, true);
 
-        private static readonly DiagnosticDescriptor MissingDictionary = new DiagnosticDescriptor(
+        internal static readonly DiagnosticDescriptor MissingDictionary = new DiagnosticDescriptor(
             "XAMLSTEP003", "Merged ResourceDictionary not found", "{0}", "XamlStep", DiagnosticSeverity.Error, true);
 
-        private static readonly DiagnosticDescriptor BadResourceValue = new DiagnosticDescriptor(
+        internal static readonly DiagnosticDescriptor BadResourceValue = new DiagnosticDescriptor(
             "XAMLSTEP004", "Resource value cannot be read", "{0}", "XamlStep", DiagnosticSeverity.Error, true);
 
         public void Initialize(IncrementalGeneratorInitializationContext context)
