@@ -111,7 +111,7 @@ namespace XamlStep
             code.AppendLine(indent + "    {");
             if (_resources.Count > 0)
             {
-                if (root.Name.LocalName != "ResourceDictionary")
+                if (root.Name.LocalName != "ResourceDictionary" && _resources.Any(line => line.StartsWith("this.", StringComparison.Ordinal)))
                 {
                     code.AppendLine(indent + "        this.Resources ??= new global::Microsoft.Maui.Controls.ResourceDictionary();");
                 }
@@ -129,6 +129,11 @@ namespace XamlStep
             code.AppendLine(indent + "    // Never called: each line fails the build when the XAML names what does not exist.");
             code.AppendLine(indent + "    private void __XamlStepChecks_" + Sanitize(_document.RelativePath) + "()");
             code.AppendLine(indent + "    {");
+            if (rootType != null && !rootType.IsIntrinsic && !needsBase)
+            {
+                // As MAUI's partial would state the root as base: the code-behind's base must be it or derive from it.
+                code.AppendLine(indent + "        { " + rootType.CSharpName + " root = this; } // " + Where(_document, root));
+            }
             foreach (var check in _checkOrder)
             {
                 code.AppendLine(indent + "        " + check + " // " + Places(_checks[check]));
@@ -520,7 +525,7 @@ namespace XamlStep
                 }
                 var value = Value(document, entry);
                 _resources.Add(value != null
-                    ? "this.Resources[" + Literal(key) + "] = " + value + "; // " + where
+                    ? (_document.Root.Name.LocalName == "ResourceDictionary" ? "this[" : "this.Resources[") + Literal(key) + "] = " + value + "; // " + where
                     : "// \"" + key + "\": " + local + " is not built: " + _lastReason + ". " + where);
             }
         }

@@ -48,7 +48,8 @@ namespace XamlStep
         private static void Execute(SourceProductionContext production, ImmutableArray<KeyValuePair<string, string>> texts, Compilation compilation, string projectDirectory)
         {
             var documents = new Dictionary<string, XamlDocument>(StringComparer.Ordinal);
-            var baseDirectory = string.IsNullOrEmpty(projectDirectory) ? CommonDirectory(texts.Select(t => t.Key)) : projectDirectory;
+            var commonDirectory = CommonDirectory(texts.Select(t => t.Key));
+            var baseDirectory = string.IsNullOrEmpty(projectDirectory) ? commonDirectory : projectDirectory;
             foreach (var text in texts)
             {
                 if (text.Value == null)
@@ -59,7 +60,7 @@ namespace XamlStep
                 try
                 {
                     var document = XDocument.Parse(text.Value, LoadOptions.SetLineInfo);
-                    documents[path] = new XamlDocument(path, Relative(baseDirectory, path), document);
+                    documents[path] = new XamlDocument(path, Relative(baseDirectory, commonDirectory, path), document);
                 }
                 catch (XmlException exception)
                 {
@@ -69,6 +70,7 @@ namespace XamlStep
             }
 
             var resolver = new XamlTypeResolver(compilation);
+            var hintNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var document in documents.Values.OrderBy(d => d.Path, StringComparer.Ordinal))
             {
                 var xClass = document.Root.Attribute(Xaml.X + "Class")?.Value;
@@ -77,7 +79,12 @@ namespace XamlStep
                     continue;
                 }
                 var emitter = new ClassEmitter(production, compilation, resolver, documents, baseDirectory, document, xClass.Trim());
-                production.AddSource(HintName(document.RelativePath), SourceText.From(emitter.Emit(), Encoding.UTF8));
+                var hintName = HintName(document.RelativePath);
+                for (var suffix = 2; !hintNames.Add(hintName); suffix++)
+                {
+                    hintName = HintName(document.RelativePath + "." + suffix);
+                }
+                production.AddSource(hintName, SourceText.From(emitter.Emit(), Encoding.UTF8));
             }
         }
 
@@ -119,10 +126,17 @@ namespace XamlStep
             return common ?? "";
         }
 
-        private static string Relative(string baseDirectory, string path)
+        private static string Relative(string baseDirectory, string commonDirectory, string path)
         {
-            var root = Normalize(baseDirectory ?? "").TrimEnd('/') + "/";
-            return root.Length > 1 && path.StartsWith(root, StringComparison.Ordinal) ? path.Substring(root.Length) : Path.GetFileName(path);
+            foreach (var directory in new[] { baseDirectory, commonDirectory })
+            {
+                var root = Normalize(directory ?? "").TrimEnd('/') + "/";
+                if (root.Length > 1 && path.StartsWith(root, StringComparison.Ordinal))
+                {
+                    return path.Substring(root.Length);
+                }
+            }
+            return path.TrimStart('/');
         }
 
         private static string HintName(string relativePath)
