@@ -541,6 +541,10 @@ namespace XamlStep
                 _lastReason = "unknown element";
                 return null;
             }
+            if (type.IsIntrinsic && (type.CSharpName.StartsWith("global::", StringComparison.Ordinal) || type.CSharpName == "object"))
+            {
+                return Reason("x:" + entry.Name.LocalName + " values are not built");
+            }
             if (type.IsIntrinsic)
             {
                 var literal = IntrinsicLiteral(type.CSharpName, text);
