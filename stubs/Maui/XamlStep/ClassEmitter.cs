@@ -54,6 +54,7 @@ namespace XamlStep
         private readonly List<string> _checkOrder = new List<string>();
         private readonly Dictionary<string, List<string>> _checks = new Dictionary<string, List<string>>();
         private readonly HashSet<string> _merged = new HashSet<string>(StringComparer.Ordinal);
+        private string _lastReason;
 
         public ClassEmitter(SourceProductionContext production, Compilation compilation, XamlTypeResolver resolver,
             IDictionary<string, XamlDocument> documents, string projectDirectory, XamlDocument document, string xClass)
@@ -529,8 +530,6 @@ namespace XamlStep
                     : "// \"" + key + "\": " + local + " is not built: " + _lastReason + ". " + where);
             }
         }
-
-        private string _lastReason;
 
         private string Value(XamlDocument document, XElement entry)
         {
