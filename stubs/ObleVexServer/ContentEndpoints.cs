@@ -93,7 +93,7 @@ public static class ContentEndpoints
                 Stored(s, u, content);
                 return Api.Ok(1, "OK", text: content.Id);
             }
-        }).DisableAntiforgery();
+        });
 
         app.MapPost("/Content/CheckExists", (Req r, HttpContext ctx) =>
         {

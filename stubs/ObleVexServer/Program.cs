@@ -4,7 +4,9 @@
 // the in-memory Store. Business outcomes are HTTP 200 with RETCODE (1 = success); an unknown or ended
 // session is HTTP 401 with the envelope {RETCODE:-401, RETCODE_CONSTANT: SESSION_EXPIRED |
 // SESSION_REPLACED | SESSION_REVOKED}. Text messages (one-time codes, PUK) are printed on the console
-// as "[SMS] to +39...: ...", standing in for the SMS gateway.
+// as "[SMS] to +39...: ...", standing in for the SMS gateway (and kept in Store.SentMessages); the
+// recovery code, which the app shows once, is printed as "[ObleVexServer] user ... registered; recovery code ...".
+// Start: dotnet run --project stubs/ObleVexServer -- --urls http://127.0.0.1:5080
 //
 // Routes of IContentInfoService (chosen here; the client's ContentInfoService uses the same ones):
 //   Content/GetContent        ContentRequest {Keyauth, Tags, Top, Skip, Categories, NameContains,

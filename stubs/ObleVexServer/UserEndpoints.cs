@@ -206,9 +206,13 @@ public static class UserEndpoints
                 var op = s.FindOp(r.Uid, "V");
                 var u = s.UserById(op?.UserId);
                 if (op is null || u is null || !op.Validated) return Api.Ok(-1, "OPERATION_NOT_FOUND");
-                s.Ops.Remove(op.Id);
-                if (op.Expires < DateTime.UtcNow) return Api.Ok(-6, "OPERATION_EXPIRED");
+                if (op.Expires < DateTime.UtcNow)
+                {
+                    s.Ops.Remove(op.Id);
+                    return Api.Ok(-6, "OPERATION_EXPIRED");
+                }
                 if (!Credential.IsMatch(r.NewPassword ?? "")) return Api.Ok(-5, "PASSWORD_INVALID");
+                s.Ops.Remove(op.Id);
                 u.PasswordHash = Store.Hash(r.NewPassword!);
                 (u.RequiresPuk, u.LoginFails, u.PukFails, u.LockedUntil) = (false, 0, 0, default);
                 s.EndSessions(u, "SESSION_REVOKED");
