@@ -55,7 +55,7 @@ public class StartTests
 
         var mauiApp = MauiProgram.CreateMauiApp();
         mauiApp.Services.GetRequiredService<UploadSettings>().BaseAddress = $"http://127.0.0.1:{closedPort}/";
-        mauiApp.Services.GetRequiredService<IApplication>();
+        mauiApp.Services.GetRequiredService<IApplication>(); // the App: its resources colour the error snackbar
 
         // The splash page's own boot, without the page: on failure the page waits 15 s and quits the app.
         var boot = mauiApp.Services.GetRequiredService<SplashPageViewModel>();
