@@ -1,11 +1,9 @@
 // Stand-in for Microsoft.Maui.Controls: Application (Current, resources, theme, windows, OnStart/OnResume),
 // Window (its page is shown: the old page disappears, the new one appears; Created/Activated as the host opens it;
 // the WinUI window as its handler's PlatformView) and TitleBar.
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Handlers;
-using Microsoft.Maui.LifecycleEvents;
 
 namespace Microsoft.Maui.Controls
 {
@@ -64,22 +62,27 @@ namespace Microsoft.Maui.Controls
         protected virtual Window CreateWindow(IActivationState activationState)
             => throw new NotImplementedException("Override CreateWindow to give the application its window.");
 
-        /// <summary>What the host does to open the application: makes the window, then opens it (Created, OnStart, page shown, Activated).</summary>
+        /// <summary>What the host does first: the application makes its window, which joins Windows.</summary>
         IWindow IApplication.CreateWindow(IActivationState activationState)
         {
             var window = CreateWindow(activationState);
-            OpenWindow(window, activationState?.Context?.Services);
+            lock (_windows) _windows.Add(window);
+            AddLogicalChild(window);
             return window;
         }
 
-        public void OpenWindow(Window window) => OpenWindow(window, null);
-
-        void OpenWindow(Window window, IServiceProvider services)
+        /// <summary>Ends the application as Windows does: each window's page goes, the window is destroyed, the process exits.</summary>
+        public void Quit()
         {
-            ArgumentNullException.ThrowIfNull(window);
-            lock (_windows) _windows.Add(window);
-            AddLogicalChild(window);
-            window.Open(services ?? IPlatformApplication.Current?.Services);
+            Console.WriteLine("[app] quit");
+            foreach (var window in Windows)
+            {
+                window.Page?.HideFromWindow();
+                ((IWindow)window).Destroying();
+                lock (_windows) _windows.Remove(window);
+                RemoveLogicalChild(window);
+            }
+            Environment.Exit(0);
         }
 
         internal void SendStart()
@@ -90,8 +93,8 @@ namespace Microsoft.Maui.Controls
             OnStart();
         }
 
-        public void SendSleep() => OnSleep();
-        public void SendResume() => OnResume();
+        internal void SendSleep() => OnSleep();
+        internal void SendResume() => OnResume();
     }
 
     public partial class Window : NavigableElement, IWindow
@@ -147,42 +150,37 @@ namespace Microsoft.Maui.Controls
             page.ShowIn(this);
         }
 
-        internal void Open(IServiceProvider services)
+        // The host drives the window's life as the platform window would.
+        void IWindow.Created()
         {
             Handler ??= new WindowHandler();
             IsCreated = true;
             Created?.Invoke(this, EventArgs.Empty);
-            var platformWindow = Handler?.PlatformView as Microsoft.UI.Xaml.Window;
-            services?.GetService<ILifecycleEventService>()?.InvokeEvents<WindowsLifecycle.OnWindowCreated>(
-                nameof(WindowsLifecycle.OnWindowCreated), del => del(platformWindow));
             (Parent as Application)?.SendStart();
-            if (_page != null)
+        }
+
+        void IWindow.Activated()
+        {
+            if (_page != null && !_page.IsAppearing)
                 Show(_page);
             Activated?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>What resizing the host window does: new size, pages sized, SizeChanged.</summary>
-        public void Resize(double width, double height)
-        {
-            Width = width;
-            Height = height;
-            _page?.Arrange(width, height);
-            SizeChanged?.Invoke(this, EventArgs.Empty);
-        }
+        void IWindow.Deactivated() => Deactivated?.Invoke(this, EventArgs.Empty);
 
-        public void SendDeactivated() => Deactivated?.Invoke(this, EventArgs.Empty);
-        public void SendStopped()
+        void IWindow.Stopped()
         {
             Stopped?.Invoke(this, EventArgs.Empty);
             (Parent as Application)?.SendSleep();
         }
 
-        public void SendResumed()
+        void IWindow.Resumed()
         {
             Resumed?.Invoke(this, EventArgs.Empty);
             (Parent as Application)?.SendResume();
         }
-        public void SendDestroying() => Destroying?.Invoke(this, EventArgs.Empty);
+
+        void IWindow.Destroying() => Destroying?.Invoke(this, EventArgs.Empty);
     }
 
     public partial class TitleBar : ContentView

@@ -14,7 +14,15 @@ namespace Microsoft.Maui
 
     public partial interface IView : IElement { }
 
-    public partial interface IWindow : IElement { }
+    public partial interface IWindow : IElement
+    {
+        void Created();
+        void Activated();
+        void Deactivated();
+        void Stopped();
+        void Resumed();
+        void Destroying();
+    }
 
     public partial interface IElementHandler
     {
@@ -200,7 +208,7 @@ namespace Microsoft.Maui.Platform
         public static global::Windows.UI.Color ToWindowsColor(this Microsoft.Maui.Graphics.Color color)
         {
             color.ToRgba(out byte r, out byte g, out byte b, out byte a);
-            return global::Windows.UI.Color.FromArgb(a, r, g, b);
+            return new global::Windows.UI.Color { A = a, R = r, G = g, B = b };
         }
     }
 }
