@@ -195,9 +195,14 @@ namespace Microsoft.Maui.Handlers
     {
         public static IPropertyMapper<Microsoft.Maui.Controls.Window, WindowHandler> Mapper = new PropertyMapper<Microsoft.Maui.Controls.Window, WindowHandler>();
 
+        readonly Microsoft.UI.Xaml.Window _platformWindow;
+
         public WindowHandler() : base(Mapper) { }
 
-        protected override Microsoft.UI.Xaml.Window CreatePlatformElement() => new Microsoft.UI.Xaml.Window();
+        /// <summary>A handler for the native window the host made.</summary>
+        public WindowHandler(Microsoft.UI.Xaml.Window platformWindow) : base(Mapper) => _platformWindow = platformWindow;
+
+        protected override Microsoft.UI.Xaml.Window CreatePlatformElement() => _platformWindow ?? new Microsoft.UI.Xaml.Window();
     }
 }
 
