@@ -13,7 +13,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
 using LannoTro.Controls;
-using LannoTro.Controls.Handlers;
 using Microsoft.Maui.LifecycleEvents;
 using System.Text.Json;
 using ObleVex.Core.Services;

@@ -39,7 +39,8 @@ public static class Program
 
         var window = (Microsoft.Maui.Controls.Window)application.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
 
-        var nativeWindow = new Microsoft.UI.Xaml.Window { Content = new Microsoft.UI.Xaml.Controls.Grid() };
+        var nativeWindow = new Microsoft.UI.Xaml.Window { Content = new Microsoft.UI.Xaml.FrameworkElement() };
+        window.Handler = new Microsoft.Maui.Handlers.WindowHandler(nativeWindow);
         mauiApp.Services.GetRequiredService<ILifecycleEventService>()
             .InvokeEvents<WindowsLifecycle.OnWindowCreated>(nameof(WindowsLifecycle.OnWindowCreated), onWindowCreated => onWindowCreated(nativeWindow));
 

@@ -20,7 +20,7 @@ public class StartTests
     [Fact]
     public async Task Boot_LoadsCountries_ThenLoginAppears()
     {
-        var server = ObleVexServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" }); // TODO(lead): the server's in-process entry point
+        var server = ObleVexServer.ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
         await server.StartAsync();
         try
         {

@@ -55,7 +55,7 @@ public partial class BarCardSkeletonView : ContentView
 
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            AbortAnimation("SkeletonFade");
+            this.AbortAnimation("SkeletonFade");
             SkeletonRoot.Opacity = 1.0;
         });
     }

@@ -398,6 +398,10 @@ namespace XamlStep
             else if (CanCreate(type.Symbol) && element.Element(Xaml.X + "Arguments") == null)
             {
                 _creations.Add(name + " = new " + type.CSharpName + "();");
+                // Shell routes are the one property value the stand-in's navigation needs from the XAML.
+                var route = element.Attribute("Route")?.Value;
+                if (route != null && !route.StartsWith("{") && Property(type.Symbol, "Route") != null)
+                    _creations.Add(name + ".Route = \"" + route + "\";");
             }
             else
             {
