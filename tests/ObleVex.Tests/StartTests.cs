@@ -15,34 +15,19 @@ namespace ObleVex.Tests;
 /// <summary>
 /// The start (issue 5): the program built by MauiProgram.CreateMauiApp() and started as the host does.
 /// </summary>
-public class StartTests
+[Collection("app")]
+public class StartTests(AppFixture app)
 {
     [Fact]
-    public async Task Boot_LoadsCountries_ThenLoginAppears()
+    public void Boot_LoadsCountries_ThenLoginAppears()
     {
-        var server = ObleVexServer.ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
-        await server.StartAsync();
-        try
-        {
-            var mauiApp = MauiProgram.CreateMauiApp();
-            mauiApp.Services.GetRequiredService<UploadSettings>().BaseAddress = server.Urls.First() + "/";
+        // The fixture started the program against the replacement and waited for the Login page.
+        Assert.IsType<AppShell>(app.Window.Page);
+        Assert.NotEmpty(app.Session.CachedCountries);
 
-            var window = MauiHost.Program.Start(mauiApp);
-
-            var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (Shell.Current?.CurrentPage is not LoginView && DateTime.UtcNow < deadline)
-            {
-                await Task.Delay(100);
-            }
-
-            Assert.IsType<AppShell>(window.Page);
-            Assert.IsType<LoginView>(Shell.Current.CurrentPage);
-            Assert.NotEmpty(mauiApp.Services.GetRequiredService<ISessionService>().CachedCountries);
-        }
-        finally
-        {
-            await server.StopAsync();
-        }
+        // Every page the shell and the routes name resolves from the program's services.
+        foreach (var page in typeof(MauiProgram).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(Page).IsAssignableFrom(t)))
+            Assert.NotNull(app.Services.GetRequiredService(page));
     }
 
     [Fact]
@@ -53,14 +38,22 @@ public class StartTests
         var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
 
-        var mauiApp = MauiProgram.CreateMauiApp();
-        mauiApp.Services.GetRequiredService<UploadSettings>().BaseAddress = $"http://127.0.0.1:{closedPort}/";
-        mauiApp.Services.GetRequiredService<IApplication>(); // the App: its resources colour the error snackbar
+        var (current, platform) = (Application.Current, IPlatformApplication.Current);
+        try
+        {
+            var mauiApp = MauiProgram.CreateMauiApp();
+            mauiApp.Services.GetRequiredService<UploadSettings>().BaseAddress = $"http://127.0.0.1:{closedPort}/";
+            mauiApp.Services.GetRequiredService<IApplication>(); // the App: its resources colour the error snackbar
 
-        // The splash page's own boot, without the page: on failure the page waits 15 s and quits the app.
-        var boot = mauiApp.Services.GetRequiredService<SplashPageViewModel>();
+            // The splash page's own boot, without the page: on failure the page waits 15 s and quits the app.
+            var boot = mauiApp.Services.GetRequiredService<SplashPageViewModel>();
 
-        Assert.False(await boot.StartBootProcessAsync());
-        Assert.Empty(mauiApp.Services.GetRequiredService<ISessionService>().CachedCountries);
+            Assert.False(await boot.StartBootProcessAsync());
+            Assert.Empty(mauiApp.Services.GetRequiredService<ISessionService>().CachedCountries);
+        }
+        finally
+        {
+            (Application.Current, IPlatformApplication.Current) = (current, platform);
+        }
     }
 }

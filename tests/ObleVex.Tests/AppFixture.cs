@@ -1,0 +1,72 @@
+using LannoTro;
+using Microsoft.AspNetCore.Builder;
+using LannoTro.Views;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Hosting;
+using ObleVex.Core.Models;
+using ObleVex.Core.Services;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ObleVex.Tests;
+
+/// <summary>
+/// The program as it starts (MauiProgram.CreateMauiApp, then the host's start) against the server
+/// replacement started in-process on a free loopback port. Tests drive the view models as the pages would.
+/// </summary>
+public sealed class AppFixture : IAsyncLifetime
+{
+    private static int _accounts;
+
+    public WebApplication Server { get; private set; }
+    public ObleVexServer.Store Store => Server.Services.GetRequiredService<ObleVexServer.Store>();
+    public MauiApp App { get; private set; }
+    public Window Window { get; private set; }
+    public IServiceProvider Services => App.Services;
+    public ISessionService Session => Services.GetRequiredService<ISessionService>();
+
+    public async Task InitializeAsync()
+    {
+        Environment.SetEnvironmentVariable("OBLEVEX_DATA_DIR", Path.Combine(Path.GetTempPath(), "oblevex-tests-" + Guid.NewGuid().ToString("N")));
+        Server = ObleVexServer.ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        await Server.StartAsync();
+        App = MauiProgram.CreateMauiApp();
+        Services.GetRequiredService<UploadSettings>().BaseAddress = Server.Urls.First() + "/";
+        Window = MauiHost.Program.Start(App);
+        await Until(() => Shell.Current?.CurrentPage is LoginView);
+    }
+
+    public async Task DisposeAsync() => await Server.StopAsync();
+
+    public T Get<T>() => Services.GetRequiredService<T>();
+
+    /// <summary>Waits until the condition holds (pages and view models work asynchronously), at most 20 s.</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(20);
+        while (!condition() && DateTime.UtcNow < deadline)
+            await Task.Delay(50);
+        Assert.True(condition(), "condition not reached in time");
+    }
+
+    /// <summary>The last one-time code the server texted.</summary>
+    public string LastCode => Store.SentMessages.Last(m => m.Code != null).Code;
+
+    /// <summary>A new account made through the core's own registration calls (SetUser, then the code sent).</summary>
+    public async Task<(string Username, string Password, string Phone)> RegisterAsync()
+    {
+        var n = Interlocked.Increment(ref _accounts);
+        var (username, password, phone) = ($"user{n}{Guid.NewGuid().ToString("N")[..6]}", "Passw0rd1", $"3{Random.Shared.NextInt64(100000000, 999999999)}");
+        var login = Get<ILoginService>();
+        var set = await login.SetUser(Guid.Empty.ToString(), username, password, 1, "it-IT", phone);
+        Assert.Equal(1, set.RetCode);
+        var done = await login.ValOtp(Guid.Empty.ToString(), set.ReturnedTextValue, LastCode, "R");
+        Assert.Equal(1, done.RetCode);
+        return (username, password, phone);
+    }
+}
+
+[CollectionDefinition("app")]
+public sealed class AppCollection : ICollectionFixture<AppFixture> { }
