@@ -69,10 +69,10 @@ public static class ContentEndpoints
 
             lock (s.Gate)
             {
-                if (s.Used(u) + length > s.TotalAllocated(u))
+                if (u.OnHold || s.Used(u) + length > s.TotalAllocated(u))
                 {
                     File.Delete(part);
-                    return Api.Ok(0, "ERROR_INSUFFICIENT_QUOTA");
+                    return Api.Ok(0, u.OnHold ? "ERROR_UPLOAD_ON_HOLD" : "ERROR_INSUFFICIENT_QUOTA");
                 }
                 if (s.Blobs.TryGetValue(checksum, out var blob))
                     File.Delete(part);
@@ -108,6 +108,7 @@ public static class ContentEndpoints
             lock (s.Gate)
             {
                 if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
+                if (u.OnHold) return Api.Ok(0, "ERROR_UPLOAD_ON_HOLD");
                 if (!s.Blobs.TryGetValue((r.Checksum ?? "").ToLowerInvariant(), out var blob)) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
                 var same = s.Contents.Where(c => c.Blob == blob).OrderByDescending(c => c.OwnerId == u.Id).First();
                 if (same.OwnerId == u.Id)
@@ -325,7 +326,7 @@ public static class ContentEndpoints
             }
         });
 
-        // No billing here: every account is at its level without a subscription, never on hold.
+        // No billing here: every account is at its level without a subscription; on hold only as the account says.
         app.MapPost("/Subscription/GetInfo", (Req r, HttpContext ctx) =>
         {
             lock (s.Gate)
@@ -334,7 +335,7 @@ public static class ContentEndpoints
                     : Results.Json(new
                     {
                         RETCODE = 1, RETCODE_CONSTANT = "OK", LEVEL = u.Level, HAS_SUBSCRIPTION = false, STATUS_NAME = (string?)null,
-                        IN_GRACE = false, CAN_CANCEL = false, ON_HOLD = false
+                        IN_GRACE = false, CAN_CANCEL = false, ON_HOLD = u.OnHold
                     });
         });
     }

@@ -22,6 +22,8 @@ public sealed class User
     public int LoginFails, PasswordFails, PukFails;
     public DateTime LockedUntil;
     public bool RequiresPuk;
+    /// <summary>Uploads held (the real server's account hold, e.g. a renewal payment that failed): no billing here sets it.</summary>
+    public bool OnHold;
     public LostPhoneChange? PendingPhone;
 }
 

@@ -1,5 +1,6 @@
 using LannoTro;
 using Microsoft.AspNetCore.Builder;
+using LannoTro.ViewModels;
 using LannoTro.Views;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
@@ -65,6 +66,27 @@ public sealed class AppFixture : IAsyncLifetime
         var done = await login.ValOtp(Guid.Empty.ToString(), set.ReturnedTextValue, LastCode, "R");
         Assert.Equal(1, done.RetCode);
         return (username, password, phone);
+    }
+
+    /// <summary>
+    /// Uploads files as the Upload page does (the session must be signed in): the files picked in the picker,
+    /// the tags typed and sent, the upload started; returns when the upload cycle has ended.
+    /// </summary>
+    public async Task<UploadViewModel> UploadAsync(string tags, params string[] paths)
+    {
+        var vm = Get<UploadViewModel>();
+        Environment.SetEnvironmentVariable("OBLEVEX_PICK_FILES", string.Join(Path.PathSeparator, paths));
+        bool fresh = vm.Messages.Count == 0;
+        if (Shell.Current.CurrentPage is not UploadView)
+            await Shell.Current.GoToAsync("//Upload");
+        if (fresh)
+            await Until(() => vm.IsComposerEnabled);
+        else
+            await vm.RestartCycleAsync();
+        vm.EntryText = tags;
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        await vm.StartUploadCommand.ExecuteAsync(null);
+        return vm;
     }
 }
 
