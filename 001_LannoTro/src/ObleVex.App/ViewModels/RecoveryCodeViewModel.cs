@@ -18,6 +18,7 @@ public partial class RecoveryCodeViewModel : ObservableObject
     }
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasCode))]
     private string code = string.Empty;
 
     [ObservableProperty]
