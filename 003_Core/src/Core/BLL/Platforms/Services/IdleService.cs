@@ -6,7 +6,7 @@ namespace ObleVex.Core.Platforms.Services
     public class IdleService : IIdleService
     {
         private readonly System.Timers.Timer _timer = new();
-        private bool _isEnabled = true;
+        private bool _isEnabled; // off until sign-in (NavigationChromeService.IsPostLoginPhase)
         private const string SettingsKey = "IdleTimeoutSeconds";
 
         public event Action? IdleTimeoutReached;
@@ -23,7 +23,6 @@ namespace ObleVex.Core.Platforms.Services
             var savedTimeout = _settingsStore.Get<int>(SettingsKey, defaultSettings.IdleTimeoutSeconds);
             
             _timer.Interval = TimeSpan.FromSeconds(savedTimeout).TotalMilliseconds;
-            _timer.Start();
         }
 
         public void SetTimeoutSeconds(int seconds)
@@ -45,6 +44,7 @@ namespace ObleVex.Core.Platforms.Services
 
         public void ResetTimer()
         {
+            if (!_isEnabled) return;
             _timer.Stop();
             _timer.Start();
         }

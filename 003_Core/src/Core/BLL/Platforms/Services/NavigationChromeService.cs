@@ -5,6 +5,9 @@ namespace ObleVex.Core.Platforms.Services
     public class NavigationChromeService : INavigationChromeService
     {
         private bool _isPostLoginPhase;
+        private readonly IIdleService _idleService;
+
+        public NavigationChromeService(IIdleService idleService) => _idleService = idleService;
 
         public bool ShowBottomBar { get; private set; }
 
@@ -21,6 +24,7 @@ namespace ObleVex.Core.Platforms.Services
             {
                 if (_isPostLoginPhase == value) return;
                 _isPostLoginPhase = value;
+                _idleService.SetEnabled(value); // the idle logout runs only while signed in
                 ChromeChanged?.Invoke();
             }
         }
