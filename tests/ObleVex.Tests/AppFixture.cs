@@ -66,6 +66,20 @@ public sealed class AppFixture : IAsyncLifetime
         Assert.Equal(1, done.RetCode);
         return (username, password, phone);
     }
+
+    /// <summary>Signs in as a user would: the Login page's fields and command, then the texted code on the OTP page.</summary>
+    public async Task SignInAsync(string username, string password)
+    {
+        await Shell.Current.GoToAsync("//Login");
+        var login = (LannoTro.ViewModels.LoginViewModel)Shell.Current.CurrentPage.BindingContext;
+        (login.Username, login.Password, login.IsFormValid) = (username, password, true);
+        await login.LoginCommand.ExecuteAsync(null);
+        await Until(() => Shell.Current.CurrentPage is OtpValidationView);
+        var otp = (LannoTro.ViewModels.OtpValidationViewModel)Shell.Current.CurrentPage.BindingContext;
+        otp.Otp = LastCode;
+        await otp.VerificationCommand.ExecuteAsync(null);
+        await Until(() => Shell.Current.CurrentPage is HomeView);
+    }
 }
 
 [CollectionDefinition("app")]
