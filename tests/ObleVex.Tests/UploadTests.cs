@@ -22,13 +22,10 @@ public sealed class UploadTests(AppFixture app) : IAsyncLifetime
     private ObleVexServer.User _user;
     private UploadViewModel Vm => app.Get<UploadViewModel>();
 
-    /// <summary>Signs in through the core's login calls (password, then the texted code), as the login pages do.</summary>
     public async Task InitializeAsync()
     {
         var (username, password, _) = await app.RegisterAsync();
-        var login = app.Get<ILoginService>();
-        var started = await login.Login(Guid.Empty.ToString(), username, password);
-        app.Session.UniqueId = (await login.ValOtp(Guid.Empty.ToString(), started.ReturnedTextValue, app.LastCode, "L")).Data.UniqueId;
+        await app.SignInAsync(username, password);
         _user = app.Store.UserByName(username);
     }
 
