@@ -66,6 +66,16 @@ public sealed class AppFixture : IAsyncLifetime
         Assert.Equal(1, done.RetCode);
         return (username, password, phone);
     }
+
+    /// <summary>
+    /// Runs a test's steps as MAUI runs UI code on its one UI thread: what the app awaits there resumes one piece at
+    /// a time, never beside other UI work (the stand-in host has no UI thread; view models rely on this, e.g. the
+    /// statistics pages fill one cache from five loads awaited together).
+    /// </summary>
+    public static Task OnUiThread(Func<Task> steps) =>
+        Task.Factory.StartNew(steps, CancellationToken.None, TaskCreationOptions.None, UiThread).Unwrap();
+
+    private static readonly TaskScheduler UiThread = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
 }
 
 [CollectionDefinition("app")]

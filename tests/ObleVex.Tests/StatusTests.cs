@@ -1,0 +1,254 @@
+using LannoTro;
+using LannoTro.Services;
+using LannoTro.ViewModels;
+using LannoTro.Views;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using ObleVex.Core.Graphics.Drawables;
+using ObleVex.Core.Helpers;
+using ObleVex.Core.Languages;
+using ObleVex.Core.Models;
+using ObleVex.Core.Models.Requests;
+using ObleVex.Core.Models.Responses;
+using ObleVex.Core.Services;
+using ObleVexServer;
+using Xunit;
+
+namespace ObleVex.Tests;
+
+/// <summary>
+/// The status jobs (issue 10): storage consumption, alerts, the statistics hub, global, trends and tag
+/// statistics, their figures computed by the server replacement from files the program itself stored.
+/// </summary>
+[Collection("app")]
+public class StatusTests(AppFixture app)
+{
+    [Fact]
+    public Task Consumption_ShowsTheBarOfTheStoredBytes() => AppFixture.OnUiThread(async () =>
+    {
+        await SignInAsync();
+        await StoreAsync("photo.jpg", 300_000, "sea");
+        try
+        {
+            var vm = await OpenAsync<ConsumptionViewModel>("//Consumption", v => !v.IsBusy && v.IsDataReady);
+
+            // The free 1 GB pool: used part and residual part; the legend adds the space still available.
+            Assert.Equal([300_000, Store.GiB - 300_000], vm.StorageCard.Drawable.Statistics.Select(s => s.TotalWeight));
+            Assert.Equal(ByteSizeFormatter.Format(Store.GiB - 300_000), vm.StorageCard.FreeValueDisplay);
+            Assert.Equal(2, vm.StorageCard.Items.Count);
+            Assert.False(vm.HasOverQuota);
+            Draw(vm.StorageCard.Drawable);
+        }
+        finally { await LogOutAsync(); }
+    });
+
+    [Fact]
+    public Task Alerts_BadgeAfterSignIn_ListOpensConsumption() => AppFixture.OnUiThread(async () =>
+    {
+        await SignInAsync();
+        try
+        {
+            // The shell refreshes the count on entering the signed-in phase: the welcome alert marks the flyout item.
+            await AppFixture.Until(() => app.Get<IAlertsCountService>().HasAlerts);
+            Assert.EndsWith("🔴", Private<FlyoutItem>(Shell.Current, "AlertsItem").Title);
+
+            var vm = await OpenAsync<AlertsViewModel>("//Alerts", v => v.Alerts.Count > 0 && !v.IsLoadingAlerts);
+            Assert.Equal("Welcome to ObleVex.", vm.Alerts.Single().MessageBody);
+
+            await vm.ConsumptionCommand.ExecuteAsync(null);
+            await AppFixture.Until(() => Shell.Current.CurrentPage is ConsumptionView { BindingContext: ConsumptionViewModel { IsBusy: false } });
+        }
+        finally { await LogOutAsync(); }
+    });
+
+    [Fact]
+    public Task StatisticsHub_OpensTheThreePages() => AppFixture.OnUiThread(async () =>
+    {
+        await SignInAsync();
+        try
+        {
+            var hub = await OpenAsync<StatisticsViewModel>("//Statistics", _ => true);
+            foreach (var (command, loaded) in new (CommunityToolkit.Mvvm.Input.IAsyncRelayCommand, Func<object, bool>)[]
+                     {
+                         (hub.NavigateToGlobalStatisticsCommand, p => p is GlobalStatisticsViewModel { IsBusy: false }),
+                         (hub.NavigateToTemporalStatisticsCommand, p => p is TrendsStatisticsViewModel { IsDataReady: true }),
+                         (hub.NavigateToTagStatisticsCommand, p => p is TagStatisticsViewModel { IsDataReady: true }),
+                     })
+            {
+                await command.ExecuteAsync(null);
+                await AppFixture.Until(() => loaded(Shell.Current.CurrentPage.BindingContext));
+                await Shell.Current.GoToAsync("..");
+                Assert.IsType<StatisticsView>(Shell.Current.CurrentPage);
+            }
+        }
+        finally { await LogOutAsync(); }
+    });
+
+    [Fact]
+    public Task GlobalStatistics_DonutPerCategory_PillsPerExtension() => AppFixture.OnUiThread(async () =>
+    {
+        await SignInAsync();
+        await StoreAsync("photo.jpg", 100_000, "sea");
+        await StoreAsync("scan.png", 50_000, "sea");
+        await StoreAsync("song.mp3", 70_000, "music");
+        await StoreAsync("notes.txt", 10_000, "work");
+        try
+        {
+            await Shell.Current.GoToAsync("//Statistics");
+            var vm = await OpenAsync<GlobalStatisticsViewModel>("GlobalStatistics", v => !v.IsBusy && v.DonutCard.Items.Count > 0);
+
+            var images = vm.DonutCard.Items.Single(i => i.DisplayLabel == Language.GlobalStatisticsImageCategoryText);
+            Assert.Equal((2, 150_000), (images.AbsoluteValue, images.TotalWeight));
+            Assert.Equal(3, vm.DonutCard.Drawable.Statistics.Count);
+            Assert.Equal(ByteSizeFormatter.Format(230_000), vm.DonutCard.CenterValueDisplay);
+            Draw(vm.DonutCard.Drawable);
+
+            vm.SelectImagesCommand.Execute(null);
+            Assert.Equal(["jpg", "png"], vm.DonutCard.Items.Select(i => i.DisplayLabel).Order());
+            vm.SelectAudioVideoCommand.Execute(null);
+            Assert.Equal(70_000, vm.DonutCard.Items.Single().TotalWeight);
+            Draw(vm.DonutCard.Drawable);
+        }
+        finally { await LogOutAsync(); }
+    });
+
+    [Fact]
+    public Task TrendsStatistics_UploadsAndDownloadsPerGrain() => AppFixture.OnUiThread(async () =>
+    {
+        await SignInAsync();
+        var id = await StoreAsync("photo.jpg", 20_000, "sea");
+        await StoreAsync("song.mp3", 20_000, "music");
+        var download = await app.Get<IContentTransferService>().DownloadContentAsync(
+            new DownloadRequest { Keyauth = app.Session.UniqueId, BlobName = id, OriginalFileName = "photo.jpg", MimeType = "image/jpeg" });
+        using (var copy = new MemoryStream())
+        {
+            await download.FileStream.CopyToAsync(copy);
+            Assert.Equal(20_000, copy.Length);
+        }
+        try
+        {
+            await Shell.Current.GoToAsync("//Statistics");
+            var vm = await OpenAsync<TrendsStatisticsViewModel>("TrendsStatistics", v => v.IsDataReady);
+
+            Assert.Equal($"{DateTime.UtcNow.Year}", vm.PeriodLabel);  // the year grain first
+            var now = DateTime.UtcNow;
+            foreach (var (select, slots) in new[] { (vm.SelectYearCommand, 12), (vm.SelectMonthCommand, DateTime.DaysInMonth(now.Year, now.Month)), (vm.SelectWeekCommand, 7), (vm.SelectDayCommand, 24) })
+            {
+                select.Execute(null);
+                var entries = vm.LineChartCard.Drawable.Entries;
+                Assert.Equal((slots, 2f, 1f), (entries.Count, entries.Sum(e => e.Upload), entries.Sum(e => e.Download)));
+                Draw(vm.LineChartCard.Drawable);
+            }
+        }
+        finally { await LogOutAsync(); }
+    });
+
+    [Fact]
+    public Task TagStatistics_WordCloudOfTheUploadedTags() => AppFixture.OnUiThread(async () =>
+    {
+        await SignInAsync();
+        await StoreAsync("photo.jpg", 20_000, "sea sun");
+        await StoreAsync("scan.png", 20_000, "sea");
+        try
+        {
+            await Shell.Current.GoToAsync("//Statistics");
+            var vm = await OpenAsync<TagStatisticsViewModel>("TagStatistics", v => v.IsDataReady);
+
+            Assert.Equal($"{DateTime.UtcNow.Year}", vm.PeriodLabel);
+            var words = Words(vm.Drawable);
+            Assert.Equal((2, 1), (words.Single(w => w.TagWord == "sea").UsageCount, words.Single(w => w.TagWord == "sun").UsageCount));
+            Draw(vm.Drawable);
+        }
+        finally { await LogOutAsync(); }
+    });
+
+    [Fact]
+    public Task ErrorPaths_NoDataYet_AndAFailedCall() => AppFixture.OnUiThread(async () =>
+    {
+        var username = await SignInAsync();
+        try
+        {
+            // No file stored yet: every page shows its empty state.
+            var consumption = await OpenAsync<ConsumptionViewModel>("//Consumption", v => !v.IsBusy && v.IsDataReady);
+            Assert.Equal([Store.GiB], consumption.StorageCard.Drawable.Statistics.Select(s => s.TotalWeight));
+            await Shell.Current.GoToAsync("//Statistics");
+            var global = await OpenAsync<GlobalStatisticsViewModel>("GlobalStatistics", v => !v.IsBusy);
+            Assert.False(global.DonutCard.HasData);
+            Draw(global.DonutCard.Drawable);
+            await Shell.Current.GoToAsync("..");
+            var trends = await OpenAsync<TrendsStatisticsViewModel>("TrendsStatistics", v => v.IsDataReady);
+            Assert.Equal(12, trends.LineChartCard.Drawable.Entries.Count(e => e is { Upload: 0, Download: 0 }));
+            Draw(trends.LineChartCard.Drawable);
+            await Shell.Current.GoToAsync("..");
+            var tags = await OpenAsync<TagStatisticsViewModel>("TagStatistics", v => v.IsDataReady);
+            Assert.Empty(Words(tags.Drawable));
+            Draw(tags.Drawable);
+
+            // A failed call: the session was ended on the server; the page's call is refused and the user is sent to Login.
+            await Shell.Current.GoToAsync("..");
+            lock (app.Store.Gate) app.Store.EndSessions(app.Store.UserByName(username), "SESSION_REVOKED");
+            await Shell.Current.GoToAsync("TrendsStatistics");
+            var refused = (TrendsStatisticsViewModel)Shell.Current.CurrentPage.BindingContext;
+            await AppFixture.Until(() => Shell.Current.CurrentPage is LoginView && refused.IsDataReady);
+            Assert.Empty(refused.LineChartCard.Drawable.Entries);
+            Assert.Equal(Guid.Empty.ToString(), app.Session.UniqueId);
+        }
+        finally { await LogOutAsync(); }
+    });
+
+    // ---------------- helpers ----------------
+
+    /// <summary>A new account signed in as the user does: Login, then the texted code on OtpValidation; ends on Home.</summary>
+    private async Task<string> SignInAsync()
+    {
+        var (username, password, _) = await app.RegisterAsync();
+        var login = (LoginViewModel)Shell.Current.CurrentPage.BindingContext;
+        (login.Username, login.Password, login.IsFormValid) = (username, password, true);
+        await login.LoginCommand.ExecuteAsync(null);
+        await AppFixture.Until(() => Shell.Current.CurrentPage is OtpValidationView);
+        var otp = (OtpValidationViewModel)Shell.Current.CurrentPage.BindingContext;
+        otp.Otp = app.LastCode;
+        await otp.VerificationCommand.ExecuteAsync(null);
+        await AppFixture.Until(() => Shell.Current.CurrentPage is HomeView);
+        return username;
+    }
+
+    private async Task LogOutAsync()
+    {
+        await app.Get<IAuthSessionService>().LogoutAsync(true);
+        await AppFixture.Until(() => Shell.Current.CurrentPage is LoginView);
+    }
+
+    /// <summary>Stores a file through the core's own transfer service; answers the content id.</summary>
+    private async Task<string> StoreAsync(string name, int length, string tags)
+    {
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        var bytes = new byte[length];
+        Random.Shared.NextBytes(bytes);
+        await File.WriteAllBytesAsync(path, bytes);
+        var result = await app.Get<IContentTransferService>().UploadFileAsync(app.Session.UniqueId, tags, new UploadFileItem { FileInfo = new FileInfo(path) }, null);
+        Assert.Equal(1, result.RetCode);
+        return result.ReturnedTextValue;
+    }
+
+    /// <summary>Opens a page by its route and waits for its view model.</summary>
+    private static async Task<T> OpenAsync<T>(string route, Func<T, bool> ready)
+    {
+        await Shell.Current.GoToAsync(route);
+        await AppFixture.Until(() => Shell.Current.CurrentPage.BindingContext is T vm && ready(vm));
+        return (T)Shell.Current.CurrentPage.BindingContext;
+    }
+
+    /// <summary>The words the word cloud was given (the drawable keeps them to itself).</summary>
+    private static List<TagUsageStat> Words(WordCloudDrawable drawable) => Private<List<TagUsageStat>>(drawable, "_words");
+
+    private static T Private<T>(object owner, string field) =>
+        (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(owner);
+
+    /// <summary>
+    /// Draws a drawable as its GraphicsView would. Microsoft.Maui.Graphics has no rasterising canvas on net10.0
+    /// (that one is Microsoft.Maui.Graphics.Skia, not served here): its own PictureCanvas is the drawing target.
+    /// </summary>
+    private static void Draw(IDrawable drawable) => drawable.Draw(new PictureCanvas(0, 0, 400, 300), new RectF(0, 0, 400, 300));
+}
