@@ -102,6 +102,16 @@ public sealed class AppFixture : IAsyncLifetime
         await otp.VerificationCommand.ExecuteAsync(null);
         await Until(() => Shell.Current.CurrentPage is HomeView);
     }
+
+    /// <summary>
+    /// Runs a test's steps as MAUI runs UI code on its one UI thread: what the app awaits there resumes one piece at
+    /// a time, never beside other UI work (the stand-in host has no UI thread; view models rely on this, e.g. the
+    /// statistics pages fill one cache from five loads awaited together).
+    /// </summary>
+    public static Task OnUiThread(Func<Task> steps) =>
+        Task.Factory.StartNew(steps, CancellationToken.None, TaskCreationOptions.None, UiThread).Unwrap();
+
+    private static readonly TaskScheduler UiThread = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
 }
 
 [CollectionDefinition("app")]
