@@ -464,6 +464,12 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
                 Today = DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
             });
 
+            if (await _errorHandler.HandleTechnicalErrorAsync(searchQuery))
+            {
+                Messages.Remove(searchingMessage);
+                return;
+            }
+
             if (searchQuery.RetCode != 1 || searchQuery.Data is null)
             {
                 ShowQueryNotUnderstood(searchingMessage);
@@ -518,6 +524,12 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
                 UploadToUtc = filters?.UploadToUtc,
                 Extensions = filters?.Extensions
             });
+
+            if (await _errorHandler.HandleTechnicalErrorAsync(contentsResult))
+            {
+                searchingMessage.IsSearching = false;
+                return;
+            }
 
             contentItems = contentsResult.RetCode == 1 ? contentsResult.Data : null;
         }
