@@ -22,14 +22,11 @@ public sealed class ContentTests(AppFixture app) : IAsyncLifetime
     private SearchViewModel Vm => app.Get<SearchViewModel>();
     private string _username;
 
-    /// <summary>Signs in through the core's login calls (password, then the texted code), as the login pages do.</summary>
     public async Task InitializeAsync()
     {
         var (username, password, _) = await app.RegisterAsync();
         _username = username;
-        var login = app.Get<ILoginService>();
-        var started = await login.Login(Guid.Empty.ToString(), username, password);
-        app.Session.UniqueId = (await login.ValOtp(Guid.Empty.ToString(), started.ReturnedTextValue, app.LastCode, "L")).Data.UniqueId;
+        await app.SignInAsync(username, password);
     }
 
     public async Task DisposeAsync()
