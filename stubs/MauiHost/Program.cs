@@ -16,14 +16,17 @@ public static class Program
 {
     public static void Main()
     {
-        using var stopped = new ManualResetEventSlim();
-        Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stopped.Set(); };
-        using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; stopped.Set(); });
+        // The UI thread: everything the app does on the main thread runs here, one piece at a time.
+        using var loop = new UiLoop();
+        Console.CancelKeyPress += (sender, e) => { e.Cancel = true; loop.Stop(); };
+        using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; loop.Stop(); });
 
-        Start(LannoTro.MauiProgram.CreateMauiApp());
-
-        Console.WriteLine("MauiHost: running (Ctrl+C to stop)");
-        stopped.Wait();
+        loop.Post(_ =>
+        {
+            Start(LannoTro.MauiProgram.CreateMauiApp());
+            Console.WriteLine("MauiHost: running (Ctrl+C to stop)");
+        }, null);
+        loop.Run();
         Console.WriteLine("MauiHost: stopped");
     }
 
@@ -55,5 +58,29 @@ public static class Program
         public IServiceProvider Services { get; } = services;
 
         public IApplication Application { get; } = application;
+    }
+
+    /// <summary>The host's one UI loop (WinUI's dispatcher queue): work posted from any thread runs on it in order.</summary>
+    private sealed class UiLoop : SynchronizationContext, IDisposable
+    {
+        private readonly System.Collections.Concurrent.BlockingCollection<(SendOrPostCallback Work, object? State)> _queue = new();
+
+        public override void Post(SendOrPostCallback d, object? state)
+        {
+            try { _queue.Add((d, state)); }
+            catch (InvalidOperationException) { } // stopped: the window is gone
+        }
+
+        public void Run()
+        {
+            SetSynchronizationContext(this);
+            Microsoft.Maui.ApplicationModel.MainThread.UseLoop(this);
+            foreach (var (work, state) in _queue.GetConsumingEnumerable())
+                work(state);
+        }
+
+        public void Stop() => _queue.CompleteAdding();
+
+        public void Dispose() => _queue.Dispose();
     }
 }
