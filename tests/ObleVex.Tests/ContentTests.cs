@@ -35,23 +35,9 @@ public sealed class ContentTests(AppFixture app) : IAsyncLifetime
         Directory.Delete(_dir, true);
     }
 
-    private string Png(string name)
-    {
-        string path = Path.Combine(_dir, name);
-        using var bitmap = new SKBitmap(64, 48);
-        using (var canvas = new SKCanvas(bitmap))
-            canvas.Clear(new SKColor((uint)Random.Shared.Next() | 0xFF000000));
-        using var data = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100);
-        File.WriteAllBytes(path, data.ToArray());
-        return path;
-    }
+    private string Png(string name) => TestFiles.Png(_dir, name, 64, 48);
 
-    private string Text(string name)
-    {
-        string path = Path.Combine(_dir, name);
-        File.WriteAllText(path, "notes " + Guid.NewGuid());
-        return path;
-    }
+    private string Text(string name) => TestFiles.Text(_dir, name);
 
     /// <summary>One second of 8 kHz mono PCM silence.</summary>
     private string Wav(string name)

@@ -26,16 +26,7 @@ public sealed class CoreTests : IDisposable
 
     public void Dispose() => Directory.Delete(_dir, true);
 
-    private string WritePng(string name, int width, int height)
-    {
-        string path = Path.Combine(_dir, name);
-        using var bitmap = new SKBitmap(width, height);
-        using (var canvas = new SKCanvas(bitmap))
-            canvas.Clear(SKColors.SteelBlue);
-        using var data = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100);
-        File.WriteAllBytes(path, data.ToArray());
-        return path;
-    }
+    private string WritePng(string name, int width, int height) => TestFiles.Png(_dir, name, width, height);
 
     [Fact]
     public async Task MetadataService_reads_image_pdf_and_archive()
