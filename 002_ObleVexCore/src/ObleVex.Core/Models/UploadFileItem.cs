@@ -23,8 +23,6 @@ public partial class UploadFileItem : ObservableObject
 
     /// <summary> Current step: Pending, Hashing, Verifying, Duplicate, ExtractingMetadata, GeneratingPreviews, ReadyToUpload, Uploading, Canceled or Error. </summary>
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasError))]
-    [NotifyPropertyChangedFor(nameof(IsValid))]
     public partial string UploadStep { get; set; } = "Pending";
 
     /// <summary> Resource key (or text) of the last error. </summary>
