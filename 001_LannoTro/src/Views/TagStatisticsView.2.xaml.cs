@@ -6,15 +6,13 @@ namespace LannoTro.Views;
 
 public partial class TagStatisticsView : AppContentPage
 {
+    private Helpers.ThemeSync? _themeSync;
+
     public TagStatisticsView(TagStatisticsViewModel viewModel)
     {
         InitializeComponent();
         BindingContext = viewModel;
         viewModel.RedrawRequested += OnAfterRender;
-        Helpers.ThemeSync.Track(WordCloudGraphicsView, viewModel.SetTheme);
-
-        // Subscribe to language changes
-        LocalizationResourceManager.Instance.PropertyChanged += (sender, e) => OnLanguageChanged();
     }
 
     protected override void OnAppearing()
@@ -23,6 +21,10 @@ public partial class TagStatisticsView : AppContentPage
         if (BindingContext is TagStatisticsViewModel viewModel)
         {
             viewModel.AttachChromeListener();
+            _themeSync ??= Helpers.ThemeSync.Track(WordCloudGraphicsView, viewModel.SetTheme);
+
+            // Subscribe to language changes
+            LocalizationResourceManager.Instance.PropertyChanged += OnLanguageChanged;
             // Defer loading to ensure UI has rendered with theme colors first
             Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread()?.Dispatch(async () =>
             {
@@ -36,9 +38,12 @@ public partial class TagStatisticsView : AppContentPage
     {
         base.OnDisappearing();
         (BindingContext as TagStatisticsViewModel)?.DetachChromeListener();
+        LocalizationResourceManager.Instance.PropertyChanged -= OnLanguageChanged;
+        _themeSync?.Dispose();
+        _themeSync = null;
     }
 
-    private void OnLanguageChanged()
+    private void OnLanguageChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
         // Refresh the entire viewmodel translations
         if (BindingContext is TagStatisticsViewModel viewModel)
