@@ -1,4 +1,3 @@
-using System.Reflection;
 using CommunityToolkit.Mvvm.Messaging;
 using LannoTro.Controls;
 using LannoTro.Core.Messages;
@@ -7,12 +6,12 @@ using LannoTro.ViewModels;
 using LannoTro.Views;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using ObleVex.Core.Models;
 using ObleVex.Core.Services;
 using Xunit;
+using static ObleVex.Tests.AppFixture;
 
 namespace ObleVex.Tests;
 
@@ -22,12 +21,6 @@ public class AccountTests(AppFixture app)
 {
     static Page Current => Shell.Current.CurrentPage;
 
-    static T Vm<T>() => (T)Current.BindingContext;
-
-    /// <summary>A named element of a page (the x:Name fields the XAML step or the page's own code makes).</summary>
-    static T Named<T>(object page, string name) =>
-        (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(page)!;
-
     /// <summary>What AppContentPage puts around each page: top bar, bottom bar, kebab menu, overlays.</summary>
     static Grid Chrome => (Grid)((ContentPage)Current).Content;
 
@@ -35,17 +28,8 @@ public class AccountTests(AppFixture app)
 
     async Task<(string User, string Password, ObleVexServer.User Server)> SignedInAsync()
     {
-        var (user, password, _) = await app.RegisterAsync();
-        await app.SignInAsync(user, password);
+        var (user, password) = await app.SignInNewAsync();
         return (user, password, app.Store.UserByName(user)!);
-    }
-
-    static Task At<TPage>() => AppFixture.Until(() => Current is TPage);
-
-    async Task LogoutAsync()
-    {
-        await app.Get<IAuthSessionService>().LogoutAsync();
-        await At<LoginView>();
     }
 
     [Fact]
@@ -63,19 +47,19 @@ public class AccountTests(AppFixture app)
         }
 
         Chrome.Children.OfType<TopBarView>().Single().AvatarTappedCommand.Execute(null);
-        await At<ProfileView>();
+        await Shows<ProfileView>();
 
         Kebab[0].Command.Execute(null);
-        await At<SettingsView>();
+        await Shows<SettingsView>();
 
         Kebab[^1].Command.Execute(null); // About
         var about = Chrome.Children.OfType<AboutOverlay>().Single();
         Assert.True(about.IsVisible);
         var given = app.Services.GetServices<IAboutInfoProvider>().SelectMany(p => p.GetItems()).Select(i => i.Value);
-        Assert.Equal(given, Named<VerticalStackLayout>(about, "ItemsLayout").Children.Cast<VerticalStackLayout>().Select(s => ((Label)s.Children[1]).Text));
+        Assert.Equal(given, Field<VerticalStackLayout>(about, "ItemsLayout").Children.Cast<VerticalStackLayout>().Select(s => ((Label)s.Children[1]).Text));
         Assert.Contains(DeviceInfo.Current.Platform.ToString(), given.ElementAt(3));
 
-        await LogoutAsync();
+        await app.LogOutAsync();
         Assert.Equal(FlyoutBehavior.Disabled, Shell.Current.FlyoutBehavior);
     }
 
@@ -85,30 +69,22 @@ public class AccountTests(AppFixture app)
         var (user, _, server) = await SignedInAsync();
         await Shell.Current.GoToAsync("//Profile");
         await Vm<ProfileViewModel>().NavigateToAccountInfoCommand.ExecuteAsync(null);
-        await At<AccountView>();
+        await Shows<AccountView>();
 
         var account = Vm<AccountViewModel>();
         await AppFixture.Until(() => account.IsDataLoaded);
         Assert.Equal(user, account.Username);
         Assert.Equal("+39 " + server.Phone, account.PhoneDisplay);
-        await LogoutAsync();
+        await app.LogOutAsync();
     }
 
     /// <summary>The account page, loaded.</summary>
-    static async Task<AccountViewModel> AccountAsync()
-    {
-        await Shell.Current.GoToAsync("//Profile/Account");
-        var account = Vm<AccountViewModel>();
-        await AppFixture.Until(() => account.IsDataLoaded);
-        return account;
-    }
+    static Task<AccountViewModel> AccountAsync() => OpenAsync<AccountViewModel>("//Profile/Account", a => a.IsDataLoaded);
 
     async Task ValidateCodeAsync()
     {
-        await At<OtpValidationView>();
-        var otp = Vm<OtpValidationViewModel>();
-        otp.Otp = app.LastCode;
-        await otp.VerificationCommand.ExecuteAsync(null);
+        await Shows<OtpValidationView>();
+        await app.EnterCodeAsync();
     }
 
     [Fact]
@@ -116,15 +92,15 @@ public class AccountTests(AppFixture app)
     {
         var (user, password, _) = await SignedInAsync();
         await (await AccountAsync()).EditPasswordCommand.ExecuteAsync(null);
-        await At<ChangePasswordView>();
+        await Shows<ChangePasswordView>();
         var change = Vm<ChangePasswordViewModel>();
         (change.CurrentPassword, change.Password, change.ConfirmationPassword) = (password, "Newpass22", "Newpass22");
         await change.PrimaryActionCommand.ExecuteAsync(null);
         await ValidateCodeAsync();
 
-        await At<LoginView>();
+        await Shows<LoginView>();
         await app.SignInAsync(user, "Newpass22");
-        await LogoutAsync();
+        await app.LogOutAsync();
     }
 
     [Fact]
@@ -132,19 +108,19 @@ public class AccountTests(AppFixture app)
     {
         var (_, password, server) = await SignedInAsync();
         await (await AccountAsync()).EditPhoneCommand.ExecuteAsync(null);
-        await At<ChangeMobileNumberView>();
+        await Shows<ChangeMobileNumberView>();
         var change = Vm<ChangeMobileNumberViewModel>();
-        var phone = $"3{Random.Shared.NextInt64(100000000, 999999999)}";
+        var phone = NewPhone();
         WeakReferenceMessenger.Default.Send(new CountrySelectedMessage(change.CountryCodes.Single(c => c.Id == 1))); // the country picker's answer
         (change.Mobile, change.CurrentPassword) = (phone, password);
         await change.CheckMobileNumberWhileFocusedCommand.ExecuteAsync(null);
         await change.PrimaryActionCommand.ExecuteAsync(null);
         await ValidateCodeAsync();
 
-        await At<ProfileView>();
+        await Shows<ProfileView>();
         Assert.Equal("+39" + phone, app.Store.SentMessages.Last(m => m.Code != null).To);
         Assert.Equal(phone, server.Phone);
-        await LogoutAsync();
+        await app.LogOutAsync();
     }
 
     [Fact]
@@ -152,16 +128,16 @@ public class AccountTests(AppFixture app)
     {
         var (_, password, server) = await SignedInAsync();
         await AccountAsync();
-        Tap(Named<Grid>(Current, "RequestPukTapArea"));
-        await At<RequestPukView>();
+        Tap(Field<Grid>(Current, "RequestPukTapArea"));
+        await Shows<RequestPukView>();
         var request = Vm<RequestPukViewModel>();
         request.CurrentPassword = password;
         await request.PrimaryActionCommand.ExecuteAsync(null);
         await ValidateCodeAsync();
 
-        await At<ProfileView>();
+        await Shows<ProfileView>();
         Assert.True(ObleVexServer.Store.Verify(app.LastCode, server.PukHash));
-        await LogoutAsync();
+        await app.LogOutAsync();
     }
 
     static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(view);
@@ -171,15 +147,9 @@ public class AccountTests(AppFixture app)
     {
         var (user, _, _) = await SignedInAsync();
         await AccountAsync();
-        Tap(Named<Grid>(Current, "DeleteAccountTapArea"));
-        await At<LoginView>();
+        Tap(Field<Grid>(Current, "DeleteAccountTapArea"));
+        await Shows<LoginView>();
         Assert.Null(app.Store.UserByName(user));
-    }
-
-    sealed class SharedText : IShare
-    {
-        public ShareTextRequest? Request;
-        public Task RequestAsync(ShareTextRequest request) => Task.FromResult(Request = request);
     }
 
     [Fact]
@@ -188,16 +158,14 @@ public class AccountTests(AppFixture app)
         var (_, _, server) = await SignedInAsync();
         await Shell.Current.GoToAsync("//Profile");
         await Vm<ProfileViewModel>().NavigateToCouponCommand.ExecuteAsync(null);
-        await At<CouponView>();
+        await Shows<CouponView>();
         var coupon = Vm<CouponViewModel>();
         Assert.Equal(server.Coupon, coupon.CouponCode);
 
-        var (shared, standIn) = (new SharedText(), Share.Default);
-        Share.Default = shared;
-        try { await coupon.ShareCouponCommand.ExecuteAsync(null); }
-        finally { Share.Default = standIn; }
-        Assert.Contains(server.Coupon, shared.Request!.Text);
-        await LogoutAsync();
+        using var console = new ConsoleCapture();
+        await coupon.ShareCouponCommand.ExecuteAsync(null);
+        await console.Said("[Share]", server.Coupon);
+        await app.LogOutAsync();
     }
 
     [Fact]
@@ -207,11 +175,11 @@ public class AccountTests(AppFixture app)
         server.Level = 2;
         await Shell.Current.GoToAsync("//Profile");
         await Vm<ProfileViewModel>().NavigateToAccountLevelCommand.ExecuteAsync(null);
-        await At<LevelInfoView>();
+        await Shows<LevelInfoView>();
         var level = Vm<LevelInfoViewModel>();
         await AppFixture.Until(() => level.IsAdvancedCurrent);
         Assert.Equal(2, app.Session.Level);
-        await LogoutAsync();
+        await app.LogOutAsync();
     }
 
     [Fact]
@@ -227,7 +195,7 @@ public class AccountTests(AppFixture app)
         settings.SelectedLanguageOption = settings.LanguageOptions.Single(o => o.Culture?.Name == "en");
         try
         {
-            var bar = (List<BottomTabItem>)BindableLayout.GetItemsSource(Named<Layout>(Chrome.Children.OfType<BottomTabBarView>().Single(), "ItemsHost"));
+            var bar = (List<BottomTabItem>)BindableLayout.GetItemsSource(Field<Layout>(Chrome.Children.OfType<BottomTabBarView>().Single(), "ItemsHost"));
             Assert.Equal((AppTheme.Dark, 300, true, "Search"), (Application.Current!.RequestedTheme, app.Get<IIdleService>().GetTimeoutSeconds(),
                 app.Get<UploadSettings>().SimultaneousFilesTransfer, bar[0].RouteKey)); // the bar mirrored for the left hand
             Assert.Equal(("en", "Settings"), (LocalizationResourceManager.Instance.CurrentCulture.Name, LocalizationResourceManager.Instance["UI_SettingsText"]));
@@ -243,7 +211,7 @@ public class AccountTests(AppFixture app)
             settings.IsSimultaneousFilesTransferEnabled = false;
             settings.SelectedLanguageOption = settings.LanguageOptions[0];
         }
-        await LogoutAsync();
+        await app.LogOutAsync();
     }
 
     [Fact]
@@ -255,7 +223,7 @@ public class AccountTests(AppFixture app)
 
         // A wrong current password: the form stays, emptied, and nothing changes on the server.
         await (await AccountAsync()).EditPasswordCommand.ExecuteAsync(null);
-        await At<ChangePasswordView>();
+        await Shows<ChangePasswordView>();
         var change = Vm<ChangePasswordViewModel>();
         (change.CurrentPassword, change.Password, change.ConfirmationPassword) = ("Wrong1234", "Newpass22", "Newpass22");
         await change.PrimaryActionCommand.ExecuteAsync(null);
@@ -265,7 +233,7 @@ public class AccountTests(AppFixture app)
 
         // A number another account has: refused before anything is sent.
         await (await AccountAsync()).EditPhoneCommand.ExecuteAsync(null);
-        await At<ChangeMobileNumberView>();
+        await Shows<ChangeMobileNumberView>();
         var mobile = Vm<ChangeMobileNumberViewModel>();
         (mobile.SelectedCountryCode, mobile.Mobile, mobile.CurrentPassword) = (mobile.CountryCodes.Single(c => c.Id == 1), other, password);
         await mobile.CheckMobileNumberWhileFocusedCommand.ExecuteAsync(null);
@@ -274,10 +242,10 @@ public class AccountTests(AppFixture app)
         // A cancelled confirmation: the account stays.
         await AccountAsync();
         Page.ConfirmAnswer = false;
-        try { Tap(Named<Grid>(Current, "DeleteAccountTapArea")); }
+        try { Tap(Field<Grid>(Current, "DeleteAccountTapArea")); }
         finally { Page.ConfirmAnswer = null; }
         Assert.IsType<AccountView>(Current);
         Assert.NotNull(app.Store.UserByName(user));
-        await LogoutAsync();
+        await app.LogOutAsync();
     }
 }

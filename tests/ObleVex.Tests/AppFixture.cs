@@ -1,4 +1,8 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using LannoTro;
+using LannoTro.Services;
 using Microsoft.AspNetCore.Builder;
 using LannoTro.ViewModels;
 using LannoTro.Views;
@@ -59,7 +63,7 @@ public sealed class AppFixture : IAsyncLifetime
     public async Task<(string Username, string Password, string Phone)> RegisterAsync()
     {
         var n = Interlocked.Increment(ref _accounts);
-        var (username, password, phone) = ($"user{n}{Guid.NewGuid().ToString("N")[..6]}", "Passw0rd1", $"3{Random.Shared.NextInt64(100000000, 999999999)}");
+        var (username, password, phone) = ($"user{n}{Guid.NewGuid().ToString("N")[..6]}", "Passw0rd1", NewPhone());
         var login = Get<ILoginService>();
         var set = await login.SetUser(Guid.Empty.ToString(), username, password, 1, "it-IT", phone);
         Assert.Equal(1, set.RetCode);
@@ -93,14 +97,66 @@ public sealed class AppFixture : IAsyncLifetime
     public async Task SignInAsync(string username, string password)
     {
         await Shell.Current.GoToAsync("//Login");
-        var login = (LannoTro.ViewModels.LoginViewModel)Shell.Current.CurrentPage.BindingContext;
+        var login = Vm<LoginViewModel>();
         (login.Username, login.Password, login.IsFormValid) = (username, password, true);
         await login.LoginCommand.ExecuteAsync(null);
-        await Until(() => Shell.Current.CurrentPage is OtpValidationView);
-        var otp = (LannoTro.ViewModels.OtpValidationViewModel)Shell.Current.CurrentPage.BindingContext;
-        otp.Otp = LastCode;
+        await Shows<OtpValidationView>();
+        await EnterCodeAsync();
+        await Shows<HomeView>();
+    }
+
+    /// <summary>A new account (RegisterAsync), signed in (SignInAsync): ends on Home.</summary>
+    public async Task<(string Username, string Password)> SignInNewAsync()
+    {
+        var (username, password, _) = await RegisterAsync();
+        await SignInAsync(username, password);
+        return (username, password);
+    }
+
+    /// <summary>The code page: the last texted code (or the one given) typed and sent.</summary>
+    public async Task EnterCodeAsync(string code = null)
+    {
+        var otp = Vm<OtpValidationViewModel>();
+        otp.Otp = code ?? LastCode;
         await otp.VerificationCommand.ExecuteAsync(null);
-        await Until(() => Shell.Current.CurrentPage is HomeView);
+    }
+
+    /// <summary>Logs out as the app does and waits for the Login page.</summary>
+    public async Task LogOutAsync()
+    {
+        await Get<IAuthSessionService>().LogoutAsync();
+        await Shows<LoginView>();
+    }
+
+    /// <summary>The view model of the page on show.</summary>
+    public static T Vm<T>() => (T)Shell.Current.CurrentPage.BindingContext;
+
+    /// <summary>Waits until the shell shows a page of this type.</summary>
+    public static Task Shows<TPage>() => Until(() => Shell.Current.CurrentPage is TPage);
+
+    /// <summary>Opens a page by its route and waits until its view model is ready.</summary>
+    public static async Task<T> OpenAsync<T>(string route, Func<T, bool> ready)
+    {
+        await Shell.Current.GoToAsync(route);
+        await Until(() => Shell.Current.CurrentPage.BindingContext is T vm && ready(vm));
+        return Vm<T>();
+    }
+
+    /// <summary>A new Italian mobile number.</summary>
+    public static string NewPhone() => $"3{Random.Shared.NextInt64(100000000, 999999999)}";
+
+    /// <summary>A private field of the program's object (a page's x:Name element, a drawable's data, a constant).</summary>
+    public static T Field<T>(object owner, string name) =>
+        (T)(owner as Type ?? owner.GetType()).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic)!.GetValue(owner is Type ? null : owner);
+
+    /// <summary>A loopback port nothing listens on.</summary>
+    public static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 
     /// <summary>
@@ -112,6 +168,20 @@ public sealed class AppFixture : IAsyncLifetime
         Task.Factory.StartNew(steps, CancellationToken.None, TaskCreationOptions.None, UiThread).Unwrap();
 
     private static readonly TaskScheduler UiThread = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
+}
+
+/// <summary>What the program writes on the console from now on (its dialogs, snackbars and shares are lines there).</summary>
+public sealed class ConsoleCapture : IDisposable
+{
+    private readonly TextWriter _before = Console.Out;
+    private readonly StringWriter _said = new();
+
+    public ConsoleCapture() => Console.SetOut(_said);
+
+    /// <summary>Waits for a line that holds every part.</summary>
+    public Task Said(params string[] parts) => AppFixture.Until(() => _said.ToString().Split('\n').Any(line => parts.All(line.Contains)));
+
+    public void Dispose() => Console.SetOut(_before);
 }
 
 [CollectionDefinition("app")]

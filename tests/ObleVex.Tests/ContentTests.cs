@@ -24,14 +24,12 @@ public sealed class ContentTests(AppFixture app) : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var (username, password, _) = await app.RegisterAsync();
-        _username = username;
-        await app.SignInAsync(username, password);
+        (_username, _) = await app.SignInNewAsync();
     }
 
     public async Task DisposeAsync()
     {
-        await app.Get<IAuthSessionService>().LogoutAsync(false);
+        await app.LogOutAsync();
         Directory.Delete(_dir, true);
     }
 

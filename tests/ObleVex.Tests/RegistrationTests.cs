@@ -6,6 +6,7 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Media;
 using ObleVex.Core.Models;
 using Xunit;
+using static ObleVex.Tests.AppFixture;
 
 namespace ObleVex.Tests;
 
@@ -18,31 +19,26 @@ public class RegistrationTests(AppFixture app)
 {
     static Page Current => Shell.Current.CurrentPage;
 
-    static T Vm<T>() => (T)Current.BindingContext;
-
     static async Task<T> GoAsync<T>(Func<Task> action) where T : Page
     {
         await action();
-        await AppFixture.Until(() => Current is T);
+        await Shows<T>();
         return (T)Current;
     }
 
-    static string NewPhone() => $"3{Random.Shared.NextInt64(100000000, 999999999)}";
-
-    /// <summary>The registration page, its form filled as a user would; the debounced availability checks run meanwhile.</summary>
+    /// <summary>The registration page, its form filled as a user would (the debounced availability checks follow).</summary>
     async Task<RegistrationViewModel> FillRegistrationAsync(string username, string phone, int country = 1)
     {
         var vm = (await GoAsync<RegistrationView>(() => Shell.Current.GoToAsync("//Registration"))).BindingContext as RegistrationViewModel;
         vm.SelectedCountryCode = vm.CountryCodes.Single(c => c.Id == country);
         (vm.Username, vm.Password, vm.ConfirmationPassword, vm.Mobile) = (username, "Secret99", "Secret99", phone);
-        await Task.Delay(1200);
         return vm;
     }
 
     /// <summary>Terms, then privacy policy: accepted and continued; the account waits for its code.</summary>
     static async Task AcceptTermsAndPrivacyAsync()
     {
-        await AppFixture.Until(() => Current is EndUserInformationsView);
+        await Shows<EndUserInformationsView>();
         Vm<EndUserInformationsViewModel>().TermsAccepted = true;
         await GoAsync<PrivacyPolicyView>(() => Vm<EndUserInformationsViewModel>().ContinueCommand.ExecuteAsync(null));
         Vm<PrivacyPolicyViewModel>().PrivacyAccepted = true;
@@ -62,8 +58,7 @@ public class RegistrationTests(AppFixture app)
         await AcceptTermsAndPrivacyAsync();
 
         Assert.Equal("RP", app.Session.NavigationCaller);
-        Vm<OtpValidationViewModel>().Otp = app.LastCode;
-        await GoAsync<RecoveryCodeView>(() => Vm<OtpValidationViewModel>().VerificationCommand.ExecuteAsync(null));
+        await GoAsync<RecoveryCodeView>(() => app.EnterCodeAsync());
 
         var recovery = Vm<RecoveryCodeViewModel>();
         var user = app.Store.UserByName(username);
@@ -72,14 +67,9 @@ public class RegistrationTests(AppFixture app)
         recovery.ToggleSavedCommand.Execute(null);
         await GoAsync<LoginView>(() => recovery.ContinueCommand.ExecuteAsync(null));
 
-        var login = Vm<LoginViewModel>();
-        (login.Username, login.Password) = (username, "Secret99");
-        await GoAsync<OtpValidationView>(() => login.LoginCommand.ExecuteAsync(null));
-        Vm<OtpValidationViewModel>().Otp = app.LastCode;
-        await GoAsync<HomeView>(() => Vm<OtpValidationViewModel>().VerificationCommand.ExecuteAsync(null));
+        await app.SignInAsync(username, "Secret99");
         Assert.Contains(app.Session.UniqueId, app.Store.Sessions.Keys);
-
-        await GoAsync<LoginView>(() => app.Get<IAuthSessionService>().LogoutAsync());
+        await app.LogOutAsync();
     }
 
     [Fact]

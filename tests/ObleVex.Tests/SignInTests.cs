@@ -7,6 +7,7 @@ using Microsoft.Maui.Controls;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Services;
 using Xunit;
+using static ObleVex.Tests.AppFixture;
 
 namespace ObleVex.Tests;
 
@@ -14,24 +15,9 @@ namespace ObleVex.Tests;
 /// The sign-in jobs (issue 6): the pages' view models driven as the pages drive them, against the server replacement.
 /// </summary>
 [Collection("app")]
-public sealed class SignInTests(AppFixture app) : IDisposable
+public sealed class SignInTests(AppFixture app)
 {
     private const string Zero = "00000000-0000-0000-0000-000000000000";
-    private readonly TextWriter _console = Console.Out;
-    private StringWriter _said;
-
-    public void Dispose() => Console.SetOut(_console);
-
-    private static T Vm<T>() => (T)Shell.Current.CurrentPage.BindingContext;
-
-    private static Task Shows<TPage>() => AppFixture.Until(() => Shell.Current.CurrentPage is TPage);
-
-    private static string NewPhone() => $"3{Random.Shared.NextInt64(100000000, 999999999)}";
-
-    /// <summary>What the program says from now on (snackbars and dialogs are lines on the console).</summary>
-    private void Listen() => Console.SetOut(_said = new StringWriter());
-
-    private Task Said(string text) => AppFixture.Until(() => _said.ToString().Contains(text));
 
     /// <summary>The login page's button, with the password (or the PUK in PUK mode).</summary>
     private static async Task SubmitLoginAsync(string username, string password, string puk = null)
@@ -43,19 +29,9 @@ public sealed class SignInTests(AppFixture app) : IDisposable
         await login.LoginCommand.ExecuteAsync(null);
     }
 
-    private async Task EnterCodeAsync(string code = null)
-    {
-        var otp = Vm<OtpValidationViewModel>();
-        otp.Otp = code ?? app.LastCode;
-        await otp.VerificationCommand.ExecuteAsync(null);
-    }
-
     private async Task<string> LogInAsync(string username, string password)
     {
-        await SubmitLoginAsync(username, password);
-        await Shows<OtpValidationView>();
-        await EnterCodeAsync();
-        await Shows<HomeView>();
+        await app.SignInAsync(username, password);
         return app.Session.UniqueId;
     }
 
@@ -71,8 +47,7 @@ public sealed class SignInTests(AppFixture app) : IDisposable
         Assert.Equal(user, app.Store.UserById(app.Store.Sessions[token].UserId).Username);
         Assert.Equal(app.Store.UserByName(user).Coupon, app.Session.CouponCode);
         Assert.True(app.Get<INavigationChromeService>().IsPostLoginPhase);
-        await app.Get<IAuthSessionService>().LogoutAsync();
-        await Shows<LoginView>();
+        await app.LogOutAsync();
     }
 
     [Fact]
@@ -107,7 +82,7 @@ public sealed class SignInTests(AppFixture app) : IDisposable
         Assert.True(Vm<LoginViewModel>().IsPukMode);
         await SubmitLoginAsync(user, null, puk);
         await Shows<OtpValidationView>();
-        await EnterCodeAsync();
+        await app.EnterCodeAsync();
         await Shows<ForcedResetPasswordView>();
         var reset = Vm<ForcedResetPasswordViewModel>();
         reset.Password = reset.ConfirmationPassword = "NewPassw0rd";
@@ -116,8 +91,7 @@ public sealed class SignInTests(AppFixture app) : IDisposable
 
         Assert.StartsWith("Your ObleVex PUK", app.Store.SentMessages.Last().Text);
         await LogInAsync(user, "NewPassw0rd");
-        await app.Get<IAuthSessionService>().LogoutAsync();
-        await Shows<LoginView>();
+        await app.LogOutAsync();
     }
 
     [Fact]
@@ -157,7 +131,7 @@ public sealed class SignInTests(AppFixture app) : IDisposable
         await lost.PrimaryActionCommand.ExecuteAsync(null);
         await Shows<OtpValidationView>();
         Assert.EndsWith(phone, app.Store.SentMessages.Last().To);
-        await EnterCodeAsync();
+        await app.EnterCodeAsync();
         await Shows<LoginView>();
         return phone;
     }
@@ -196,11 +170,11 @@ public sealed class SignInTests(AppFixture app) : IDisposable
         var core = app.Get<ILoginService>();
         await core.ValOtp(Zero, (await core.Login(Zero, user, password)).ReturnedTextValue, app.LastCode, "L");
         Assert.Equal("SESSION_REPLACED", app.Store.Sessions[token].Ended);
-        await Task.Delay(TimeSpan.FromSeconds(10)); // the watcher asks at most every 10 s
-        Listen();
+        await Task.Delay(Field<TimeSpan>(typeof(SessionWatcher), "MinInterval")); // the watcher asks at most this often
+        using var console = new ConsoleCapture();
         await Shell.Current.GoToAsync("//Profile");
         await Shows<LoginView>();
-        await Said(Language.UI_SessionReplacedText);
+        await console.Said(Language.UI_SessionReplacedText);
         Assert.Equal(Zero, app.Session.UniqueId);
     }
 
@@ -210,7 +184,7 @@ public sealed class SignInTests(AppFixture app) : IDisposable
         await Shows<LoginView>();
         var (user, password, _) = await app.RegisterAsync();
         var puk = app.LastCode;
-        Listen();
+        using var console = new ConsoleCapture();
 
         var login = Vm<LoginViewModel>();
         (login.Username, login.Password) = (user, "");
@@ -218,13 +192,13 @@ public sealed class SignInTests(AppFixture app) : IDisposable
         Assert.False(login.LoginCommand.CanExecute(null));
 
         await SubmitLoginAsync(user, "Wr0ngPassword");
-        await Said(Language.UI_CredentialsNotValidText);
+        await console.Said(Language.UI_CredentialsNotValidText);
         Assert.IsType<LoginView>(Shell.Current.CurrentPage);
 
         app.Store.UserByName(user).RequiresPuk = true;
         await SubmitLoginAsync(user, password);
         await SubmitLoginAsync(user, null, "AAAA-BBBB-CCCC");
-        await Said(Language.UI_PukNotValidText);
+        await console.Said(Language.UI_PukNotValidText);
         Assert.Equal("", Vm<LoginViewModel>().Puk);
 
         await SubmitLoginAsync(user, null, puk);
@@ -232,11 +206,11 @@ public sealed class SignInTests(AppFixture app) : IDisposable
         var otp = Vm<OtpValidationViewModel>();
         otp.Otp = "";
         Assert.False(otp.IsFormValid);
-        await EnterCodeAsync("AAAA2222");
-        await Said(Language.UI_OtpCodeNotValidText);
+        await app.EnterCodeAsync("AAAA2222");
+        await console.Said(Language.UI_OtpCodeNotValidText);
         app.Store.Ops[app.Session.UniqueId].OtpExpires = DateTime.UtcNow.AddSeconds(-1);
-        await EnterCodeAsync();
-        await Said(Language.UI_OtpCodeExpiredText);
+        await app.EnterCodeAsync();
+        await console.Said(Language.UI_OtpCodeExpiredText);
         Assert.IsType<OtpValidationView>(Shell.Current.CurrentPage);
 
         await otp.AbandonCommand.ExecuteAsync(null);

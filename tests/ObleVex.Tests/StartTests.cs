@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using LannoTro;
 using LannoTro.ViewModels;
 using LannoTro.Views;
@@ -33,11 +31,7 @@ public class StartTests(AppFixture app)
     [Fact]
     public async Task Boot_WithoutServer_Fails()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
+        var closedPort = AppFixture.FreePort();
         var (current, platform) = (Application.Current, IPlatformApplication.Current);
         try
         {

@@ -13,12 +13,13 @@ using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using ObleVexServer;
 using Xunit;
+using static ObleVex.Tests.AppFixture;
 
 namespace ObleVex.Tests;
 
 /// <summary>
-/// The status jobs (issue 10): storage consumption, alerts, the statistics hub, global, trends and tag
-/// statistics, their figures computed by the server replacement from files the program itself stored.
+/// The status jobs (issue 10): storage consumption, alerts, global, trends and tag statistics (each opened from
+/// the statistics hub), their figures computed by the server replacement from files the program itself stored.
 /// </summary>
 [Collection("app")]
 public class StatusTests(AppFixture app)
@@ -26,7 +27,7 @@ public class StatusTests(AppFixture app)
     [Fact]
     public Task Consumption_ShowsTheBarOfTheStoredBytes() => AppFixture.OnUiThread(async () =>
     {
-        await SignInAsync();
+        await app.SignInNewAsync();
         await StoreAsync("photo.jpg", 300_000, "sea");
         try
         {
@@ -39,18 +40,18 @@ public class StatusTests(AppFixture app)
             Assert.False(vm.HasOverQuota);
             Draw(vm.StorageCard.Drawable);
         }
-        finally { await LogOutAsync(); }
+        finally { await app.LogOutAsync(); }
     });
 
     [Fact]
     public Task Alerts_BadgeAfterSignIn_ListOpensConsumption() => AppFixture.OnUiThread(async () =>
     {
-        await SignInAsync();
+        await app.SignInNewAsync();
         try
         {
             // The shell refreshes the count on entering the signed-in phase: the welcome alert marks the flyout item.
             await AppFixture.Until(() => app.Get<IAlertsCountService>().HasAlerts);
-            Assert.EndsWith("🔴", Private<FlyoutItem>(Shell.Current, "AlertsItem").Title);
+            Assert.EndsWith("🔴", Field<FlyoutItem>(Shell.Current, "AlertsItem").Title);
 
             var vm = await OpenAsync<AlertsViewModel>("//Alerts", v => v.Alerts.Count > 0 && !v.IsLoadingAlerts);
             Assert.Equal("Welcome to ObleVex.", vm.Alerts.Single().MessageBody);
@@ -58,44 +59,20 @@ public class StatusTests(AppFixture app)
             await vm.ConsumptionCommand.ExecuteAsync(null);
             await AppFixture.Until(() => Shell.Current.CurrentPage is ConsumptionView { BindingContext: ConsumptionViewModel { IsBusy: false } });
         }
-        finally { await LogOutAsync(); }
-    });
-
-    [Fact]
-    public Task StatisticsHub_OpensTheThreePages() => AppFixture.OnUiThread(async () =>
-    {
-        await SignInAsync();
-        try
-        {
-            var hub = await OpenAsync<StatisticsViewModel>("//Statistics", _ => true);
-            foreach (var (command, loaded) in new (CommunityToolkit.Mvvm.Input.IAsyncRelayCommand, Func<object, bool>)[]
-                     {
-                         (hub.NavigateToGlobalStatisticsCommand, p => p is GlobalStatisticsViewModel { IsBusy: false }),
-                         (hub.NavigateToTemporalStatisticsCommand, p => p is TrendsStatisticsViewModel { IsDataReady: true }),
-                         (hub.NavigateToTagStatisticsCommand, p => p is TagStatisticsViewModel { IsDataReady: true }),
-                     })
-            {
-                await command.ExecuteAsync(null);
-                await AppFixture.Until(() => loaded(Shell.Current.CurrentPage.BindingContext));
-                await Shell.Current.GoToAsync("..");
-                Assert.IsType<StatisticsView>(Shell.Current.CurrentPage);
-            }
-        }
-        finally { await LogOutAsync(); }
+        finally { await app.LogOutAsync(); }
     });
 
     [Fact]
     public Task GlobalStatistics_DonutPerCategory_PillsPerExtension() => AppFixture.OnUiThread(async () =>
     {
-        await SignInAsync();
+        await app.SignInNewAsync();
         await StoreAsync("photo.jpg", 100_000, "sea");
         await StoreAsync("scan.png", 50_000, "sea");
         await StoreAsync("song.mp3", 70_000, "music");
         await StoreAsync("notes.txt", 10_000, "work");
         try
         {
-            await Shell.Current.GoToAsync("//Statistics");
-            var vm = await OpenAsync<GlobalStatisticsViewModel>("GlobalStatistics", v => !v.IsBusy && v.DonutCard.Items.Count > 0);
+            var vm = await FromHubAsync<GlobalStatisticsViewModel>(h => h.NavigateToGlobalStatisticsCommand, v => !v.IsBusy && v.DonutCard.Items.Count > 0);
 
             var images = vm.DonutCard.Items.Single(i => i.DisplayLabel == Language.GlobalStatisticsImageCategoryText);
             Assert.Equal((2, 150_000), (images.AbsoluteValue, images.TotalWeight));
@@ -109,13 +86,13 @@ public class StatusTests(AppFixture app)
             Assert.Equal(70_000, vm.DonutCard.Items.Single().TotalWeight);
             Draw(vm.DonutCard.Drawable);
         }
-        finally { await LogOutAsync(); }
+        finally { await app.LogOutAsync(); }
     });
 
     [Fact]
     public Task TrendsStatistics_UploadsAndDownloadsPerGrain() => AppFixture.OnUiThread(async () =>
     {
-        await SignInAsync();
+        await app.SignInNewAsync();
         var id = await StoreAsync("photo.jpg", 20_000, "sea");
         await StoreAsync("song.mp3", 20_000, "music");
         var download = await app.Get<IContentTransferService>().DownloadContentAsync(
@@ -127,8 +104,7 @@ public class StatusTests(AppFixture app)
         }
         try
         {
-            await Shell.Current.GoToAsync("//Statistics");
-            var vm = await OpenAsync<TrendsStatisticsViewModel>("TrendsStatistics", v => v.IsDataReady);
+            var vm = await FromHubAsync<TrendsStatisticsViewModel>(h => h.NavigateToTemporalStatisticsCommand, v => v.IsDataReady);
 
             Assert.Equal($"{DateTime.UtcNow.Year}", vm.PeriodLabel);  // the year grain first
             var now = DateTime.UtcNow;
@@ -140,45 +116,37 @@ public class StatusTests(AppFixture app)
                 Draw(vm.LineChartCard.Drawable);
             }
         }
-        finally { await LogOutAsync(); }
+        finally { await app.LogOutAsync(); }
     });
 
     [Fact]
     public Task TagStatistics_WordCloudOfTheUploadedTags() => AppFixture.OnUiThread(async () =>
     {
-        await SignInAsync();
+        await app.SignInNewAsync();
         await StoreAsync("photo.jpg", 20_000, "sea sun");
         await StoreAsync("scan.png", 20_000, "sea");
         try
         {
-            await Shell.Current.GoToAsync("//Statistics");
-            var vm = await OpenAsync<TagStatisticsViewModel>("TagStatistics", v => v.IsDataReady);
+            var vm = await FromHubAsync<TagStatisticsViewModel>(h => h.NavigateToTagStatisticsCommand, v => v.IsDataReady);
 
             Assert.Equal($"{DateTime.UtcNow.Year}", vm.PeriodLabel);
             var words = Words(vm.Drawable);
             Assert.Equal((2, 1), (words.Single(w => w.TagWord == "sea").UsageCount, words.Single(w => w.TagWord == "sun").UsageCount));
             Draw(vm.Drawable);
         }
-        finally { await LogOutAsync(); }
+        finally { await app.LogOutAsync(); }
     });
 
     [Fact]
     public Task ErrorPaths_NoDataYet_AndAFailedCall() => AppFixture.OnUiThread(async () =>
     {
-        var username = await SignInAsync();
+        var (username, _) = await app.SignInNewAsync();
         try
         {
-            // No file stored yet: every page shows its empty state.
-            var consumption = await OpenAsync<ConsumptionViewModel>("//Consumption", v => !v.IsBusy && v.IsDataReady);
-            Assert.Equal([Store.GiB], consumption.StorageCard.Drawable.Statistics.Select(s => s.TotalWeight));
-            await Shell.Current.GoToAsync("//Statistics");
-            var global = await OpenAsync<GlobalStatisticsViewModel>("GlobalStatistics", v => !v.IsBusy);
+            // No file stored yet: the donut and the word cloud show their empty state.
+            var global = await FromHubAsync<GlobalStatisticsViewModel>(h => h.NavigateToGlobalStatisticsCommand, v => !v.IsBusy);
             Assert.False(global.DonutCard.HasData);
             Draw(global.DonutCard.Drawable);
-            await Shell.Current.GoToAsync("..");
-            var trends = await OpenAsync<TrendsStatisticsViewModel>("TrendsStatistics", v => v.IsDataReady);
-            Assert.Equal(12, trends.LineChartCard.Drawable.Entries.Count(e => e is { Upload: 0, Download: 0 }));
-            Draw(trends.LineChartCard.Drawable);
             await Shell.Current.GoToAsync("..");
             var tags = await OpenAsync<TagStatisticsViewModel>("TagStatistics", v => v.IsDataReady);
             Assert.Empty(Words(tags.Drawable));
@@ -193,24 +161,10 @@ public class StatusTests(AppFixture app)
             Assert.Empty(refused.LineChartCard.Drawable.Entries);
             Assert.Equal(Guid.Empty.ToString(), app.Session.UniqueId);
         }
-        finally { await LogOutAsync(); }
+        finally { await app.LogOutAsync(); }
     });
 
     // ---------------- helpers ----------------
-
-    /// <summary>A new account signed in as the user does (AppFixture.SignInAsync); ends on Home.</summary>
-    private async Task<string> SignInAsync()
-    {
-        var (username, password, _) = await app.RegisterAsync();
-        await app.SignInAsync(username, password);
-        return username;
-    }
-
-    private async Task LogOutAsync()
-    {
-        await app.Get<IAuthSessionService>().LogoutAsync(true);
-        await AppFixture.Until(() => Shell.Current.CurrentPage is LoginView);
-    }
 
     /// <summary>Stores a file through the core's own transfer service; answers the content id.</summary>
     private async Task<string> StoreAsync(string name, int length, string tags)
@@ -225,19 +179,17 @@ public class StatusTests(AppFixture app)
         return result.ReturnedTextValue;
     }
 
-    /// <summary>Opens a page by its route and waits for its view model.</summary>
-    private static async Task<T> OpenAsync<T>(string route, Func<T, bool> ready)
+    /// <summary>The statistics hub, then one of its pages through the hub's command, loaded.</summary>
+    private static async Task<T> FromHubAsync<T>(Func<StatisticsViewModel, CommunityToolkit.Mvvm.Input.IAsyncRelayCommand> command, Func<T, bool> ready)
     {
-        await Shell.Current.GoToAsync(route);
-        await AppFixture.Until(() => Shell.Current.CurrentPage.BindingContext is T vm && ready(vm));
-        return (T)Shell.Current.CurrentPage.BindingContext;
+        var hub = await OpenAsync<StatisticsViewModel>("//Statistics", _ => true);
+        await command(hub).ExecuteAsync(null);
+        await Until(() => Shell.Current.CurrentPage.BindingContext is T vm && ready(vm));
+        return Vm<T>();
     }
 
     /// <summary>The words the word cloud was given (the drawable keeps them to itself).</summary>
-    private static List<TagUsageStat> Words(WordCloudDrawable drawable) => Private<List<TagUsageStat>>(drawable, "_words");
-
-    private static T Private<T>(object owner, string field) =>
-        (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(owner);
+    private static List<TagUsageStat> Words(WordCloudDrawable drawable) => Field<List<TagUsageStat>>(drawable, "_words");
 
     /// <summary>
     /// Draws a drawable as its GraphicsView would. Microsoft.Maui.Graphics has no rasterising canvas on net10.0

@@ -24,14 +24,12 @@ public sealed class UploadTests(AppFixture app) : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var (username, password, _) = await app.RegisterAsync();
-        await app.SignInAsync(username, password);
-        _user = app.Store.UserByName(username);
+        _user = app.Store.UserByName((await app.SignInNewAsync()).Username);
     }
 
     public async Task DisposeAsync()
     {
-        await app.Get<IAuthSessionService>().LogoutAsync(false);
+        await app.LogOutAsync();
         Directory.Delete(_dir, true);
     }
 
