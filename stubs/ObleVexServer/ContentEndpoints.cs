@@ -69,7 +69,7 @@ public static class ContentEndpoints
 
             lock (s.Gate)
             {
-                if (u.OnHold || s.Used(u) + length > s.TotalAllocated(u))
+                if (u.OnHold || s.Used(u) + length > Store.TotalAllocated(u))
                 {
                     File.Delete(part);
                     return Api.Ok(0, u.OnHold ? "ERROR_UPLOAD_ON_HOLD" : "ERROR_INSUFFICIENT_QUOTA");
@@ -95,249 +95,163 @@ public static class ContentEndpoints
             }
         });
 
-        app.MapPost("/Content/CheckExists", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Content/CheckExists", (r, u, ctx) => Results.Json(new { exists = s.Blobs.ContainsKey((r.Checksum ?? "").ToLowerInvariant()) }));
+
+        app.MapUser(s, "/Content/AssociateFile", (r, u, ctx) =>
         {
-            lock (s.Gate)
-                return s.SessionUser(ctx, r.Keyauth, out var refusal) is null
-                    ? refusal
-                    : Results.Json(new { RETCODE = 1, exists = s.Blobs.ContainsKey((r.Checksum ?? "").ToLowerInvariant()) });
+            if (u.OnHold) return Api.Ok(0, "ERROR_UPLOAD_ON_HOLD");
+            if (!s.Blobs.TryGetValue((r.Checksum ?? "").ToLowerInvariant(), out var blob)) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
+            var same = s.Contents.Where(c => c.Blob == blob).OrderByDescending(c => c.OwnerId == u.Id).First();
+            if (same.OwnerId == u.Id)
+            {
+                // Already the user's: the new tags join the old ones.
+                SetTags(same, string.Join(' ', same.Tags.Where(t => !t.IsAutomatic).Select(t => t.Word).Append(r.Tags ?? "")));
+                return Api.Ok(1, "OK", text: same.Id);
+            }
+            if (s.Used(u) + blob.Length > Store.TotalAllocated(u)) return Api.Ok(0, "ERROR_INSUFFICIENT_QUOTA");
+            blob.Refs++;
+            var content = new Content
+            {
+                OwnerId = u.Id, Blob = blob, Name = same.Name, Extension = same.Extension, Category = same.Category,
+                Mime = same.Mime, Metadata = same.Metadata, Tiny = same.Tiny, Full = same.Full
+            };
+            SetTags(content, r.Tags ?? "");
+            Stored(s, u, content);
+            return Api.Ok(1, "OK", text: content.Id);
         });
 
-        app.MapPost("/Content/AssociateFile", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Content/Download", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (u.OnHold) return Api.Ok(0, "ERROR_UPLOAD_ON_HOLD");
-                if (!s.Blobs.TryGetValue((r.Checksum ?? "").ToLowerInvariant(), out var blob)) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
-                var same = s.Contents.Where(c => c.Blob == blob).OrderByDescending(c => c.OwnerId == u.Id).First();
-                if (same.OwnerId == u.Id)
-                {
-                    // Already the user's: the new tags join the old ones.
-                    SetTags(same, string.Join(' ', same.Tags.Where(t => !t.IsAutomatic).Select(t => t.Word).Append(r.Tags ?? "")));
-                    return Api.Ok(1, "OK", text: same.Id);
-                }
-                if (s.Used(u) + blob.Length > s.TotalAllocated(u)) return Api.Ok(0, "ERROR_INSUFFICIENT_QUOTA");
-                blob.Refs++;
-                var content = new Content
-                {
-                    OwnerId = u.Id, Blob = blob, Name = same.Name, Extension = same.Extension, Category = same.Category,
-                    Mime = same.Mime, Metadata = same.Metadata, Tiny = same.Tiny, Full = same.Full
-                };
-                SetTags(content, r.Tags ?? "");
-                Stored(s, u, content);
-                return Api.Ok(1, "OK", text: content.Id);
-            }
-        });
-
-        app.MapPost("/Content/Download", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Owned(s, u, r.BlobName) is not { } c) return Results.NotFound();
-                s.Activities.Add(new Activity(u.Id, "DOWNLOAD", DateTime.Now, c.Category, c.Blob.Length, [.. c.Tags.Select(t => t.Word)]));
-                return Results.File(c.Blob.Path, c.Mime, c.Name);
-            }
+            if (Owned(s, u, r.BlobName) is not { } c) return Results.NotFound();
+            s.Activities.Add(new Activity(u.Id, "DOWNLOAD", DateTime.Now, c.Category, c.Blob.Length, [.. c.Tags.Select(t => t.Word)]));
+            return Results.File(c.Blob.Path, c.Mime, c.Name);
         });
 
         // ---------------- stored content (IContentInfoService) ----------------
 
-        app.MapPost("/Content/GetContent", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Content/GetContent", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                var wanted = Words.Split(r.Tags);
-                var categories = List(r.Categories);
-                var extensions = List(r.Extensions).Select(e => e.TrimStart('.')).ToList();
-                var rows = s.Contents.Where(c => c.OwnerId == u.Id)
-                    .Where(c => categories.Count == 0 || categories.Contains(c.Category.ToLowerInvariant()))
-                    .Where(c => extensions.Count == 0 || extensions.Contains(c.Extension))
-                    .Where(c => string.IsNullOrWhiteSpace(r.NameContains) || c.Name.Contains(r.NameContains.Trim(), StringComparison.OrdinalIgnoreCase))
-                    .Where(c => r.UploadFromUtc is null || c.UploadDate >= r.UploadFromUtc.Value.ToUniversalTime())
-                    .Where(c => r.UploadToUtc is null || c.UploadDate < r.UploadToUtc.Value.ToUniversalTime())
-                    .Select(c => (Content: c, Score: wanted.Count(w => c.Tags.Any(t => t.Word == w))))
-                    .Where(x => wanted.Count == 0 || x.Score > 0)
-                    .OrderByDescending(x => x.Score).ThenByDescending(x => x.Content.UploadDate)
-                    .Skip(Math.Max(0, r.Skip ?? 0)).Take(r.Top is > 0 ? r.Top.Value : 50)
-                    .Select(x => ContentInfo(x.Content, x.Score)).ToList();
-                return Api.Ok(1, "OK", rows);
-            }
+            var wanted = Words.Split(r.Tags);
+            var categories = List(r.Categories);
+            var extensions = List(r.Extensions).Select(e => e.TrimStart('.')).ToList();
+            var rows = s.Contents.Where(c => c.OwnerId == u.Id)
+                .Where(c => categories.Count == 0 || categories.Contains(c.Category.ToLowerInvariant()))
+                .Where(c => extensions.Count == 0 || extensions.Contains(c.Extension))
+                .Where(c => string.IsNullOrWhiteSpace(r.NameContains) || c.Name.Contains(r.NameContains.Trim(), StringComparison.OrdinalIgnoreCase))
+                .Where(c => r.UploadFromUtc is null || c.UploadDate >= r.UploadFromUtc.Value.ToUniversalTime())
+                .Where(c => r.UploadToUtc is null || c.UploadDate < r.UploadToUtc.Value.ToUniversalTime())
+                .Select(c => (Content: c, Score: wanted.Count(w => c.Tags.Any(t => t.Word == w))))
+                .Where(x => wanted.Count == 0 || x.Score > 0)
+                .OrderByDescending(x => x.Score).ThenByDescending(x => x.Content.UploadDate)
+                .Skip(Math.Max(0, r.Skip ?? 0)).Take(r.Top is > 0 ? r.Top.Value : 50)
+                .Select(x => ContentInfo(x.Content, x.Score)).ToList();
+            return Api.Ok(1, "OK", rows);
         });
 
-        app.MapPost("/Content/GetPreview", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Content/GetPreview", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Owned(s, u, r.IdContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
-                if ((c.Full ?? c.Tiny) is { } thumb)
-                    return Api.Ok(1, "OK", new { ImageData = thumb.Data, thumb.Width, thumb.Height, MimeType = thumb.Mime });
-                if (c.Category == "Image" && c.Blob.Length <= MaxPreviewBytes)
-                    return Api.Ok(1, "OK", new { ImageData = File.ReadAllBytes(c.Blob.Path), Width = 0, Height = 0, MimeType = c.Mime });
-                return Api.Ok(0, "PREVIEW_NOT_AVAILABLE");
-            }
+            if (Owned(s, u, r.IdContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
+            if ((c.Full ?? c.Tiny) is { } thumb)
+                return Api.Ok(1, "OK", new { ImageData = thumb.Data, thumb.Width, thumb.Height, MimeType = thumb.Mime });
+            if (c.Category == "Image" && c.Blob.Length <= MaxPreviewBytes)
+                return Api.Ok(1, "OK", new { ImageData = File.ReadAllBytes(c.Blob.Path), Width = 0, Height = 0, MimeType = c.Mime });
+            return Api.Ok(0, "PREVIEW_NOT_AVAILABLE");
         });
 
-        app.MapPost("/Content/GetMediaPreview", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Content/GetMediaPreview", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Owned(s, u, r.IdContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
-                if (c.Category != "Multimedia" || c.Blob.Length > MaxPreviewBytes) return Api.Ok(0, "PREVIEW_NOT_AVAILABLE");
-                return Api.Ok(1, "OK", new { MediaData = File.ReadAllBytes(c.Blob.Path), PreviewDuration = (decimal)(Duration(c) ?? 0), MimeType = c.Mime });
-            }
+            if (Owned(s, u, r.IdContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
+            if (c.Category != "Multimedia" || c.Blob.Length > MaxPreviewBytes) return Api.Ok(0, "PREVIEW_NOT_AVAILABLE");
+            return Api.Ok(1, "OK", new { MediaData = File.ReadAllBytes(c.Blob.Path), PreviewDuration = (decimal)(Duration(c) ?? 0), MimeType = c.Mime });
         });
 
-        app.MapPost("/Content/GetContentTags", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Content/GetContentTags", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Owned(s, u, r.UuidContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
-                return Api.Ok(1, "OK", c.Tags.Select(t => new { UuidTag = t.Id, t.Word, t.IsAutomatic }).ToList());
-            }
+            if (Owned(s, u, r.UuidContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
+            return Api.Ok(1, "OK", c.Tags.Select(t => new { UuidTag = t.Id, t.Word, t.IsAutomatic }).ToList());
         });
 
-        app.MapPost("/Content/UpdateContentTags", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Content/UpdateContentTags", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Owned(s, u, r.UuidContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
-                SetTags(c, r.Tags ?? "");
-                return Api.Ok(1, "OK");
-            }
+            if (Owned(s, u, r.UuidContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
+            SetTags(c, r.Tags ?? "");
+            return Api.Ok(1, "OK");
         });
 
-        app.MapPost("/Content/DeleteContent", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Content/DeleteContent", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Owned(s, u, r.UuidContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
-                s.Contents.Remove(c);
-                s.Release(c.Blob);
-                return Api.Ok(1, "OK");
-            }
+            if (Owned(s, u, r.UuidContent) is not { } c) return Api.Ok(-1, "ERROR_CONTENT_NOT_FOUND");
+            s.Contents.Remove(c);
+            s.Release(c.Blob);
+            return Api.Ok(1, "OK");
         });
 
         // ---------------- words (the real server uses language models here) ----------------
 
-        app.MapPost("/Tag/ExtractTags", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Tag/ExtractTags", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is null) return refusal;
-                var tags = Words.Split(r.Text);
-                return tags.Count > 0 ? Api.Ok(1, "OK", tags) : Api.Ok(0, "TAGS_NOT_FOUND", tags);
-            }
+            var tags = Words.Split(r.Text);
+            return tags.Count > 0 ? Api.Ok(1, "OK", tags) : Api.Ok(0, "TAGS_NOT_FOUND", tags);
         });
 
-        app.MapPost("/Tag/ExtractSearchQuery", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Tag/ExtractSearchQuery", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                var today = DateTime.TryParseExact(r.Today, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var t) ? t : DateTime.Today;
-                var query = Words.SearchQuery(r.Text ?? "", today, s.Contents.Where(c => c.OwnerId == u.Id).ToList());
-                return query is null ? Api.Ok(0, "QUERY_NOT_UNDERSTOOD") : Api.Ok(1, "OK", query);
-            }
+            var today = DateTime.TryParseExact(r.Today, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var t) ? t : DateTime.Today;
+            var query = Words.SearchQuery(r.Text ?? "", today, s.Contents.Where(c => c.OwnerId == u.Id).ToList());
+            return query is null ? Api.Ok(0, "QUERY_NOT_UNDERSTOOD") : Api.Ok(1, "OK", query);
         });
 
         // ---------------- statistics, storage, level ----------------
 
-        app.MapPost("/Statistics/GetUserCategoryStatistics", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Statistics/GetUserCategoryStatistics", (r, u, ctx) =>
+            Api.Ok(1, "OK", Shares(s.Contents.Where(c => c.OwnerId == u.Id).ToList(), "Category", c => c.Category)));
+
+        app.MapUser(s, "/Statistics/GetExtensionStatsByCategory", (r, u, ctx) =>
+            Api.Ok(1, "OK", Shares(s.Contents.Where(c => c.OwnerId == u.Id && string.Equals(c.Category, r.CategoryName, StringComparison.OrdinalIgnoreCase)).ToList(),
+                "Extension", c => c.Extension)));
+
+        app.MapUser(s, "/Statistics/GetUserActivityTrend", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                var mine = s.Contents.Where(c => c.OwnerId == u.Id).ToList();
-                return Api.Ok(1, "OK", mine.GroupBy(c => c.Category).Select(g => new
+            if (Window(r) is not var (from, to, bucket)) return Api.Ok(-1, "INVALID_PERIOD", Array.Empty<object>());
+            return Api.Ok(1, "OK", s.Activities.Where(a => a.UserId == u.Id && a.At >= from && a.At < to)
+                .GroupBy(a => (Start: bucket(a.At), a.Type, a.Category)).OrderBy(g => g.Key.Start)
+                .Select(g => new
                 {
-                    Category = g.Key, AbsoluteValue = (long)g.Count(), PercentageValue = Math.Round(g.Count() * 100m / mine.Count, 2),
-                    TotalWeight = g.Sum(c => c.Blob.Length)
+                    g.Key.Start.Year, Quarter = (g.Key.Start.Month - 1) / 3 + 1, g.Key.Start.Month, Week = ISOWeek.GetWeekOfYear(g.Key.Start),
+                    g.Key.Start.Day, g.Key.Start.Hour, ActivityCounter = (long)g.Count(), TotalWeight = (long?)g.Sum(a => a.Bytes),
+                    ActivityType = g.Key.Type, g.Key.Category
                 }).ToList());
-            }
         });
 
-        app.MapPost("/Statistics/GetExtensionStatsByCategory", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Statistics/GetUserTagUsageStats", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                var mine = s.Contents.Where(c => c.OwnerId == u.Id && string.Equals(c.Category, r.CategoryName, StringComparison.OrdinalIgnoreCase)).ToList();
-                return Api.Ok(1, "OK", mine.GroupBy(c => c.Extension).Select(g => new
-                {
-                    Extension = g.Key, AbsoluteValue = (long)g.Count(), PercentageValue = Math.Round(g.Count() * 100m / mine.Count, 2),
-                    TotalWeight = g.Sum(c => c.Blob.Length)
-                }).ToList());
-            }
+            if (Window(r) is not var (from, to, _)) return Api.Ok(-1, "INVALID_PERIOD", Array.Empty<object>());
+            return Api.Ok(1, "OK", s.Activities.Where(a => a.UserId == u.Id && a.Type == "UPLOAD" && a.At >= from && a.At < to)
+                .SelectMany(a => a.Tags).GroupBy(w => w).OrderByDescending(g => g.Count()).ThenBy(g => g.Key).Take(50)
+                .Select(g => new { TagWord = g.Key, r.PeriodType, UsageCount = (long)g.Count(), PeriodFrom = from, PeriodTo = to }).ToList());
         });
 
-        app.MapPost("/Statistics/GetUserActivityTrend", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Consumption/GetStorageSummary", (r, u, ctx) =>
         {
-            lock (s.Gate)
+            long free = Store.GiB, rewarded = u.RewardedBytes, total = Store.TotalAllocated(u), used = s.Used(u);
+            long usedFree = Math.Min(used, free), usedRewarded = used - usedFree;
+            long available = Math.Max(0, total - used);
+            decimal Perc(long v) => Math.Round(v * 100m / total, 2);
+            return Api.Ok(1, "OK", new
             {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Window(r) is not var (from, to, bucket)) return Api.Ok(-1, "INVALID_PERIOD", Array.Empty<object>());
-                return Api.Ok(1, "OK", s.Activities.Where(a => a.UserId == u.Id && a.At >= from && a.At < to)
-                    .GroupBy(a => (Start: bucket(a.At), a.Type, a.Category)).OrderBy(g => g.Key.Start)
-                    .Select(g => new
-                    {
-                        g.Key.Start.Year, Quarter = (g.Key.Start.Month - 1) / 3 + 1, g.Key.Start.Month, Week = ISOWeek.GetWeekOfYear(g.Key.Start),
-                        g.Key.Start.Day, g.Key.Start.Hour, ActivityCounter = (long)g.Count(), TotalWeight = (long?)g.Sum(a => a.Bytes),
-                        ActivityType = g.Key.Type, g.Key.Category
-                    }).ToList());
-            }
-        });
-
-        app.MapPost("/Statistics/GetUserTagUsageStats", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Window(r) is not var (from, to, _)) return Api.Ok(-1, "INVALID_PERIOD", Array.Empty<object>());
-                return Api.Ok(1, "OK", s.Activities.Where(a => a.UserId == u.Id && a.Type == "UPLOAD" && a.At >= from && a.At < to)
-                    .SelectMany(a => a.Tags).GroupBy(w => w).OrderByDescending(g => g.Count()).ThenBy(g => g.Key).Take(50)
-                    .Select(g => new { TagWord = g.Key, r.PeriodType, UsageCount = (long)g.Count(), PeriodFrom = from, PeriodTo = to }).ToList());
-            }
-        });
-
-        app.MapPost("/Consumption/GetStorageSummary", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                long free = Store.GiB, rewarded = u.RewardedBytes, paid = Store.PaidOf(u), total = free + rewarded + paid, used = s.Used(u);
-                long usedFree = Math.Min(used, free), usedRewarded = Math.Min(used - usedFree, rewarded), usedPaid = used - usedFree - usedRewarded;
-                long available = Math.Max(0, total - used);
-                decimal Perc(long v) => Math.Round(v * 100m / total, 2);
-                return Api.Ok(1, "OK", new
-                {
-                    Free = available, FreeAllocatedTotal = free, RewardedAllocatedTotal = rewarded, PaidAllocatedTotal = paid,
-                    UsedAllocatedTotal = used, UsedFreeAllocated = usedFree, UsedRewardedAllocated = usedRewarded, UsedPaidAllocated = usedPaid,
-                    DeletedAllocatedTotal = 0L, TotalAllocated = total, FreePerc = Perc(available), FreeAllocatedPerc = Perc(free),
-                    RewardedPerc = Perc(rewarded), PaidPerc = Perc(paid), UsedPerc = Perc(used), DeletedPerc = 0m,
-                    UsedFreeAllocatedPerc = Perc(usedFree), UsedRewardedAllocatedPerc = Perc(usedRewarded), UsedPaidAllocatedPerc = Perc(usedPaid)
-                });
-            }
+                Free = available, FreeAllocatedTotal = free, RewardedAllocatedTotal = rewarded, UsedAllocatedTotal = used,
+                UsedFreeAllocated = usedFree, UsedRewardedAllocated = usedRewarded, TotalAllocated = total, FreePerc = Perc(available),
+                FreeAllocatedPerc = Perc(free), RewardedPerc = Perc(rewarded), UsedPerc = Perc(used),
+                UsedFreeAllocatedPerc = Perc(usedFree), UsedRewardedAllocatedPerc = Perc(usedRewarded)
+            });
         });
 
         // No billing here: every account is at its level without a subscription; on hold only as the account says.
-        app.MapPost("/Subscription/GetInfo", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/Subscription/GetInfo", (r, u, ctx) => Results.Json(new
         {
-            lock (s.Gate)
-                return s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u
-                    ? refusal
-                    : Results.Json(new
-                    {
-                        RETCODE = 1, RETCODE_CONSTANT = "OK", LEVEL = u.Level, HAS_SUBSCRIPTION = false, STATUS_NAME = (string?)null,
-                        IN_GRACE = false, CAN_CANCEL = false, ON_HOLD = u.OnHold
-                    });
-        });
+            RETCODE = 1, RETCODE_CONSTANT = "OK", LEVEL = u.Level, HAS_SUBSCRIPTION = false, STATUS_NAME = (string?)null,
+            IN_GRACE = false, CAN_CANCEL = false, ON_HOLD = u.OnHold
+        }));
     }
 
     // ---------------- helpers ----------------
@@ -350,6 +264,14 @@ public static class ContentEndpoints
         int.TryParse(section.Headers?.GetValueOrDefault("X-Height").ToString(), out var height);
         return new Thumb(data.ToArray(), width, height, section.ContentType ?? "image/webp");
     }
+
+    /// <summary>Count, share and bytes of each group of files (by category, or by extension within a category).</summary>
+    static List<Dictionary<string, object>> Shares(List<Content> files, string keyName, Func<Content, string> key) =>
+        files.GroupBy(key).Select(g => new Dictionary<string, object>
+        {
+            [keyName] = g.Key, ["AbsoluteValue"] = (long)g.Count(), ["PercentageValue"] = Math.Round(g.Count() * 100m / files.Count, 2),
+            ["TotalWeight"] = g.Sum(c => c.Blob.Length)
+        }).ToList();
 
     static Content? Owned(Store s, User u, string? id) => s.Contents.FirstOrDefault(c => c.Id == id && c.OwnerId == u.Id);
 
@@ -369,7 +291,7 @@ public static class ContentEndpoints
     {
         s.Contents.Add(c);
         s.Activities.Add(new Activity(u.Id, "UPLOAD", DateTime.Now, c.Category, c.Blob.Length, [.. c.Tags.Select(t => t.Word)]));
-        if (s.Used(u) * 10 >= s.TotalAllocated(u) * 9)
+        if (s.Used(u) * 10 >= Store.TotalAllocated(u) * 9)
             s.AddAlert(u, "Your storage space is over 90% full.", 1);
     }
 

@@ -31,8 +31,7 @@ namespace ObleVexServer
 
         /// <summary>
         /// Builds the server. Arguments as on the command line: --urls http://127.0.0.1:0 picks a free port
-        /// (read it from app.Urls after StartAsync); --LostPhoneDelayDays sets how long a lost-phone change waits (30).
-        /// The state is the Store singleton in app.Services.
+        /// (read it from app.Urls after StartAsync). The state is the Store singleton in app.Services.
         /// </summary>
         public static WebApplication Build(string[] args)
         {
@@ -48,7 +47,7 @@ namespace ObleVexServer
                 o.SerializerOptions.PropertyNameCaseInsensitive = true;
                 o.SerializerOptions.NumberHandling = JsonNumberHandling.AllowReadingFromString;
             });
-            var store = new Store(TimeSpan.FromDays(builder.Configuration.GetValue("LostPhoneDelayDays", 30.0)));
+            var store = new Store();
             builder.Services.AddSingleton(store);
 
             var app = builder.Build();
@@ -92,16 +91,11 @@ namespace ObleVexServer
         public string? Coupon { get; set; }
         public string? Puk { get; set; }
         public string? RecoveryCode { get; set; }
-        public int? IdCountry { get; set; }
-        public string? InternationalCode { get; set; }
         public string? CountryName { get; set; }
         public string? PeriodType { get; set; }
         public int? PeriodValue { get; set; }
         public int? Year { get; set; }
-        public int? Quarter { get; set; }
         public int? Month { get; set; }
-        public int? Week { get; set; }
-        public int? Day { get; set; }
         public string? CategoryName { get; set; }
         public string? Text { get; set; }
         public string? Today { get; set; }
@@ -145,6 +139,14 @@ namespace ObleVexServer
             refusal = Results.Json(new Result { RetCode = -401, RetCodeConstant = constant, Message = "Session ended." }, statusCode: 401);
             return null;
         }
+
+        /// <summary>Maps a route for a signed-in user: answered under the store's lock, or refused with 401 (SessionUser).</summary>
+        public static void MapUser(this WebApplication app, Store s, string route, Func<Req, User, HttpContext, IResult> answer) =>
+            app.MapPost(route, (Req r, HttpContext ctx) =>
+            {
+                lock (s.Gate)
+                    return s.SessionUser(ctx, r.Keyauth, out var refusal) is { } u ? answer(r, u, ctx) : refusal;
+            });
 
         public static string Token(HttpContext ctx, string? keyauth) =>
             string.IsNullOrEmpty(keyauth) || keyauth == Store.ZeroId ? ctx.Request.Headers["keyauth"].ToString() : keyauth;

@@ -91,7 +91,7 @@ public sealed record CountryInfo(int Id, string Iso, string Continent, string Na
     string InternationalCode, string MobilePrefixes, string BaseCulture, string[] Cultures);
 
 /// <summary>A text message "sent" to a phone.</summary>
-public sealed record Sms(DateTime At, string To, string Lang, string Text, string? Code);
+public sealed record Sms(string To, string Lang, string Text, string? Code);
 
 public sealed class Store
 {
@@ -111,11 +111,11 @@ public sealed class Store
     public readonly List<Alert> Alerts = [];
     readonly List<Sms> _outbox = [];
     public readonly string BlobDir;
-    public readonly TimeSpan LostPhoneDelay;
+    /// <summary>How long a lost-phone change waits before it applies.</summary>
+    public static readonly TimeSpan LostPhoneDelay = TimeSpan.FromDays(30);
 
-    public Store(TimeSpan lostPhoneDelay)
+    public Store()
     {
-        LostPhoneDelay = lostPhoneDelay;
         BlobDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ObleVexServer-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(BlobDir);
     }
@@ -229,7 +229,7 @@ public sealed class Store
 
     public void SendSms(string to, string? lang, string text, string? code = null)
     {
-        var sms = new Sms(DateTime.Now, to, string.IsNullOrEmpty(lang) ? "en" : lang, text, code);
+        var sms = new Sms(to, string.IsNullOrEmpty(lang) ? "en" : lang, text, code);
         lock (_outbox) _outbox.Add(sms);
         Console.WriteLine($"[SMS] to {sms.To} ({sms.Lang}): {sms.Text}");
     }
@@ -302,13 +302,10 @@ public sealed class Store
 
     // ---------------- storage ----------------
 
-    static readonly long[] PaidCapacity = [0, 10 * GiB, 25 * GiB, 50 * GiB, 100 * GiB, 1024 * GiB];
-
     public long Used(User user) => Contents.Where(c => c.OwnerId == user.Id).Sum(c => c.Blob.Length);
 
-    public long TotalAllocated(User user) => GiB + user.RewardedBytes + PaidCapacity[Math.Min((int)user.Level, 5)];
-
-    public static long PaidOf(User user) => PaidCapacity[Math.Min((int)user.Level, 5)];
+    /// <summary>The free gigabyte and what coupons earned; nothing is paid for here (no billing).</summary>
+    public static long TotalAllocated(User user) => GiB + user.RewardedBytes;
 
     /// <summary>Drops one reference to a blob; the file goes with the last one.</summary>
     public void Release(Blob blob)

@@ -96,7 +96,7 @@ public static class UserEndpoints
                         return Api.Ok(1, "OK", UserData(ctx, u));
 
                     case "H" when u != null:
-                        var due = DateTime.UtcNow + s.LostPhoneDelay;
+                        var due = DateTime.UtcNow + Store.LostPhoneDelay;
                         u.PendingPhone = new LostPhoneChange(op.IdCountry, op.CultureCode!, op.Phone!, due);
                         s.AddAlert(u, $"A lost-phone request has been registered; your number changes on {due.ToLocalTime():d}.", 2);
                         return Api.Ok(1, "OK", UserData(ctx, u));
@@ -227,141 +227,82 @@ public static class UserEndpoints
 
         // ---------------- after login (keyauth = session) ----------------
 
-        app.MapPost("/User/CheckSession", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/User/CheckSession", (r, u, ctx) => Api.Ok(1, "OK"));
+
+        app.MapUser(s, "/User/Logout", (r, u, ctx) =>
         {
-            lock (s.Gate)
-                return s.SessionUser(ctx, r.Keyauth, out var refusal) is null ? refusal : Api.Ok(1, "OK");
+            s.Sessions[Api.Token(ctx, r.Keyauth)].Ended = "SESSION_EXPIRED";
+            return Api.Ok(1, "OK");
         });
 
-        app.MapPost("/User/Logout", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/User/GetUser", (r, u, ctx) => Api.Ok(1, "OK", UserData(ctx, u)));
+
+        app.MapUser(s, "/User/DelUser", (r, u, ctx) =>
         {
-            lock (s.Gate)
+            var data = UserData(ctx, u);
+            s.DeleteUser(u);
+            return Api.Ok(1, "DATABASE_USER_DELETION_OK", data);
+        });
+
+        app.MapUser(s, "/User/GetUserAlertsCount", (r, u, ctx) => Api.Ok(1, "OK", number: s.Alerts.Count(a => a.UserId == u.Id && !a.Read)));
+
+        app.MapUser(s, "/User/GetUserAlerts", (r, u, ctx) =>
+        {
+            var alerts = s.Alerts.Where(a => a.UserId == u.Id).OrderByDescending(a => a.Created).ToList();
+            alerts.ForEach(a => a.Read = true);
+            return Api.Ok(1, "OK", alerts.Select(a => new { MESSAGE_BODY = a.Body, CREATION_DATE = a.Created, SEVERITY = a.Severity }).ToList());
+        });
+
+        app.MapUser(s, "/User/DeleteUserAlerts", (r, u, ctx) => Api.Ok(1, "OK", number: s.Alerts.RemoveAll(a => a.UserId == u.Id)));
+
+        app.MapUser(s, "/User/CheckPasswordValidity", (r, u, ctx) =>
+        {
+            if (Locked(u) is { } wait) return Api.Ok(-3, "ACCOUNT_LOCKED", number: wait);
+            if (!Store.Verify(r.Password ?? "", u.PasswordHash))
             {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is null) return refusal;
-                s.Sessions[Api.Token(ctx, r.Keyauth)].Ended = "SESSION_EXPIRED";
-                return Api.Ok(1, "OK");
+                if (++u.PasswordFails % Store.FailsBeforeLock != 0) return Api.Ok(0, "INVALID_PASSWORD");
+                u.LockedUntil = DateTime.UtcNow + Store.LockTime;
+                return Api.Ok(-3, "ACCOUNT_LOCKED", number: (long)Store.LockTime.TotalSeconds);
             }
+            u.PasswordFails = 0;
+            return Api.Ok(1, "OK");
         });
 
-        app.MapPost("/User/GetUser", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/User/ChangePassword", (r, u, ctx) =>
         {
-            lock (s.Gate)
-                return s.SessionUser(ctx, r.Keyauth, out var refusal) is { } u ? Api.Ok(1, "OK", UserData(ctx, u)) : refusal;
+            if (!Credential.IsMatch(r.NewPassword ?? "")) return Api.Ok(-1, "PASSWORD_INVALID");
+            if (Store.Verify(r.NewPassword!, u.PasswordHash)) return Api.Ok(-5, "PASSWORD_SAME_AS_CURRENT");
+            s.StartOp("P", u, Phone(u), r.SmsLang, o => o.PasswordHash = Store.Hash(r.NewPassword!));
+            return Api.Ok(1, "OK", UserData(ctx, u));
         });
 
-        app.MapPost("/User/DelUser", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/User/ChangeMobileNumber", (r, u, ctx) =>
         {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                var data = UserData(ctx, u);
-                s.DeleteUser(u);
-                return Api.Ok(1, "DATABASE_USER_DELETION_OK", data);
-            }
+            var e164 = Store.E164(r.Country, r.Phone);
+            if (e164 is null || s.PhoneTaken(e164)) return Api.Ok(-1, "DATABASE_MOBILE_NUMBER_INVALID");
+            s.StartOp("N", u, e164, r.CultureCode, o => (o.IdCountry, o.CultureCode, o.Phone) = (r.Country, r.CultureCode, r.Phone!.Trim()));
+            return Api.Ok(1, "OK", UserData(ctx, u));
         });
 
-        app.MapPost("/User/GetUserAlertsCount", (Req r, HttpContext ctx) =>
+        app.MapUser(s, "/User/RequestPukReissue", (r, u, ctx) =>
         {
-            lock (s.Gate)
-                return s.SessionUser(ctx, r.Keyauth, out var refusal) is { } u
-                    ? Api.Ok(1, "OK", number: s.Alerts.Count(a => a.UserId == u.Id && !a.Read))
-                    : refusal;
-        });
-
-        app.MapPost("/User/GetUserAlerts", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                var alerts = s.Alerts.Where(a => a.UserId == u.Id).OrderByDescending(a => a.Created).ToList();
-                alerts.ForEach(a => a.Read = true);
-                return Api.Ok(1, "OK", alerts.Select(a => new { MESSAGE_BODY = a.Body, CREATION_DATE = a.Created, SEVERITY = a.Severity }).ToList());
-            }
-        });
-
-        app.MapPost("/User/DeleteUserAlerts", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-                return s.SessionUser(ctx, r.Keyauth, out var refusal) is { } u
-                    ? Api.Ok(1, "OK", number: s.Alerts.RemoveAll(a => a.UserId == u.Id))
-                    : refusal;
-        });
-
-        app.MapPost("/User/CheckPasswordValidity", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (Locked(u) is { } wait) return Api.Ok(-3, "ACCOUNT_LOCKED", number: wait);
-                if (!Store.Verify(r.Password ?? "", u.PasswordHash))
-                {
-                    if (++u.PasswordFails % Store.FailsBeforeLock != 0) return Api.Ok(0, "INVALID_PASSWORD");
-                    u.LockedUntil = DateTime.UtcNow + Store.LockTime;
-                    return Api.Ok(-3, "ACCOUNT_LOCKED", number: (long)Store.LockTime.TotalSeconds);
-                }
-                u.PasswordFails = 0;
-                return Api.Ok(1, "OK");
-            }
-        });
-
-        app.MapPost("/User/ChangePassword", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                if (!Credential.IsMatch(r.NewPassword ?? "")) return Api.Ok(-1, "PASSWORD_INVALID");
-                if (Store.Verify(r.NewPassword!, u.PasswordHash)) return Api.Ok(-5, "PASSWORD_SAME_AS_CURRENT");
-                s.StartOp("P", u, Phone(u), r.SmsLang, o => o.PasswordHash = Store.Hash(r.NewPassword!));
-                return Api.Ok(1, "OK", UserData(ctx, u));
-            }
-        });
-
-        app.MapPost("/User/ChangeMobileNumber", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                var e164 = Store.E164(r.Country, r.Phone);
-                if (e164 is null || s.PhoneTaken(e164)) return Api.Ok(-1, "DATABASE_MOBILE_NUMBER_INVALID");
-                s.StartOp("N", u, e164, r.CultureCode, o => (o.IdCountry, o.CultureCode, o.Phone) = (r.Country, r.CultureCode, r.Phone!.Trim()));
-                return Api.Ok(1, "OK", UserData(ctx, u));
-            }
-        });
-
-        app.MapPost("/User/RequestPukReissue", (Req r, HttpContext ctx) =>
-        {
-            lock (s.Gate)
-            {
-                if (s.SessionUser(ctx, r.Keyauth, out var refusal) is not { } u) return refusal;
-                s.StartOp("K", u, Phone(u), r.SmsLang);
-                return Api.Ok(1, "OK");
-            }
+            s.StartOp("K", u, Phone(u), r.SmsLang);
+            return Api.Ok(1, "OK");
         });
 
         // ---------------- countries ----------------
 
-        app.MapPost("/Country/GetCountriesInfo", (Req r, HttpContext ctx) =>
-            Api.Ok(1, "OK", Store.Countries
-                .Where(c => (r.IdCountry is null or 0 || c.Id == r.IdCountry)
-                            && (string.IsNullOrEmpty(r.InternationalCode) || c.InternationalCode == r.InternationalCode))
-                .Select(c => CountryRow(ctx, c, c.BaseCulture)).ToList()));
+        app.MapPost("/Country/GetCountriesInfo", (HttpContext ctx) =>
+            Api.Ok(1, "OK", Store.Countries.Select(c => CountryRow(ctx, c, c.BaseCulture)).ToList()));
 
+        // The languages of the country the picker names (by its DisplayName), and the country a culture is spoken in (each culture has one here).
         app.MapPost("/Country/GetCountryLanguages", (Req r, HttpContext ctx) =>
-            Api.Ok(1, "OK", Store.Countries
-                .Where(c => string.Equals(c.DisplayName, r.CountryName, StringComparison.OrdinalIgnoreCase)
-                            || string.Equals(c.Name, r.CountryName, StringComparison.OrdinalIgnoreCase))
+            Api.Ok(1, "OK", Store.Countries.Where(c => c.DisplayName == r.CountryName)
                 .SelectMany(c => c.Cultures.Select(culture => CountryRow(ctx, c, culture))).ToList()));
 
         app.MapPost("/Country/GetCountryBaseCultureInfo", (Req r, HttpContext ctx) =>
-        {
-            var culture = r.CultureCode ?? "";
-            var rows = Store.Countries.Where(c => c.BaseCulture.Equals(culture, StringComparison.OrdinalIgnoreCase))
-                .Select(c => CountryRow(ctx, c, c.BaseCulture))
-                .Concat(Store.Countries.SelectMany(c => c.Cultures.Where(k => k.Equals(culture, StringComparison.OrdinalIgnoreCase))
-                    .Select(k => CountryRow(ctx, c, k))))
-                .Take(1).ToList();
-            return Api.Ok(1, "OK", rows);
-        });
+            Api.Ok(1, "OK", Store.Countries.SelectMany(c => c.Cultures.Where(k => k.Equals(r.CultureCode, StringComparison.OrdinalIgnoreCase))
+                .Select(k => CountryRow(ctx, c, k))).ToList()));
     }
 
     // ---------------- helpers ----------------
@@ -371,8 +312,7 @@ public static class UserEndpoints
     /// <summary>The client's two-letter caller (ReqOtp's OpType) as the operation letter (ValOtp's Optype).</summary>
     static string Letter(string? caller) => caller switch
     {
-        "LP" => "L", "RP" => "R", "CP" or "FP" => "P", "VP" => "V", "CM" => "M",
-        "CN" => "N", "KP" => "K", "LH" or "VH" => "H", _ => caller ?? ""
+        "LP" => "L", "RP" => "R", "CP" => "P", "VP" => "V", "CN" => "N", "KP" => "K", "LH" or "VH" => "H", _ => caller ?? ""
     };
 
     static long? Locked(User u) =>
