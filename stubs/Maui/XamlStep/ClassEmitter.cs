@@ -2,7 +2,6 @@
 // (x:Name fields, InitializeComponent with the keyed resources, and the build-time checks).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -15,17 +14,6 @@ namespace XamlStep
 {
     internal sealed class ClassEmitter
     {
-        /// <summary>Event names seen in the app's XAML, used when the element's type is not in the compilation.</summary>
-        private static readonly HashSet<string> KnownEvents = new HashSet<string>
-        {
-            "Clicked", "Pressed", "Released", "Tapped", "TextChanged", "Completed", "Focused", "Unfocused",
-            "SizeChanged", "Loaded", "Unloaded", "Scrolled", "CheckedChanged", "Toggled", "PanUpdated",
-            "PinchUpdated", "SwipeChanged", "ValueChanged", "SelectionChanged", "SelectedIndexChanged",
-            "DateSelected", "TimeSelected", "RemainingItemsThresholdReached", "Appearing", "Disappearing",
-            "NavigatedTo", "NavigatedFrom", "Navigating", "Navigated", "BindingContextChanged", "HandlerChanged",
-            "Refreshing", "DragStarting", "Drop", "RemoveTapped", "CancelTapped", "ErrorDetailTapped",
-        };
-
         /// <summary>MAUI's own markup extensions: the step understands them itself and asks no type for them.</summary>
         private static readonly HashSet<string> IntrinsicExtensions = new HashSet<string>
         {
@@ -52,7 +40,7 @@ namespace XamlStep
         private readonly List<string> _creations = new List<string>();
         private readonly List<string> _resources = new List<string>();
         private readonly List<string> _checkOrder = new List<string>();
-        private readonly Dictionary<string, List<string>> _checks = new Dictionary<string, List<string>>();
+        private readonly Dictionary<string, string> _checks = new Dictionary<string, string>();
         private readonly HashSet<string> _merged = new HashSet<string>(StringComparer.Ordinal);
         private string _lastReason;
 
@@ -79,8 +67,7 @@ namespace XamlStep
             var classNamespace = dot > 0 ? _xClass.Substring(0, dot) : null;
             var className = dot > 0 ? _xClass.Substring(dot + 1) : _xClass;
             var classSymbol = _resolver.Lookup(_xClass);
-            var modifier = root.Attribute(Xaml.X + "ClassModifier")?.Value;
-            var access = classSymbol != null ? "" : (string.Equals(modifier, "internal", StringComparison.OrdinalIgnoreCase) || string.Equals(modifier, "NotPublic", StringComparison.OrdinalIgnoreCase) ? "internal " : "public ");
+            var access = classSymbol != null ? "" : "public ";
             // The code-behind usually states the base; where no partial does, the root element gives it.
             var needsBase = rootType != null && !rootType.IsIntrinsic &&
                 (classSymbol == null || classSymbol.BaseType == null || classSymbol.BaseType.SpecialType == SpecialType.System_Object);
@@ -137,7 +124,7 @@ namespace XamlStep
             }
             foreach (var check in _checkOrder)
             {
-                code.AppendLine(indent + "        " + check + " // " + Places(_checks[check]));
+                code.AppendLine(indent + "        " + check + " // " + _checks[check]);
             }
             code.AppendLine(indent + "    }");
             code.AppendLine(indent + "}");
@@ -179,7 +166,7 @@ namespace XamlStep
             }
             if (!type.IsIntrinsic)
             {
-                Check("_ = typeof(" + type.TypeOfName + ");", document, element);
+                Check("_ = typeof(" + type.CSharpName + ");", document, element);
             }
 
             if (xmlns == XamlTypeResolver.MauiXmlns && (local == "DataTemplate" || local == "ControlTemplate"))
@@ -223,7 +210,7 @@ namespace XamlStep
                     var target = _resolver.ResolvePrefixed(element, value, false);
                     if (target != null && !target.IsIntrinsic)
                     {
-                        Check("_ = typeof(" + target.TypeOfName + ");", document, attribute);
+                        Check("_ = typeof(" + target.CSharpName + ");", document, attribute);
                     }
                 }
                 else if (!name.Contains(".") && Xaml.IsIdentifier(value.Trim()) && IsEvent(type, name))
@@ -240,42 +227,20 @@ namespace XamlStep
 
         private XamlType ElementType(XElement element)
         {
-            List<XamlType> typeArguments = null;
-            var typeArgumentsAttribute = element.Attribute(Xaml.X + "TypeArguments");
-            if (typeArgumentsAttribute != null)
-            {
-                typeArguments = typeArgumentsAttribute.Value.Split(',')
-                    .Select(argument => _resolver.ResolvePrefixed(element, argument.Trim(), false))
-                    .ToList();
-                if (typeArguments.Any(argument => argument == null))
-                {
-                    typeArguments = null;
-                }
-            }
-            return _resolver.Resolve(element.Name.NamespaceName, element.Name.LocalName, false, typeArguments);
+            return _resolver.Resolve(element.Name.NamespaceName, element.Name.LocalName, false);
         }
 
         private XamlType DataType(XamlDocument document, XElement element, string value, IXmlLineInfo at)
         {
-            value = value.Trim();
-            string typeName = value;
-            if (MarkupExtensionParser.IsMarkup(value))
-            {
-                var extension = MarkupExtensionParser.Parse(value);
-                if (extension == null || extension.Name == "Null")
-                {
-                    return null;
-                }
-                typeName = (extension.Get("TypeName") ?? extension.Positional.FirstOrDefault()) as string;
-            }
-            if (typeName == null || typeName == "x:Null")
+            var typeName = value.Trim();
+            if (typeName == "x:Null")
             {
                 return null;
             }
             var type = _resolver.ResolvePrefixed(element, typeName, false);
             if (type != null && !type.IsIntrinsic)
             {
-                Check("_ = typeof(" + type.TypeOfName + ");", document, at);
+                Check("_ = typeof(" + type.CSharpName + ");", document, at);
             }
             return type;
         }
@@ -296,17 +261,7 @@ namespace XamlStep
                     var type = typeName == null ? null : _resolver.ResolvePrefixed(element, typeName, false);
                     if (type != null && !type.IsIntrinsic)
                     {
-                        Check("_ = typeof(" + type.TypeOfName + ");", document, at);
-                    }
-                }
-                else if (extension.Name == "Static")
-                {
-                    var member = (extension.Get("Member") ?? extension.Positional.FirstOrDefault()) as string;
-                    var dot = member?.LastIndexOf('.') ?? -1;
-                    var type = dot > 0 ? _resolver.ResolvePrefixed(element, member.Substring(0, dot), false) : null;
-                    if (type != null)
-                    {
-                        Check("_ = nameof(" + type.CSharpName + "." + member.Substring(dot + 1).Trim() + ");", document, at);
+                        Check("_ = typeof(" + type.CSharpName + ");", document, at);
                     }
                 }
             }
@@ -322,7 +277,7 @@ namespace XamlStep
                 var type = _resolver.Resolve(xmlns.NamespaceName, extension.Name, true);
                 if (type != null && !type.IsIntrinsic)
                 {
-                    Check("_ = typeof(" + type.TypeOfName + ");", document, at);
+                    Check("_ = typeof(" + type.CSharpName + ");", document, at);
                 }
             }
             foreach (var nested in extension.Values().OfType<MarkupExtension>())
@@ -378,7 +333,7 @@ namespace XamlStep
                     return members.Any(member => member is IEventSymbol);
                 }
             }
-            return KnownEvents.Contains(name);
+            return false;
         }
 
         private void AddField(XamlDocument document, XElement element, XamlType type, string name, bool isRoot)
@@ -388,25 +343,35 @@ namespace XamlStep
                 Report(XamlStepGenerator.MalformedMarkup, document, element, "x:Name '" + name + "' is not a C# identifier");
                 return;
             }
-            var modifier = element.Attribute(Xaml.X + "FieldModifier")?.Value?.Trim().ToLowerInvariant();
-            var access = modifier == "public" ? "public" : modifier == "internal" || modifier == "notpublic" ? "internal" : modifier == "protected" ? "protected" : "private";
-            _fields.Add(access + " " + type.CSharpName + " " + name + "; // " + Where(document, element));
+            _fields.Add("private " + type.CSharpName + " " + name + "; // " + Where(document, element));
             if (isRoot)
             {
                 _creations.Add(name + " = this;");
             }
-            else if (CanCreate(type.Symbol) && element.Element(Xaml.X + "Arguments") == null)
+            else if (CanCreate(type.Symbol))
             {
                 _creations.Add(name + " = new " + type.CSharpName + "();");
                 // Shell routes are the one property value the stand-in's navigation needs from the XAML.
                 var route = element.Attribute("Route")?.Value;
-                if (route != null && !route.StartsWith("{") && Property(type.Symbol, "Route") != null)
+                if (route != null && !route.StartsWith("{") && HasProperty(type.Symbol, "Route"))
                     _creations.Add(name + ".Route = \"" + route + "\";");
             }
             else
             {
                 _creations.Add("// " + name + " is not created: " + (type.Symbol == null ? "its type is missing" : "its type has no public parameterless constructor") + ".");
             }
+        }
+
+        private static bool HasProperty(INamedTypeSymbol type, string name)
+        {
+            for (var current = type; current != null; current = current.BaseType)
+            {
+                if (current.GetMembers(name).OfType<IPropertySymbol>().Any())
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static bool CanCreate(INamedTypeSymbol symbol)
@@ -528,162 +493,38 @@ namespace XamlStep
                     _resources.Add("// \"" + key + "\": " + local + " is not built (property values are not applied at run time). " + where);
                     continue;
                 }
-                var value = Value(document, entry);
+                var value = Value(entry);
                 _resources.Add(value != null
                     ? (_document.Root.Name.LocalName == "ResourceDictionary" ? "this[" : "this.Resources[") + Literal(key) + "] = " + value + "; // " + where
                     : "// \"" + key + "\": " + local + " is not built: " + _lastReason + ". " + where);
             }
         }
 
-        private string Value(XamlDocument document, XElement entry)
+        private string Value(XElement entry)
         {
             var type = ElementType(entry);
-            var text = entry.Value;
-            if (type == null)
+            if (type == null || type.Symbol == null)
             {
-                _lastReason = "unknown element";
-                return null;
+                return Reason(type == null || type.IsIntrinsic ? "x:" + entry.Name.LocalName + " values are not built" : "its type is missing");
             }
-            if (type.IsIntrinsic && (type.CSharpName.StartsWith("global::", StringComparison.Ordinal) || type.CSharpName == "object"))
+            if (type.Symbol.ToDisplayString() == "Microsoft.Maui.Graphics.Color")
             {
-                return Reason("x:" + entry.Name.LocalName + " values are not built");
-            }
-            if (type.IsIntrinsic)
-            {
-                var literal = IntrinsicLiteral(type.CSharpName, text);
-                if (literal == null)
-                {
-                    Report(XamlStepGenerator.BadResourceValue, document, entry, "Resource \"" + entry.Attribute(Xaml.X + "Key")?.Value + "\": '" + text + "' is not a " + type.CSharpName);
-                    _lastReason = "bad value";
-                }
-                return literal;
-            }
-            var fullName = type.Symbol?.ToDisplayString() ?? type.CSharpName.Replace("global::", "");
-            var local = entry.Name.LocalName;
-            if (fullName == "Microsoft.Maui.Graphics.Color" || (type.Symbol == null && local == "Color"))
-            {
-                return string.IsNullOrWhiteSpace(text) ? Reason("no colour given") : ColorValue(text.Trim());
-            }
-            if ((local == "Thickness" || local == "CornerRadius") && !string.IsNullOrWhiteSpace(text))
-            {
-                var parts = text.Split(',').Select(part => part.Trim()).ToList();
-                if (parts.All(part => double.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
-                {
-                    return "new " + type.CSharpName + "(" + string.Join(", ", parts.Select(DoubleLiteral)) + ")";
-                }
-            }
-            if (type.Symbol == null)
-            {
-                return Reason("its type is missing");
+                var text = entry.Value.Trim();
+                return text.Length == 0 ? Reason("no colour given")
+                    : "global::Microsoft.Maui.Graphics.Color." + (text.StartsWith("#", StringComparison.Ordinal) ? "FromArgb(" : "Parse(") + Literal(text) + ")";
             }
             if (type.Symbol.IsGenericType || !CanCreate(type.Symbol))
             {
                 return Reason("its type has no public parameterless constructor");
             }
-            var setters = new List<string>();
-            foreach (var attribute in entry.Attributes())
-            {
-                if (attribute.IsNamespaceDeclaration || attribute.Name.Namespace != XNamespace.None ||
-                    attribute.Name.LocalName.Contains(".") || MarkupExtensionParser.IsMarkup(attribute.Value))
-                {
-                    continue;
-                }
-                var property = Property(type.Symbol, attribute.Name.LocalName);
-                var literal = property == null ? null : PropertyLiteral(property.Type, attribute.Value);
-                if (literal != null)
-                {
-                    setters.Add(property.Name + " = " + literal);
-                }
-            }
-            return "new " + type.CSharpName + "()" + (setters.Count > 0 ? " { " + string.Join(", ", setters) + " }" : "");
+            // Property values are not applied at run time (the app's keyed objects set theirs by markup).
+            return "new " + type.CSharpName + "()";
         }
 
         private string Reason(string reason)
         {
             _lastReason = reason;
             return null;
-        }
-
-        private string ColorValue(string text)
-        {
-            if (text.StartsWith("#", StringComparison.Ordinal))
-            {
-                return "global::Microsoft.Maui.Graphics.Color.FromArgb(" + Literal(text) + ")";
-            }
-            if (Xaml.IsIdentifier(text))
-            {
-                var colors = _resolver.Lookup("Microsoft.Maui.Graphics.Colors");
-                var named = colors?.GetMembers().FirstOrDefault(m => m.IsStatic && string.Equals(m.Name, text, StringComparison.OrdinalIgnoreCase));
-                return "global::Microsoft.Maui.Graphics.Colors." + (named?.Name ?? text);
-            }
-            return "global::Microsoft.Maui.Graphics.Color.Parse(" + Literal(text) + ")";
-        }
-
-        private static IPropertySymbol Property(INamedTypeSymbol type, string name)
-        {
-            for (var current = type; current != null; current = current.BaseType)
-            {
-                var property = current.GetMembers(name).OfType<IPropertySymbol>().FirstOrDefault(p =>
-                    !p.IsStatic && p.SetMethod != null && p.SetMethod.DeclaredAccessibility == Accessibility.Public);
-                if (property != null)
-                {
-                    return property;
-                }
-            }
-            return null;
-        }
-
-        private static string PropertyLiteral(ITypeSymbol type, string text)
-        {
-            if (type is INamedTypeSymbol named && named.TypeKind == TypeKind.Enum)
-            {
-                var member = named.GetMembers().OfType<IFieldSymbol>().FirstOrDefault(f => string.Equals(f.Name, text.Trim(), StringComparison.OrdinalIgnoreCase));
-                return member == null ? null : named.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat) + "." + member.Name;
-            }
-            switch (type.SpecialType)
-            {
-                case SpecialType.System_String: return Literal(text);
-                case SpecialType.System_Boolean: return IntrinsicLiteral("bool", text);
-                case SpecialType.System_Int32: return IntrinsicLiteral("int", text);
-                case SpecialType.System_Int64: return IntrinsicLiteral("long", text);
-                case SpecialType.System_Double: return IntrinsicLiteral("double", text);
-                case SpecialType.System_Single: return IntrinsicLiteral("float", text);
-                case SpecialType.System_Decimal: return IntrinsicLiteral("decimal", text);
-                default: return null;
-            }
-        }
-
-        private static string IntrinsicLiteral(string type, string text)
-        {
-            var trimmed = text.Trim();
-            switch (type)
-            {
-                case "string":
-                    return Literal(text);
-                case "bool":
-                    return bool.TryParse(trimmed, out var flag) ? (flag ? "true" : "false") : null;
-                case "int":
-                case "short":
-                case "byte":
-                    return int.TryParse(trimmed, NumberStyles.Integer, CultureInfo.InvariantCulture, out var integer) ? (type == "int" ? integer.ToString(CultureInfo.InvariantCulture) : "(" + type + ")" + integer.ToString(CultureInfo.InvariantCulture)) : null;
-                case "long":
-                    return long.TryParse(trimmed, NumberStyles.Integer, CultureInfo.InvariantCulture, out var longValue) ? longValue.ToString(CultureInfo.InvariantCulture) + "L" : null;
-                case "double":
-                    return double.TryParse(trimmed, NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? DoubleLiteral(trimmed) : null;
-                case "float":
-                    return float.TryParse(trimmed, NumberStyles.Float, CultureInfo.InvariantCulture, out var single) ? single.ToString("R", CultureInfo.InvariantCulture) + "f" : null;
-                case "decimal":
-                    return decimal.TryParse(trimmed, NumberStyles.Float, CultureInfo.InvariantCulture, out var money) ? money.ToString(CultureInfo.InvariantCulture) + "m" : null;
-                case "char":
-                    return trimmed.Length == 1 ? SymbolDisplay.FormatLiteral(trimmed[0], true) : null;
-                default:
-                    return null;
-            }
-        }
-
-        private static string DoubleLiteral(string text)
-        {
-            return double.Parse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture).ToString("R", CultureInfo.InvariantCulture) + "d";
         }
 
         private static string Literal(string text)
@@ -693,39 +534,14 @@ namespace XamlStep
 
         // ---------------------------------------------------------------- bookkeeping
 
+        /// <summary>Adds a check once, with the first place that asks for it.</summary>
         private void Check(string check, XamlDocument document, IXmlLineInfo at)
         {
-            var where = Where(document, at);
-            if (!_checks.TryGetValue(check, out var places))
+            if (!_checks.ContainsKey(check))
             {
-                places = new List<string>();
-                _checks[check] = places;
+                _checks[check] = Where(document, at);
                 _checkOrder.Add(check);
             }
-            if (places.Count < 8)
-            {
-                places.Add(where);
-            }
-            else if (places.Count == 8)
-            {
-                places.Add("...");
-            }
-        }
-
-        /// <summary>"a.xaml:4, 7, b.xaml:2": the places of one check, the file named once.</summary>
-        private static string Places(List<string> places)
-        {
-            var text = new StringBuilder();
-            string lastFile = null;
-            foreach (var place in places)
-            {
-                var colon = place.LastIndexOf(':');
-                var file = colon > 0 ? place.Substring(0, colon) : null;
-                text.Append(text.Length > 0 ? ", " : "");
-                text.Append(file != null && file == lastFile ? place.Substring(colon + 1) : place);
-                lastFile = file ?? lastFile;
-            }
-            return text.ToString();
         }
 
         private static string Where(XamlDocument document, IXmlLineInfo at)

@@ -30,9 +30,6 @@ namespace XamlStep
         internal static readonly DiagnosticDescriptor MissingDictionary = new DiagnosticDescriptor(
             "XAMLSTEP003", "Merged ResourceDictionary not found", "{0}", "XamlStep", DiagnosticSeverity.Error, true);
 
-        internal static readonly DiagnosticDescriptor BadResourceValue = new DiagnosticDescriptor(
-            "XAMLSTEP004", "Resource value cannot be read", "{0}", "XamlStep", DiagnosticSeverity.Error, true);
-
         public void Initialize(IncrementalGeneratorInitializationContext context)
         {
             var xamls = context.AdditionalTextsProvider
@@ -70,7 +67,6 @@ namespace XamlStep
             }
 
             var resolver = new XamlTypeResolver(compilation);
-            var hintNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var document in documents.Values.OrderBy(d => d.Path, StringComparer.Ordinal))
             {
                 var xClass = document.Root.Attribute(Xaml.X + "Class")?.Value;
@@ -79,12 +75,7 @@ namespace XamlStep
                     continue;
                 }
                 var emitter = new ClassEmitter(production, compilation, resolver, documents, baseDirectory, document, xClass.Trim());
-                var hintName = HintName(document.RelativePath);
-                for (var suffix = 2; !hintNames.Add(hintName); suffix++)
-                {
-                    hintName = HintName(document.RelativePath + "." + suffix);
-                }
-                production.AddSource(hintName, SourceText.From(emitter.Emit(), Encoding.UTF8));
+                production.AddSource(HintName(document.RelativePath), SourceText.From(emitter.Emit(), Encoding.UTF8));
             }
         }
 

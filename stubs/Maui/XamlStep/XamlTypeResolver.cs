@@ -11,11 +11,8 @@ namespace XamlStep
     /// <summary>A resolved (or not found) type reference, always written fully qualified.</summary>
     internal sealed class XamlType
     {
-        /// <summary>global::-qualified C# name; closed over its type arguments when given.</summary>
+        /// <summary>global::-qualified C# name.</summary>
         public string CSharpName;
-
-        /// <summary>The name for typeof() (open generic when the type is generic).</summary>
-        public string TypeOfName;
 
         /// <summary>The symbol, or null when the compilation has no such type.</summary>
         public INamedTypeSymbol Symbol;
@@ -69,9 +66,9 @@ namespace XamlStep
             {
                 return ToolkitNamespaces;
             }
-            if (xmlns.StartsWith("clr-namespace:", StringComparison.Ordinal) || xmlns.StartsWith("using:", StringComparison.Ordinal))
+            if (xmlns.StartsWith("clr-namespace:", StringComparison.Ordinal))
             {
-                var clr = xmlns.Substring(xmlns.IndexOf(':') + 1);
+                var clr = xmlns.Substring("clr-namespace:".Length);
                 var semicolon = clr.IndexOf(';');
                 return new[] { (semicolon >= 0 ? clr.Substring(0, semicolon) : clr).Trim() };
             }
@@ -88,12 +85,12 @@ namespace XamlStep
         /// Looks a type up. For elements the plain name is tried before "NameExtension"; for markup extensions the
         /// other way round. Returns null when the xmlns names no types.
         /// </summary>
-        public XamlType Resolve(string xmlns, string name, bool markupExtension, IReadOnlyList<XamlType> typeArguments = null)
+        public XamlType Resolve(string xmlns, string name, bool markupExtension)
         {
             if (xmlns == XamlXmlns)
             {
                 return XamlIntrinsics.TryGetValue(name, out var intrinsic)
-                    ? new XamlType { CSharpName = intrinsic, TypeOfName = intrinsic, IsIntrinsic = true }
+                    ? new XamlType { CSharpName = intrinsic, IsIntrinsic = true }
                     : null;
             }
             var namespaces = ClrNamespaces(xmlns);
@@ -101,22 +98,20 @@ namespace XamlStep
             {
                 return null;
             }
-            var arity = typeArguments?.Count ?? 0;
             var names = markupExtension ? new[] { name + "Extension", name } : new[] { name, name + "Extension" };
             foreach (var clrNamespace in namespaces)
             {
                 foreach (var candidate in names)
                 {
-                    var metadataName = (clrNamespace.Length > 0 ? clrNamespace + "." : "") + candidate + (arity > 0 ? "`" + arity : "");
-                    var symbol = Lookup(metadataName);
+                    var symbol = Lookup(clrNamespace + "." + candidate);
                     if (symbol != null)
                     {
-                        return Make("global::" + (clrNamespace.Length > 0 ? clrNamespace + "." : "") + candidate, symbol, typeArguments);
+                        return new XamlType { CSharpName = "global::" + clrNamespace + "." + candidate, Symbol = symbol };
                     }
                 }
             }
             // Not found: name the first candidate so the compiler's error says what is missing.
-            return Make("global::" + namespaces[0] + "." + names[0], null, typeArguments);
+            return new XamlType { CSharpName = "global::" + namespaces[0] + "." + names[0] };
         }
 
         /// <summary>Resolves "prefix:Name" (or "Name" in the default xmlns) in the scope of an element.</summary>
@@ -139,20 +134,6 @@ namespace XamlStep
             // Ambiguous between assemblies: prefer the one this compilation can see.
             return _compilation.GetTypesByMetadataName(metadataName)
                 .FirstOrDefault(t => _compilation.IsSymbolAccessibleWithin(t, _compilation.Assembly));
-        }
-
-        private static XamlType Make(string name, INamedTypeSymbol symbol, IReadOnlyList<XamlType> typeArguments)
-        {
-            if (typeArguments == null || typeArguments.Count == 0)
-            {
-                return new XamlType { CSharpName = name, TypeOfName = name, Symbol = symbol };
-            }
-            return new XamlType
-            {
-                CSharpName = name + "<" + string.Join(", ", typeArguments.Select(t => t.CSharpName)) + ">",
-                TypeOfName = name + "<" + new string(',', typeArguments.Count - 1) + ">",
-                Symbol = symbol,
-            };
         }
     }
 }
