@@ -45,8 +45,7 @@ namespace XamlStep
         private static void Execute(SourceProductionContext production, ImmutableArray<KeyValuePair<string, string>> texts, Compilation compilation, string projectDirectory)
         {
             var documents = new Dictionary<string, XamlDocument>(StringComparer.Ordinal);
-            var commonDirectory = CommonDirectory(texts.Select(t => t.Key));
-            var baseDirectory = string.IsNullOrEmpty(projectDirectory) ? commonDirectory : projectDirectory;
+            var baseDirectory = Normalize(projectDirectory ?? "").TrimEnd('/') + "/";
             foreach (var text in texts)
             {
                 if (text.Value == null)
@@ -57,7 +56,7 @@ namespace XamlStep
                 try
                 {
                     var document = XDocument.Parse(text.Value, LoadOptions.SetLineInfo);
-                    documents[path] = new XamlDocument(path, Relative(baseDirectory, commonDirectory, path), document);
+                    documents[path] = new XamlDocument(path, path.StartsWith(baseDirectory, StringComparison.Ordinal) ? path.Substring(baseDirectory.Length) : path, document);
                 }
                 catch (XmlException exception)
                 {
@@ -95,39 +94,6 @@ namespace XamlStep
             {
                 return path.Replace('\\', '/');
             }
-        }
-
-        private static string CommonDirectory(IEnumerable<string> paths)
-        {
-            string common = null;
-            foreach (var path in paths)
-            {
-                var directory = Path.GetDirectoryName(Normalize(path))?.Replace('\\', '/') ?? "";
-                if (common == null)
-                {
-                    common = directory;
-                    continue;
-                }
-                while (common.Length > 0 && !(directory + "/").StartsWith(common + "/", StringComparison.Ordinal))
-                {
-                    var slash = common.LastIndexOf('/');
-                    common = slash > 0 ? common.Substring(0, slash) : "";
-                }
-            }
-            return common ?? "";
-        }
-
-        private static string Relative(string baseDirectory, string commonDirectory, string path)
-        {
-            foreach (var directory in new[] { baseDirectory, commonDirectory })
-            {
-                var root = Normalize(directory ?? "").TrimEnd('/') + "/";
-                if (root.Length > 1 && path.StartsWith(root, StringComparison.Ordinal))
-                {
-                    return path.Substring(root.Length);
-                }
-            }
-            return path.TrimStart('/');
         }
 
         private static string HintName(string relativePath)
