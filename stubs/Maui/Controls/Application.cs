@@ -166,20 +166,6 @@ namespace Microsoft.Maui.Controls
             Activated?.Invoke(this, EventArgs.Empty);
         }
 
-        void IWindow.Deactivated() => Deactivated?.Invoke(this, EventArgs.Empty);
-
-        void IWindow.Stopped()
-        {
-            Stopped?.Invoke(this, EventArgs.Empty);
-            (Parent as Application)?.SendSleep();
-        }
-
-        void IWindow.Resumed()
-        {
-            Resumed?.Invoke(this, EventArgs.Empty);
-            (Parent as Application)?.SendResume();
-        }
-
         void IWindow.Destroying() => Destroying?.Invoke(this, EventArgs.Empty);
     }
 

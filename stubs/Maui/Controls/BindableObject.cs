@@ -247,8 +247,6 @@ namespace Microsoft.Maui.Controls
             }
         }
 
-        IElement IElement.Parent => Parent;
-
         public IElementHandler Handler
         {
             get => _handler;

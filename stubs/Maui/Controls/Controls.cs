@@ -83,8 +83,6 @@ namespace Microsoft.Maui.Controls
         public TextAlignment VerticalTextAlignment { get; set; }
         public LineBreakMode LineBreakMode { get; set; } = LineBreakMode.WordWrap;
         public int MaxLines { get; set; } = -1;
-        public TextDecorations TextDecorations { get; set; }
-        public TextTransform TextTransform { get; set; }
         public double CharacterSpacing { get; set; }
     }
 
@@ -127,7 +125,6 @@ namespace Microsoft.Maui.Controls
         public int SelectionLength { get; set; }
         public bool IsSpellCheckEnabled { get; set; }
         public bool IsTextPredictionEnabled { get; set; } = true;
-        public TextTransform TextTransform { get; set; }
     }
 
     public partial class Entry : InputView
@@ -139,7 +136,6 @@ namespace Microsoft.Maui.Controls
 
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
         public ICommand ReturnCommand { get => (ICommand)GetValue(ReturnCommandProperty); set => SetValue(ReturnCommandProperty, value); }
-        public ReturnType ReturnType { get; set; }
         public TextAlignment HorizontalTextAlignment { get; set; }
         public TextAlignment VerticalTextAlignment { get; set; }
         public ClearButtonVisibility ClearButtonVisibility { get; set; }

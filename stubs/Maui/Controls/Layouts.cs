@@ -183,9 +183,6 @@ namespace Microsoft.Maui.Controls
 
         public FlexDirection Direction { get => (FlexDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
         public FlexWrap Wrap { get => (FlexWrap)GetValue(WrapProperty); set => SetValue(WrapProperty, value); }
-        public FlexJustify JustifyContent { get; set; } = FlexJustify.Start;
-        public FlexAlignItems AlignItems { get; set; }
-        public FlexAlignContent AlignContent { get; set; }
 
         public static float GetGrow(BindableObject bindable) => (float)bindable.GetValue(GrowProperty);
         public static void SetGrow(BindableObject bindable, float value) => bindable.SetValue(GrowProperty, value);

@@ -9,7 +9,6 @@ namespace Microsoft.Maui
     public partial interface IElement
     {
         IElementHandler Handler { get; set; }
-        IElement Parent { get; }
     }
 
     public partial interface IView : IElement { }
@@ -18,52 +17,29 @@ namespace Microsoft.Maui
     {
         void Created();
         void Activated();
-        void Deactivated();
-        void Stopped();
-        void Resumed();
         void Destroying();
     }
 
     public partial interface IElementHandler
     {
         object PlatformView { get; }
-        IElement VirtualView { get; }
         void SetVirtualView(IElement view);
         void DisconnectHandler();
     }
 
     public partial interface IViewHandler : IElementHandler { }
 
-    public partial interface IPropertyMapper
-    {
-        IEnumerable<string> GetKeys();
-    }
+    public partial interface IPropertyMapper { }
 
     public partial interface IPropertyMapper<out TVirtualView, out TViewHandler> : IPropertyMapper { }
 
-    /// <summary>Keeps named property actions; chained mappers are consulted after this one.</summary>
+    /// <summary>A handler's property mapper: nothing is rendered here, so it maps nothing.</summary>
     public partial class PropertyMapper<TVirtualView, TViewHandler> : IPropertyMapper<TVirtualView, TViewHandler>
     {
-        readonly Dictionary<string, Action<TViewHandler, TVirtualView>> _actions = new();
-        readonly IPropertyMapper[] _chained;
-
-        public PropertyMapper(params IPropertyMapper[] chained) => _chained = chained ?? Array.Empty<IPropertyMapper>();
-
-        public Action<TViewHandler, TVirtualView> this[string key]
-        {
-            get => _actions.TryGetValue(key, out var a) ? a : null;
-            set => _actions[key] = value;
-        }
-
-        public void Add(string key, Action<TViewHandler, TVirtualView> action) => _actions[key] = action;
-
-        public IEnumerable<string> GetKeys() => _actions.Keys.Concat(_chained.SelectMany(c => c.GetKeys())).Distinct();
+        public PropertyMapper(params IPropertyMapper[] chained) { }
     }
 
-    public partial interface IMauiContext
-    {
-        IServiceProvider Services { get; }
-    }
+    public partial interface IMauiContext { }
 
     public partial class MauiContext : IMauiContext
     {
@@ -71,10 +47,7 @@ namespace Microsoft.Maui
         public IServiceProvider Services { get; }
     }
 
-    public partial interface IActivationState
-    {
-        IMauiContext Context { get; }
-    }
+    public partial interface IActivationState { }
 
     public partial class ActivationState : IActivationState
     {
@@ -137,9 +110,6 @@ namespace Microsoft.Maui.Handlers
     {
         protected ElementHandler(IPropertyMapper mapper) : base(mapper) { }
 
-        public new TPlatformView PlatformView => (TPlatformView)base.PlatformView;
-        public new TVirtualView VirtualView => (TVirtualView)base.VirtualView;
-
         protected abstract TPlatformView CreatePlatformElement();
         protected virtual void ConnectHandler(TPlatformView platformView) { }
         protected virtual void DisconnectHandler(TPlatformView platformView) { }
@@ -163,8 +133,6 @@ namespace Microsoft.Maui.Handlers
     public partial class EntryHandler : ViewHandler<Entry, Microsoft.UI.Xaml.Controls.TextBox>
     {
         public static IPropertyMapper<Entry, EntryHandler> Mapper = new PropertyMapper<Entry, EntryHandler>(ViewHandler.ViewMapper);
-
-        public EntryHandler() : base(Mapper) { }
         public EntryHandler(IPropertyMapper mapper) : base(mapper ?? Mapper) { }
 
         protected override Microsoft.UI.Xaml.Controls.TextBox CreatePlatformElement() => new Microsoft.UI.Xaml.Controls.TextBox();
@@ -173,8 +141,6 @@ namespace Microsoft.Maui.Handlers
     public partial class EditorHandler : ViewHandler<Editor, Microsoft.UI.Xaml.Controls.TextBox>
     {
         public static IPropertyMapper<Editor, EditorHandler> Mapper = new PropertyMapper<Editor, EditorHandler>(ViewHandler.ViewMapper);
-
-        public EditorHandler() : base(Mapper) { }
         public EditorHandler(IPropertyMapper mapper) : base(mapper ?? Mapper) { }
 
         protected override Microsoft.UI.Xaml.Controls.TextBox CreatePlatformElement() => new Microsoft.UI.Xaml.Controls.TextBox();
@@ -183,8 +149,6 @@ namespace Microsoft.Maui.Handlers
     public partial class PickerHandler : ViewHandler<Picker, Microsoft.UI.Xaml.Controls.ComboBox>
     {
         public static IPropertyMapper<Picker, PickerHandler> Mapper = new PropertyMapper<Picker, PickerHandler>(ViewHandler.ViewMapper);
-
-        public PickerHandler() : base(Mapper) { }
         public PickerHandler(IPropertyMapper mapper) : base(mapper ?? Mapper) { }
 
         protected override Microsoft.UI.Xaml.Controls.ComboBox CreatePlatformElement() => new Microsoft.UI.Xaml.Controls.ComboBox();

@@ -18,14 +18,11 @@ namespace Microsoft.Maui
 
         public double HorizontalThickness => Left + Right;
         public double VerticalThickness => Top + Bottom;
-        public static Thickness Zero => new Thickness(0);
 
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
         public bool Equals(Thickness other) => Left == other.Left && Top == other.Top && Right == other.Right && Bottom == other.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-        public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-        public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
         public override string ToString() => $"{Left},{Top},{Right},{Bottom}";
     }
 
@@ -60,11 +57,6 @@ namespace Microsoft.Maui
 
         public static GridLength Auto => new GridLength(1, GridUnitType.Auto);
         public static GridLength Star => new GridLength(1, GridUnitType.Star);
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
-
-        public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
     }
 
     /// <summary>An easing curve: maps the animation's progress (0..1) to the eased progress.</summary>
@@ -80,29 +72,19 @@ namespace Microsoft.Maui
         public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI * 0.5));
         public static readonly Easing SinIn = new Easing(x => 1.0 - Math.Cos(x * Math.PI * 0.5));
         public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2.0 + 0.5);
-        public static readonly Easing CubicIn = new Easing(x => x * x * x);
         public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1.0, 3.0) + 1.0);
         public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? Math.Pow(x * 2.0, 3.0) / 2.0 : (Math.Pow((x - 1) * 2.0, 3.0) + 2.0) / 2.0);
-
-        public static implicit operator Easing(Func<double, double> func) => new Easing(func);
     }
 
     public enum Aspect { AspectFit, AspectFill, Fill, Center }
     public enum TextAlignment { Start, Center, End, Justify }
     public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
-    public enum ReturnType { Default, Done, Go, Next, Search, Send }
-    public enum TextTransform { None, Default, Lowercase, Uppercase }
-    public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
-    public enum FlowDirection { MatchParent, LeftToRight, RightToLeft }
 }
 
 namespace Microsoft.Maui.Layouts
 {
     public enum FlexDirection { Row, RowReverse, Column, ColumnReverse }
     public enum FlexWrap { NoWrap, Wrap, Reverse }
-    public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
-    public enum FlexAlignItems { Stretch, Center, Start, End }
-    public enum FlexAlignContent { Stretch, Center, Start, End, SpaceBetween, SpaceAround, SpaceEvenly }
 }
 
 namespace Microsoft.Maui.Animations

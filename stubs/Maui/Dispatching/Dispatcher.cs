@@ -4,7 +4,6 @@ namespace Microsoft.Maui.Dispatching
 {
     public partial interface IDispatcher
     {
-        bool IsDispatchRequired { get; }
         bool Dispatch(Action action);
         bool DispatchDelayed(TimeSpan delay, Action action);
         IDispatcherTimer CreateTimer();
@@ -14,7 +13,6 @@ namespace Microsoft.Maui.Dispatching
     {
         TimeSpan Interval { get; set; }
         bool IsRepeating { get; set; }
-        bool IsRunning { get; }
         event EventHandler Tick;
         void Start();
         void Stop();
@@ -25,8 +23,6 @@ namespace Microsoft.Maui.Dispatching
         static readonly Dispatcher Shared = new Dispatcher();
 
         public static IDispatcher GetForCurrentThread() => Shared;
-
-        public bool IsDispatchRequired => false;
 
         public bool Dispatch(Action action)
         {
@@ -108,20 +104,5 @@ namespace Microsoft.Maui.Dispatching
                 Interlocked.Exchange(ref _ticking, 0);
             }
         }
-    }
-
-    public static partial class DispatcherExtensions
-    {
-        public static Task DispatchAsync(this IDispatcher dispatcher, Action action)
-        {
-            action();
-            return Task.CompletedTask;
-        }
-
-        public static Task DispatchAsync(this IDispatcher dispatcher, Func<Task> func) => func();
-
-        public static Task<T> DispatchAsync<T>(this IDispatcher dispatcher, Func<T> func) => Task.FromResult(func());
-
-        public static Task<T> DispatchAsync<T>(this IDispatcher dispatcher, Func<Task<T>> func) => func();
     }
 }

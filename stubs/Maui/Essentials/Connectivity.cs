@@ -5,10 +5,6 @@ namespace Microsoft.Maui.Networking;
 
 public enum NetworkAccess
 {
-    Unknown,
-    None,
-    Local,
-    ConstrainedInternet,
     Internet
 }
 
@@ -34,8 +30,6 @@ public static partial class Connectivity
         get => _current ??= new ConnectivityImplementation();
         set => _current = value;
     }
-
-    public static NetworkAccess NetworkAccess => Current.NetworkAccess;
 }
 
 public partial class ConnectivityImplementation : IConnectivity

@@ -17,8 +17,6 @@ public static partial class Clipboard
         get => _default ??= new ClipboardImplementation();
         set => _default = value;
     }
-
-    public static Task SetTextAsync(string text) => Default.SetTextAsync(text);
 }
 
 public partial class ClipboardImplementation : IClipboard

@@ -5,8 +5,6 @@ namespace Microsoft.Maui.Devices;
 
 public enum DisplayOrientation
 {
-    Unknown,
-    Portrait,
     Landscape
 }
 

@@ -4,9 +4,5 @@ namespace Microsoft.Maui.ApplicationModel;
 
 public partial class FeatureNotSupportedException : NotSupportedException
 {
-    public FeatureNotSupportedException() { }
-
     public FeatureNotSupportedException(string message) : base(message) { }
-
-    public FeatureNotSupportedException(string message, Exception innerException) : base(message, innerException) { }
 }

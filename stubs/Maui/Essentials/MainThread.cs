@@ -25,9 +25,6 @@ public static partial class MainThread
             _loop.Post(_ => action(), null);
     }
 
-    public static Task InvokeOnMainThreadAsync(Action action) =>
-        InvokeOnMainThreadAsync(() => { action(); return Task.FromResult(true); });
-
     public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) =>
         InvokeOnMainThreadAsync(async () => { await funcTask(); return true; });
 

@@ -4,12 +4,7 @@ namespace Microsoft.Maui.ApplicationModel;
 
 public enum PermissionStatus
 {
-    Unknown,
-    Denied,
-    Disabled,
-    Granted,
-    Restricted,
-    Limited
+    Granted
 }
 
 public static partial class Permissions

@@ -127,13 +127,6 @@ namespace Microsoft.Maui.Controls.Hosting
             builder.Services.TryAddSingleton<IApplication>(sp => sp.GetRequiredService<TApp>());
             return builder;
         }
-
-        public static MauiAppBuilder UseMauiApp<TApp>(this MauiAppBuilder builder, Func<IServiceProvider, TApp> implementationFactory) where TApp : class, IApplication
-        {
-            builder.Services.TryAddSingleton(implementationFactory);
-            builder.Services.TryAddSingleton<IApplication>(sp => sp.GetRequiredService<TApp>());
-            return builder;
-        }
     }
 }
 
@@ -149,7 +142,6 @@ namespace Microsoft.Maui.LifecycleEvents
     public partial interface ILifecycleEventService
     {
         IEnumerable<TDelegate> GetEventDelegates<TDelegate>(string eventName) where TDelegate : Delegate;
-        bool ContainsEvent(string eventName);
     }
 
     /// <summary>The lifecycle delegates the app registered, by event name.</summary>
@@ -171,11 +163,6 @@ namespace Microsoft.Maui.LifecycleEvents
         {
             lock (_events)
                 return _events.TryGetValue(eventName, out var list) ? list.OfType<TDelegate>().ToList() : new List<TDelegate>();
-        }
-
-        public bool ContainsEvent(string eventName)
-        {
-            lock (_events) return _events.ContainsKey(eventName);
         }
     }
 

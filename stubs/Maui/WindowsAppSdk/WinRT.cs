@@ -1,5 +1,4 @@
-// Stand-in for C#/WinRT (CsWinRT): WinRT.Interop.WindowNative / InitializeWithWindow, the WinRT type attributes, and
-// the per-app type-details class its source generator emits (named by TagStatisticsView's copied generated code).
+// Stand-in for C#/WinRT (CsWinRT): WinRT.Interop.WindowNative / InitializeWithWindow.
 using Microsoft.UI.Xaml;
 
 namespace WinRT.Interop
@@ -15,28 +14,4 @@ namespace WinRT.Interop
         // Gives a picker its owner window; with no native dialog here there is nothing to attach it to.
         public static void Initialize(object target, IntPtr hwnd) { }
     }
-}
-
-namespace WinRT
-{
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Struct | AttributeTargets.Delegate)]
-    public sealed partial class WinRTRuntimeClassNameAttribute : Attribute
-    {
-        public WinRTRuntimeClassNameAttribute(string runtimeClassName) => RuntimeClassName = runtimeClassName;
-
-        public string RuntimeClassName { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)]
-    public sealed partial class WinRTExposedTypeAttribute : Attribute
-    {
-        public WinRTExposedTypeAttribute(Type winrtExposedTypeDetails) => WinRTExposedTypeDetails = winrtExposedTypeDetails;
-
-        public Type WinRTExposedTypeDetails { get; }
-    }
-}
-
-namespace WinRT.LannoTroVtableClasses
-{
-    public sealed partial class LannoTro_Views_CouponViewWinRTTypeDetails { }
 }

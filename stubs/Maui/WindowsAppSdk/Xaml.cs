@@ -28,9 +28,6 @@ public partial class DependencyObject
 
 public enum FocusState
 {
-    Unfocused,
-    Pointer,
-    Keyboard,
     Programmatic
 }
 

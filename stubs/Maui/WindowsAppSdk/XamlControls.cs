@@ -20,17 +20,12 @@ namespace Microsoft.UI.Xaml.Controls
 
     public enum ScrollBarVisibility
     {
-        Disabled,
-        Auto,
-        Hidden,
         Visible
     }
 
     public enum ScrollMode
     {
-        Disabled,
-        Enabled,
-        Auto
+        Enabled
     }
 
     public partial class ScrollViewer : Control

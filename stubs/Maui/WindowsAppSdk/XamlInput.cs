@@ -12,8 +12,6 @@ namespace Microsoft.UI.Xaml.Input
 
     public partial class KeyRoutedEventArgs : EventArgs
     {
-        public KeyRoutedEventArgs(VirtualKey key) => Key = key;
-
         public VirtualKey Key { get; }
 
         public bool Handled { get; set; }
@@ -24,7 +22,6 @@ namespace Windows.System
 {
     public enum VirtualKey
     {
-        None = 0,
         Enter = 13
     }
 }

@@ -10,15 +10,12 @@ namespace ZXing.Net.Maui
     [Flags]
     public enum BarcodeFormat
     {
-        Aztec = 1, CodaBar = 2, Code39 = 4, Code93 = 8, Code128 = 16, DataMatrix = 32, Ean8 = 64, Ean13 = 128,
         Itf = 256, MaxiCode = 512, Pdf417 = 1024, QrCode = 2048, Rss14 = 4096, RssExpanded = 8192, UpcA = 16384, UpcE = 32768,
     }
 
     public partial class BarcodeReaderOptions
     {
         public bool AutoRotate { get; init; }
-        public bool TryHarder { get; init; }
-        public bool TryInverted { get; init; }
         public BarcodeFormat Formats { get; init; }
         public bool Multiple { get; init; }
     }
@@ -48,7 +45,6 @@ namespace ZXing.Net.Maui
 
         public BarcodeReaderOptions Options { get; set; } = new BarcodeReaderOptions();
         public bool IsDetecting { get => (bool)GetValue(IsDetectingProperty); set => SetValue(IsDetectingProperty, value); }
-        public bool IsTorchOn { get; set; }
 
         protected override void OnParentSet()
         {
@@ -87,12 +83,6 @@ namespace ZXing.Net.Maui.Controls
 {
     public partial class BarcodeGeneratorView : View
     {
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(string), typeof(BarcodeGeneratorView), null);
-
-        public string Value { get => (string)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
-        public ZXing.Net.Maui.BarcodeFormat Format { get; set; } = ZXing.Net.Maui.BarcodeFormat.QrCode;
-        public Color ForegroundColor { get; set; } = Colors.Black;
-        public int BarcodeMargin { get; set; } = 1;
     }
 
     public static partial class AppHostBuilderExtensions
