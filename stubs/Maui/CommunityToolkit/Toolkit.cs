@@ -10,12 +10,7 @@ using Microsoft.Maui.Hosting;
 
 namespace CommunityToolkit.Maui
 {
-    public partial class Options
-    {
-        public void SetShouldSuppressExceptionsInConverters(bool value) { }
-        public void SetShouldSuppressExceptionsInBehaviors(bool value) { }
-        public void SetShouldSuppressExceptionsInAnimations(bool value) { }
-    }
+    public partial class Options { }
 
     public partial class MediaElementOptions { }
 
@@ -39,34 +34,21 @@ namespace CommunityToolkit.Maui.Core
 {
     public partial interface IAlert
     {
-        string Text { get; }
-        TimeSpan Duration { get; }
         Task Show(CancellationToken token = default);
-        Task Dismiss(CancellationToken token = default);
     }
 
-    public partial interface ISnackbar : IAlert
-    {
-        Action Action { get; }
-        string ActionButtonText { get; }
-        IView Anchor { get; }
-        SnackbarOptions VisualOptions { get; }
-    }
+    public partial interface ISnackbar : IAlert { }
 
     public partial interface IToast : IAlert { }
-
-    public enum ToastDuration { Short, Long }
 
     public partial class SnackbarOptions
     {
         public Color BackgroundColor { get; set; } = Colors.LightGray;
         public Color TextColor { get; set; } = Colors.Black;
         public Color ActionButtonTextColor { get; set; } = Colors.Black;
-        public Microsoft.Maui.CornerRadius CornerRadius { get; set; } = new Microsoft.Maui.CornerRadius(4);
-        public double CharacterSpacing { get; set; }
     }
 
-    public enum SpeechToTextState { Stopped, Listening, Silence }
+    public enum SpeechToTextState { Stopped, Listening }
 }
 
 namespace CommunityToolkit.Maui.Core.Primitives
@@ -77,10 +59,8 @@ namespace CommunityToolkit.Maui.Core.Primitives
 
 namespace CommunityToolkit.Maui.Core.Extensions
 {
-    public static partial class ObservableCollectionExtensions
-    {
-        public static System.Collections.ObjectModel.ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> source) => new(source);
-    }
+    /// <summary>Namespace placeholder: the app names this namespace in a using.</summary>
+    public static partial class ObservableCollectionExtensions { }
 }
 
 namespace CommunityToolkit.Maui.Alerts
@@ -107,27 +87,17 @@ namespace CommunityToolkit.Maui.Alerts
             Console.WriteLine($"[snackbar] {Text}" + (Action != null ? $" [{ActionButtonText}]" : ""));
             return Task.CompletedTask;
         }
-
-        public Task Dismiss(CancellationToken token = default) => Task.CompletedTask;
     }
 
     public partial class Toast : IToast
     {
         public string Text { get; init; }
-        public ToastDuration ToastDuration { get; init; }
-        public double TextSize { get; init; } = 14;
-        public TimeSpan Duration => ToastDuration == ToastDuration.Long ? TimeSpan.FromSeconds(3.5) : TimeSpan.FromSeconds(2);
-
-        public static IToast Make(string message, ToastDuration duration = ToastDuration.Short, double textSize = 14)
-            => new Toast { Text = message, ToastDuration = duration, TextSize = textSize };
 
         public Task Show(CancellationToken token = default)
         {
             Console.WriteLine($"[toast] {Text}");
             return Task.CompletedTask;
         }
-
-        public Task Dismiss(CancellationToken token = default) => Task.CompletedTask;
     }
 }
 
@@ -158,8 +128,6 @@ namespace CommunityToolkit.Maui.Media
 
     public partial interface ISpeechToText : IAsyncDisposable
     {
-        CommunityToolkit.Maui.Core.SpeechToTextState CurrentState { get; }
-        event EventHandler<SpeechToTextRecognitionResultUpdatedEventArgs> RecognitionResultUpdated;
         event EventHandler<SpeechToTextRecognitionResultCompletedEventArgs> RecognitionResultCompleted;
         Task<bool> RequestPermissions(CancellationToken cancellationToken = default);
         Task StartListenAsync(SpeechToTextOptions options, CancellationToken cancellationToken = default);
@@ -212,30 +180,14 @@ namespace CommunityToolkit.Maui.Media
 
 namespace CommunityToolkit.Maui.Views
 {
-    public enum MediaElementState { None, Opening, Buffering, Playing, Paused, Stopped, Failed }
+    public enum MediaElementState { None, Playing, Stopped }
 
     public abstract partial class MediaSource : Element
     {
         public static MediaSource FromFile(string path) => new FileMediaSource { Path = path };
-        public static MediaSource FromUri(Uri uri) => new UriMediaSource { Uri = uri };
-        public static MediaSource FromUri(string uri) => FromUri(new Uri(uri));
-        public static MediaSource FromResource(string path) => new ResourceMediaSource { Path = path };
-
-        public static implicit operator MediaSource(string source)
-            => Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
     }
 
     public sealed partial class FileMediaSource : MediaSource
-    {
-        public string Path { get; set; }
-    }
-
-    public sealed partial class UriMediaSource : MediaSource
-    {
-        public Uri Uri { get; set; }
-    }
-
-    public sealed partial class ResourceMediaSource : MediaSource
     {
         public string Path { get; set; }
     }
@@ -250,9 +202,6 @@ namespace CommunityToolkit.Maui.Views
 
         public MediaSource Source { get => (MediaSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public bool ShouldAutoPlay { get; set; }
-        public bool ShouldLoopPlayback { get; set; }
-        public bool ShouldShowPlaybackControls { get; set; } = true;
-        public double Volume { get; set; } = 1;
         public TimeSpan Position { get; private set; }
         public MediaElementState CurrentState { get; private set; }
 
@@ -269,9 +218,6 @@ namespace CommunityToolkit.Maui.Views
             CurrentState = state;
             StateChanged?.Invoke(this, EventArgs.Empty);
         }
-
-        public void Play() => SetState(Source == null ? MediaElementState.None : MediaElementState.Playing);
-        public void Pause() => SetState(CurrentState == MediaElementState.Playing ? MediaElementState.Paused : CurrentState);
 
         public void Stop()
         {

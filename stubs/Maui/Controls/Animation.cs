@@ -1,66 +1,28 @@
-// Stand-in for Microsoft.Maui.Controls animations: Animation (with child animations), the Animate/AbortAnimation
+// Stand-in for Microsoft.Maui.Controls animations: Animation, the Animate/AbortAnimation
 // extensions on IAnimatable, and the view animations (FadeTo, ScaleTo, TranslateTo, RotateTo and their *Async names).
 // Nothing is drawn, but an animation steps its values every `rate` ms and finishes after its length, never at once.
 using System.Diagnostics;
 
 namespace Microsoft.Maui.Controls
 {
-    public partial interface IAnimatable
-    {
-        void BatchBegin();
-        void BatchCommit();
-    }
+    public partial interface IAnimatable { }
 
-    public partial class VisualElement : IAnimatable
-    {
-        public void BatchBegin() { }
-        public void BatchCommit() { }
-    }
+    public partial class VisualElement : IAnimatable { }
 
     public partial class Animation
     {
-        readonly List<(double Begin, double Finish, Animation Child)> _children = new();
         readonly Action<double> _step;
         readonly double _start, _end;
         readonly Easing _easing;
         readonly Action _finished;
-
-        public Animation() : this(null) { }
 
         public Animation(Action<double> callback, double start = 0.0, double end = 1.0, Easing easing = null, Action finished = null)
         {
             _step = callback; _start = start; _end = end; _easing = easing ?? Easing.Linear; _finished = finished;
         }
 
-        public void Add(double beginAt, double finishAt, Animation animation) => _children.Add((beginAt, finishAt, animation));
-
-        public Animation Insert(double beginAt, double finishAt, Animation animation)
-        {
-            Add(beginAt, finishAt, animation);
-            return this;
-        }
-
-        public Animation WithConcurrent(Animation animation, double beginAt = 0.0, double finishAt = 1.0) => Insert(beginAt, finishAt, animation);
-
-        /// <summary>Sets the values for a point (0..1) of the whole animation, children within their windows.</summary>
-        internal void Step(double progress)
-        {
-            _step?.Invoke(_start + (_end - _start) * _easing.Ease(progress));
-            foreach (var (begin, finish, child) in _children)
-            {
-                if (progress < begin)
-                    continue;
-                var local = finish > begin ? Math.Min(1.0, (progress - begin) / (finish - begin)) : 1.0;
-                child.Step(local);
-            }
-        }
-
-        internal void Finished()
-        {
-            _finished?.Invoke();
-            foreach (var (_, _, child) in _children)
-                child.Finished();
-        }
+        /// <summary>Sets the value for a point (0..1) of the animation.</summary>
+        void Step(double progress) => _step?.Invoke(_start + (_end - _start) * _easing.Ease(progress));
 
         public void Commit(IAnimatable owner, string name, uint rate = 16, uint length = 250, Easing easing = null,
             Action<double, bool> finished = null, Func<bool> repeat = null)
@@ -69,7 +31,7 @@ namespace Microsoft.Maui.Controls
             _ = AnimationRunner.Run(owner, name, p => Step(outer.Ease(p)), rate, length, repeat, (last, cancelled) =>
             {
                 if (!cancelled)
-                    Finished();
+                    _finished?.Invoke();
                 finished?.Invoke(last, cancelled);
             });
         }
@@ -147,11 +109,6 @@ namespace Microsoft.Maui.Controls
                     Running.Remove(key);
                 }
         }
-
-        public static bool IsRunning(IAnimatable owner, string name)
-        {
-            lock (Running) return Running.ContainsKey((owner, name));
-        }
     }
 
     public static partial class AnimationExtensions
@@ -160,17 +117,7 @@ namespace Microsoft.Maui.Controls
             uint rate = 16, uint length = 250, Easing easing = null, Action<double, bool> finished = null, Func<bool> repeat = null)
             => new Animation(callback, start, end, easing).Commit(self, name, rate, length, null, finished, repeat);
 
-        public static void Animate(this IAnimatable self, string name, Action<double> callback, uint rate = 16, uint length = 250,
-            Easing easing = null, Action<double, bool> finished = null, Func<bool> repeat = null)
-            => self.Animate(name, callback, 0.0, 1.0, rate, length, easing, finished, repeat);
-
-        public static void Animate(this IAnimatable self, string name, Animation animation, uint rate = 16, uint length = 250,
-            Easing easing = null, Action<double, bool> finished = null, Func<bool> repeat = null)
-            => animation.Commit(self, name, rate, length, easing, finished, repeat);
-
         public static bool AbortAnimation(this IAnimatable self, string handle) => AnimationRunner.Abort(self, handle);
-
-        public static bool AnimationIsRunning(this IAnimatable self, string handle) => AnimationRunner.IsRunning(self, handle);
     }
 
     /// <summary>The view animations: each moves its property to the target over its length; the task says whether it was cancelled.</summary>

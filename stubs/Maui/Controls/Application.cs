@@ -56,7 +56,6 @@ namespace Microsoft.Maui.Controls
         }
 
         protected virtual void OnStart() { }
-        protected virtual void OnSleep() { }
         protected virtual void OnResume() { }
 
         protected virtual Window CreateWindow(IActivationState activationState)
@@ -92,9 +91,6 @@ namespace Microsoft.Maui.Controls
             _started = true;
             OnStart();
         }
-
-        internal void SendSleep() => OnSleep();
-        internal void SendResume() => OnResume();
     }
 
     public partial class Window : NavigableElement, IWindow
@@ -102,20 +98,12 @@ namespace Microsoft.Maui.Controls
         Page _page;
 
         public Window() { }
-        public Window(Page page) => Page = page;
 
         public event EventHandler Created;
         public event EventHandler Activated;
-        public event EventHandler Deactivated;
-        public event EventHandler Stopped;
-        public event EventHandler Resumed;
         public event EventHandler Destroying;
         public event EventHandler SizeChanged;
-
-        public string Title { get; set; }
         public TitleBar TitleBar { get; set; }
-        public double X { get; set; }
-        public double Y { get; set; }
         public double Width { get; private set; } = 1280;
         public double Height { get; private set; } = 800;
         public bool IsCreated { get; private set; }
@@ -172,7 +160,6 @@ namespace Microsoft.Maui.Controls
     public partial class TitleBar : ContentView
     {
         public string Title { get; set; }
-        public string Subtitle { get; set; }
         public Color ForegroundColor { get; set; }
     }
 }

@@ -5,18 +5,8 @@ namespace Microsoft.Maui.Controls
 {
     public partial class Page : VisualElement
     {
-        public static readonly BindableProperty TitleProperty = Bp.Create<Page, string>(nameof(Title));
-        public static readonly BindableProperty IsBusyProperty = Bp.Create<Page, bool>(nameof(IsBusy));
-        public static readonly BindableProperty PaddingProperty = Bp.Create<Page, Thickness>(nameof(Padding));
-
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-
-        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public ImageSource IconImageSource { get; set; }
-        public ImageSource BackgroundImageSource { get; set; }
 
         /// <summary>True while the page is the one shown.</summary>
         public bool IsAppearing { get; private set; }
@@ -58,20 +48,6 @@ namespace Microsoft.Maui.Controls
             Disappearing?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>What the system back button does: the page may handle it, else the shell goes back.</summary>
-        public bool SendBackButtonPressed()
-        {
-            if (OnBackButtonPressed())
-                return true;
-            var shell = Shell.Current;
-            if (shell != null && shell.NavigationStackCount > 0)
-            {
-                _ = shell.GoToAsync("..");
-                return true;
-            }
-            return false;
-        }
-
         /// <summary>Shows the page in the window: it takes the window's size and appears.</summary>
         internal virtual void ShowIn(Window window)
         {
@@ -86,10 +62,6 @@ namespace Microsoft.Maui.Controls
             SendDisappearing();
             SetLoaded(false);
         }
-
-        public Task DisplayAlert(string title, string message, string cancel) => DisplayAlertAsync(title, message, cancel);
-
-        public Task<bool> DisplayAlert(string title, string message, string accept, string cancel) => DisplayAlertAsync(title, message, accept, cancel);
 
         public Task DisplayAlertAsync(string title, string message, string cancel)
         {
@@ -112,20 +84,11 @@ namespace Microsoft.Maui.Controls
             changed: (b, o, n) => ((ContentPage)b).ContentChanged((Element)o, (Element)n));
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-        public bool HideSoftInputOnTapped { get; set; }
 
         void ContentChanged(Element oldContent, Element newContent)
         {
             RemoveLogicalChild(oldContent);
             AddLogicalChild(newContent);
         }
-    }
-
-    public partial class NavigationPage : Page
-    {
-        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
     }
 }

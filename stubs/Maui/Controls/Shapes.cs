@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls.Shapes: shape views (RoundRectangle, Rectangle, Ellipse, Path) and
+// Stand-in for Microsoft.Maui.Controls.Shapes: shape views (RoundRectangle, Ellipse, Path) and
 // path geometry, with a path-markup reader for PathFigureCollectionConverter (M, L, H, V, C, Q, Z).
 using System.Collections.ObjectModel;
 using System.Globalization;
@@ -6,21 +6,7 @@ using Microsoft.Maui.Graphics;
 
 namespace Microsoft.Maui.Controls.Shapes
 {
-    public abstract partial class Shape : View, IShape
-    {
-        public static readonly BindableProperty FillProperty = Bp.Create<Shape, Brush>(nameof(Fill));
-        public static readonly BindableProperty StrokeProperty = Bp.Create<Shape, Brush>(nameof(Stroke));
-        public static readonly BindableProperty StrokeThicknessProperty = Bp.Create<Shape, double>(nameof(StrokeThickness), 1.0);
-
-        public Brush Fill { get => (Brush)GetValue(FillProperty); set => SetValue(FillProperty, value); }
-        public Brush Stroke { get => (Brush)GetValue(StrokeProperty); set => SetValue(StrokeProperty, value); }
-        public double StrokeThickness { get => (double)GetValue(StrokeThicknessProperty); set => SetValue(StrokeThicknessProperty, value); }
-        public Stretch Aspect { get; set; }
-        public PenLineCap StrokeLineCap { get; set; }
-    }
-
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
-    public enum PenLineCap { Flat, Square, Round }
+    public abstract partial class Shape : View, IShape { }
 
     public partial class RoundRectangle : Shape
     {
@@ -28,8 +14,6 @@ namespace Microsoft.Maui.Controls.Shapes
 
         public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
     }
-
-    public partial class Rectangle : Shape { }
 
     public partial class Ellipse : Shape { }
 
@@ -63,14 +47,12 @@ namespace Microsoft.Maui.Controls.Shapes
 
     public partial class LineSegment : PathSegment
     {
-        public LineSegment() { }
         public LineSegment(Point point) => Point = point;
         public Point Point { get; set; }
     }
 
     public partial class QuadraticBezierSegment : PathSegment
     {
-        public QuadraticBezierSegment() { }
         public QuadraticBezierSegment(Point point1, Point point2)
         {
             Point1 = point1; Point2 = point2;
@@ -82,7 +64,6 @@ namespace Microsoft.Maui.Controls.Shapes
 
     public partial class BezierSegment : PathSegment
     {
-        public BezierSegment() { }
         public BezierSegment(Point point1, Point point2, Point point3)
         {
             Point1 = point1; Point2 = point2; Point3 = point3;

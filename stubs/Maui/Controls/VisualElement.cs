@@ -29,12 +29,10 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty MinimumWidthRequestProperty = Bp.Create<VisualElement, double>(nameof(MinimumWidthRequest), -1.0);
         public static readonly BindableProperty MinimumHeightRequestProperty = Bp.Create<VisualElement, double>(nameof(MinimumHeightRequest), -1.0);
         public static readonly BindableProperty MaximumWidthRequestProperty = Bp.Create<VisualElement, double>(nameof(MaximumWidthRequest), double.PositiveInfinity);
-        public static readonly BindableProperty MaximumHeightRequestProperty = Bp.Create<VisualElement, double>(nameof(MaximumHeightRequest), double.PositiveInfinity);
         public static readonly BindableProperty ScaleProperty = Bp.Create<VisualElement, double>(nameof(Scale), 1.0);
         public static readonly BindableProperty RotationProperty = Bp.Create<VisualElement, double>(nameof(Rotation));
         public static readonly BindableProperty TranslationXProperty = Bp.Create<VisualElement, double>(nameof(TranslationX));
         public static readonly BindableProperty TranslationYProperty = Bp.Create<VisualElement, double>(nameof(TranslationY));
-        public static readonly BindableProperty ZIndexProperty = Bp.Create<VisualElement, int>(nameof(ZIndex));
         public static readonly BindableProperty ClipProperty = Bp.Create<VisualElement, Shapes.Geometry>(nameof(Clip));
         public static readonly BindableProperty IsFocusedProperty = Bp.Create<VisualElement, bool>(nameof(IsFocused));
 
@@ -55,12 +53,10 @@ namespace Microsoft.Maui.Controls
         public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
         public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
         public double MaximumWidthRequest { get => (double)GetValue(MaximumWidthRequestProperty); set => SetValue(MaximumWidthRequestProperty, value); }
-        public double MaximumHeightRequest { get => (double)GetValue(MaximumHeightRequestProperty); set => SetValue(MaximumHeightRequestProperty, value); }
         public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
         public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public int ZIndex { get => (int)GetValue(ZIndexProperty); set => SetValue(ZIndexProperty, value); }
         public Shapes.Geometry Clip { get => (Shapes.Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
         public bool IsLoaded { get; private set; }
@@ -69,7 +65,6 @@ namespace Microsoft.Maui.Controls
         public double Height { get; private set; } = -1;
         public double X { get; private set; }
         public double Y { get; private set; }
-        public Rect Bounds => new Rect(X, Y, Width, Height);
 
         public ResourceDictionary Resources
         {
@@ -103,8 +98,6 @@ namespace Microsoft.Maui.Controls
         public Size Measure(double widthConstraint, double heightConstraint)
             => new Size(WidthRequest >= 0 ? WidthRequest : 0, HeightRequest >= 0 ? HeightRequest : 0);
 
-        public void InvalidateMeasure() { }
-
         /// <summary>Gives the element its size (the window's, for a page) and raises SizeChanged.</summary>
         internal void Arrange(double width, double height)
         {
@@ -132,7 +125,6 @@ namespace Microsoft.Maui.Controls
 
     public partial class View : VisualElement
     {
-        ObservableCollection<Behavior> _behaviors;
         ObservableCollection<IGestureRecognizer> _gestureRecognizers;
 
         public static readonly BindableProperty HorizontalOptionsProperty = Bp.Create<View, LayoutOptions>(nameof(HorizontalOptions), LayoutOptions.Fill);
@@ -144,24 +136,6 @@ namespace Microsoft.Maui.Controls
         public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
 
         public IList<IGestureRecognizer> GestureRecognizers => _gestureRecognizers ??= new ObservableCollection<IGestureRecognizer>();
-
-        public IList<Behavior> Behaviors
-        {
-            get
-            {
-                if (_behaviors != null)
-                    return _behaviors;
-                _behaviors = new ObservableCollection<Behavior>();
-                _behaviors.CollectionChanged += (s, e) =>
-                {
-                    foreach (Behavior b in e.OldItems ?? Array.Empty<Behavior>())
-                        b.DetachFrom(this);
-                    foreach (Behavior b in e.NewItems ?? Array.Empty<Behavior>())
-                        b.AttachTo(this);
-                };
-                return _behaviors;
-            }
-        }
     }
 
     public enum LayoutAlignment { Start, Center, End, Fill }
@@ -180,16 +154,10 @@ namespace Microsoft.Maui.Controls
         public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false);
         public static readonly LayoutOptions End = new LayoutOptions(LayoutAlignment.End, false);
         public static readonly LayoutOptions Fill = new LayoutOptions(LayoutAlignment.Fill, false);
-        public static readonly LayoutOptions StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true);
-        public static readonly LayoutOptions CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true);
-        public static readonly LayoutOptions EndAndExpand = new LayoutOptions(LayoutAlignment.End, true);
-        public static readonly LayoutOptions FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
 
         public bool Equals(LayoutOptions other) => Alignment == other.Alignment && Expands == other.Expands;
         public override bool Equals(object obj) => obj is LayoutOptions o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(Alignment, Expands);
-        public static bool operator ==(LayoutOptions a, LayoutOptions b) => a.Equals(b);
-        public static bool operator !=(LayoutOptions a, LayoutOptions b) => !a.Equals(b);
     }
 
     public partial class FocusEventArgs : EventArgs
