@@ -180,7 +180,7 @@ namespace CommunityToolkit.Maui.Media
 
 namespace CommunityToolkit.Maui.Views
 {
-    public enum MediaElementState { None, Playing, Stopped }
+    public enum MediaElementState { None, Opening, Buffering, Playing, Paused, Stopped, Failed }
 
     public abstract partial class MediaSource : Element
     {

@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls: Application (Current, resources, theme, windows, OnStart/OnResume),
+// Stand-in for Microsoft.Maui.Controls: Application (Current, resources, theme, windows, OnStart),
 // Window (its page is shown: the old page disappears, the new one appears; Created/Activated as the host opens it;
 // the WinUI window as its handler's PlatformView) and TitleBar.
 using Microsoft.Maui.ApplicationModel;

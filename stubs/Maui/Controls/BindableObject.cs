@@ -19,8 +19,6 @@ namespace Microsoft.Maui.Controls
         public delegate object CoerceValueDelegate(BindableObject bindable, object value);
         public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
-        public static readonly object UnsetValue = new object();
-
         public string PropertyName { get; }
         public Type ReturnType { get; }
         public Type DeclaringType { get; }
@@ -118,12 +116,6 @@ namespace Microsoft.Maui.Controls
 
         public IDispatcher Dispatcher => Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread();
 
-        /// <summary>The bindings set on this object, by target property (recorded, not applied).</summary>
-        public IReadOnlyDictionary<BindableProperty, BindingBase> Bindings
-        {
-            get { lock (_lock) return new Dictionary<BindableProperty, BindingBase>(_bindings); }
-        }
-
         public object GetValue(BindableProperty property)
         {
             ArgumentNullException.ThrowIfNull(property);
@@ -168,37 +160,10 @@ namespace Microsoft.Maui.Controls
             property.PropertyChanged?.Invoke(this, oldValue, value);
         }
 
-        public void ClearValue(BindableProperty property)
-        {
-            ArgumentNullException.ThrowIfNull(property);
-            bool isSet;
-            lock (_lock) isSet = _values.ContainsKey(property);
-            if (!isSet)
-                return;
-            var oldValue = GetValue(property);
-            var newValue = property.DefaultValue;
-            property.PropertyChanging?.Invoke(this, oldValue, newValue);
-            OnPropertyChanging(property.PropertyName);
-            lock (_lock) _values.Remove(property);
-            OnPropertyChanged(property.PropertyName);
-            if (!Equals(oldValue, newValue))
-                property.PropertyChanged?.Invoke(this, oldValue, newValue);
-        }
-
-        public bool IsSet(BindableProperty property)
-        {
-            lock (_lock) return _values.ContainsKey(property);
-        }
-
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
             ArgumentNullException.ThrowIfNull(targetProperty);
             lock (_lock) _bindings[targetProperty] = binding ?? throw new ArgumentNullException(nameof(binding));
-        }
-
-        public void RemoveBinding(BindableProperty property)
-        {
-            lock (_lock) _bindings.Remove(property);
         }
 
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
@@ -227,10 +192,6 @@ namespace Microsoft.Maui.Controls
         public event EventHandler ParentChanged;
         public event EventHandler HandlerChanged;
         public event EventHandler<HandlerChangingEventArgs> HandlerChanging;
-
-        public string AutomationId { get; set; }
-        public string StyleId { get; set; }
-        public string ClassId { get; set; }
 
         public Element Parent
         {
@@ -314,12 +275,7 @@ namespace Microsoft.Maui.Controls
         public IElementHandler NewHandler { get; }
     }
 
-    public partial class NavigableElement : Element
-    {
-        INavigation _navigation;
-
-        public INavigation Navigation => _navigation ??= new ShellNavigation(this);
-    }
+    public partial class NavigableElement : Element { }
 
     public partial interface IValueConverter
     {
@@ -337,8 +293,6 @@ namespace Microsoft.Maui.Controls
 
     public sealed partial class Binding : BindingBase
     {
-        public Binding() { }
-
         public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null,
             object converterParameter = null, string stringFormat = null, object source = null)
         {

@@ -47,22 +47,13 @@ namespace Microsoft.Maui.Controls
     public abstract partial class Layout : View, IEnumerable<IView>
     {
         public static readonly BindableProperty PaddingProperty = Bp.Create<Layout, Thickness>(nameof(Padding));
-        public static readonly BindableProperty IsClippedToBoundsProperty = Bp.Create<Layout, bool>(nameof(IsClippedToBounds));
 
         protected Layout() => Children = new ElementCollection<IView>(this);
 
         public IList<IView> Children { get; }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-        public int Count => Children.Count;
-        public IView this[int index] { get => Children[index]; set => Children[index] = value; }
 
         public void Add(IView child) => Children.Add(child);
-        public bool Remove(IView child) => Children.Remove(child);
-        public void Insert(int index, IView child) => Children.Insert(index, child);
-        public void Clear() => Children.Clear();
-        public bool Contains(IView child) => Children.Contains(child);
-        public int IndexOf(IView child) => Children.IndexOf(child);
 
         public IEnumerator<IView> GetEnumerator() => Children.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -75,24 +66,13 @@ namespace Microsoft.Maui.Controls
         public double Spacing { get => (double)GetValue(SpacingProperty); set => SetValue(SpacingProperty, value); }
     }
 
-    public enum StackOrientation { Vertical, Horizontal }
-
-    public partial class StackLayout : StackBase
-    {
-        public StackOrientation Orientation { get; set; }
-    }
-
     public partial class VerticalStackLayout : StackBase { }
 
     public partial class HorizontalStackLayout : StackBase { }
 
-    public partial class AbsoluteLayout : Layout { }
-
     public partial class ColumnDefinition : BindableObject
     {
         public static readonly BindableProperty WidthProperty = Bp.Create<ColumnDefinition, GridLength>(nameof(Width), GridLength.Star);
-
-        public ColumnDefinition() { }
         public ColumnDefinition(GridLength width) => Width = width;
 
         public GridLength Width { get => (GridLength)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
@@ -101,8 +81,6 @@ namespace Microsoft.Maui.Controls
     public partial class RowDefinition : BindableObject
     {
         public static readonly BindableProperty HeightProperty = Bp.Create<RowDefinition, GridLength>(nameof(Height), GridLength.Star);
-
-        public RowDefinition() { }
         public RowDefinition(GridLength height) => Height = height;
 
         public GridLength Height { get => (GridLength)GetValue(HeightProperty); set => SetValue(HeightProperty, value); }
@@ -126,7 +104,6 @@ namespace Microsoft.Maui.Controls
     public sealed partial class RowDefinitionCollection : DefinitionCollection<RowDefinition>
     {
         public RowDefinitionCollection() { }
-        public RowDefinitionCollection(params RowDefinition[] definitions) : base(definitions) { }
     }
 
     public partial class Grid : Layout
@@ -134,28 +111,17 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid), 0);
         public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid), 0);
         public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
-        public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
-        public static readonly BindableProperty RowSpacingProperty = Bp.Create<Grid, double>(nameof(RowSpacing));
         public static readonly BindableProperty ColumnSpacingProperty = Bp.Create<Grid, double>(nameof(ColumnSpacing));
 
         public ColumnDefinitionCollection ColumnDefinitions { get; set; } = new ColumnDefinitionCollection();
         public RowDefinitionCollection RowDefinitions { get; set; } = new RowDefinitionCollection();
-        public double RowSpacing { get => (double)GetValue(RowSpacingProperty); set => SetValue(RowSpacingProperty, value); }
         public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
-
-        public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-        public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
-        public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
-        public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
         public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
-        public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
 
         public void SetRow(IView view, int row) => SetRow((BindableObject)view, row);
         public void SetColumn(IView view, int column) => SetColumn((BindableObject)view, column);
-        public void SetRowSpan(IView view, int span) => SetRowSpan((BindableObject)view, span);
-        public void SetColumnSpan(IView view, int span) => SetColumnSpan((BindableObject)view, span);
     }
 
     public static partial class GridExtensions
@@ -166,29 +132,16 @@ namespace Microsoft.Maui.Controls
             grid.SetColumn(view, column);
             grid.SetRow(view, row);
         }
-
-        public static void AddWithSpan(this Grid grid, IView view, int row = 0, int column = 0, int rowSpan = 1, int columnSpan = 1)
-        {
-            grid.Add(view, column, row);
-            grid.SetRowSpan(view, rowSpan);
-            grid.SetColumnSpan(view, columnSpan);
-        }
     }
 
     public partial class FlexLayout : Layout
     {
-        public static readonly BindableProperty GrowProperty = BindableProperty.CreateAttached("Grow", typeof(float), typeof(FlexLayout), 0f);
         public static readonly BindableProperty DirectionProperty = Bp.Create<FlexLayout, FlexDirection>(nameof(Direction));
         public static readonly BindableProperty WrapProperty = Bp.Create<FlexLayout, FlexWrap>(nameof(Wrap));
 
         public FlexDirection Direction { get => (FlexDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
         public FlexWrap Wrap { get => (FlexWrap)GetValue(WrapProperty); set => SetValue(WrapProperty, value); }
-
-        public static float GetGrow(BindableObject bindable) => (float)bindable.GetValue(GrowProperty);
-        public static void SetGrow(BindableObject bindable, float value) => bindable.SetValue(GrowProperty, value);
     }
-
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
     public enum ScrollToPosition { MakeVisible, Start, Center, End }
 
     public partial class ScrolledEventArgs : EventArgs
@@ -212,7 +165,6 @@ namespace Microsoft.Maui.Controls
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public ScrollOrientation Orientation { get; set; }
         public double ScrollX { get; private set; }
         public double ScrollY { get; private set; }
 
@@ -242,10 +194,8 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty ContentProperty = Bp.Create<ContentView, View>(nameof(Content),
             changed: (b, o, n) => ((ContentView)b).ContentChanged((Element)o, (Element)n));
-        public static readonly BindableProperty PaddingProperty = Bp.Create<ContentView, Thickness>(nameof(Padding));
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
 
         void ContentChanged(Element oldContent, Element newContent)
         {

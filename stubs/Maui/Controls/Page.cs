@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Maui.Controls: Page / ContentPage (appearing and disappearing as pages are shown,
-// back button, size from the window) and the page dialogs, which write one line to standard output;
+// size from the window) and the page dialogs, which write one line to standard output;
 // a confirm dialog answers as the host sets it (accept unless Page.ConfirmAnswer or OBLEVEX_CONFIRM=no says otherwise).
 namespace Microsoft.Maui.Controls
 {

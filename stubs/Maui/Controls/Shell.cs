@@ -1,34 +1,22 @@
 // Stand-in for Microsoft.Maui.Controls: Shell navigation. Shell items and contents, Routing.RegisterRoute,
 // GoToAsync with `//Route`, `///Route`, `Route`, `..` and query parameters (applied to the page, then to its
-// BindingContext: IQueryAttributable and [QueryProperty]), CurrentPage/CurrentState, the attached shell
-// properties, and INavigation on pages. Pages come from the ShellContent (Content or ContentTemplate) or
+// BindingContext: IQueryAttributable and [QueryProperty]), CurrentPage/CurrentState and the attached shell
+// properties. Pages come from the ShellContent (Content or ContentTemplate) or
 // from the registered route, through the app's services where the page is registered.
 // Each navigation writes one line to standard output: `[nav] <location> -> <page type>`.
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Maui.Graphics;
 
 namespace Microsoft.Maui.Controls
 {
     public enum FlyoutBehavior { Disabled, Flyout, Locked }
-    public enum FlyoutHeaderBehavior { Default, Fixed, Scroll, CollapseOnScroll }
-    public enum FlyoutDisplayOptions { AsSingleItem, AsMultipleItems }
-
-    [Flags]
-    public enum PresentationMode { NotAnimated = 0, Animated = 1, Modal = 2, ModalAnimated = 3, ModalNotAnimated = 2 }
 
     public partial class BaseShellItem : NavigableElement
     {
         public static readonly BindableProperty TitleProperty = Bp.Create<BaseShellItem, string>(nameof(Title));
-        public static readonly BindableProperty IconProperty = Bp.Create<BaseShellItem, ImageSource>(nameof(Icon));
-        public static readonly BindableProperty IsVisibleProperty = Bp.Create<BaseShellItem, bool>(nameof(IsVisible), true);
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public ImageSource Icon { get => (ImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
-        public ImageSource FlyoutIcon { get; set; }
-        public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public string Route { get; set; }
     }
 
@@ -51,23 +39,13 @@ namespace Microsoft.Maui.Controls
         }
     }
 
-    public partial class ShellGroupItem : BaseShellItem
-    {
-        public FlyoutDisplayOptions FlyoutDisplayOptions { get; set; }
-    }
+    public partial class ShellGroupItem : BaseShellItem { }
 
     public partial class ShellSection : ShellGroupItem
     {
         public ShellSection() => Items = new ElementCollection<ShellContent>(this);
 
         public IList<ShellContent> Items { get; }
-
-        public static implicit operator ShellSection(ShellContent content)
-        {
-            var section = new ShellSection { Route = content.Route, Title = content.Title };
-            section.Items.Add(content);
-            return section;
-        }
     }
 
     public partial class ShellItem : ShellGroupItem
@@ -75,29 +53,13 @@ namespace Microsoft.Maui.Controls
         public ShellItem() => Items = new ElementCollection<ShellSection>(this);
 
         public IList<ShellSection> Items { get; }
-
-        public static implicit operator ShellItem(ShellContent content) => (ShellSection)content;
-
-        public static implicit operator ShellItem(ShellSection section)
-        {
-            var item = new ShellItem { Route = section.Route, Title = section.Title };
-            item.Items.Add(section);
-            return item;
-        }
     }
 
     public partial class FlyoutItem : ShellItem { }
-    public partial class TabBar : ShellItem { }
-    public partial class Tab : ShellSection { }
 
     public partial class BackButtonBehavior : BindableObject
     {
         public bool IsVisible { get; set; } = true;
-        public bool IsEnabled { get; set; } = true;
-        public System.Windows.Input.ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
-        public string TextOverride { get; set; }
-        public ImageSource IconOverride { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
@@ -119,14 +81,11 @@ namespace Microsoft.Maui.Controls
 
     public partial class ShellNavigationState
     {
-        public ShellNavigationState() : this("") { }
         public ShellNavigationState(string location) => Location = new Uri(location ?? "", UriKind.Relative);
-        public ShellNavigationState(Uri location) => Location = location;
 
         public Uri Location { get; }
 
         public static implicit operator ShellNavigationState(string location) => new ShellNavigationState(location);
-        public static implicit operator ShellNavigationState(Uri location) => new ShellNavigationState(location);
         public override string ToString() => Location.OriginalString;
     }
 
@@ -140,11 +99,6 @@ namespace Microsoft.Maui.Controls
             if (string.IsNullOrWhiteSpace(route))
                 throw new ArgumentNullException(nameof(route));
             lock (Routes) Routes[route] = type ?? throw new ArgumentNullException(nameof(type));
-        }
-
-        public static void UnRegisterRoute(string route)
-        {
-            lock (Routes) Routes.Remove(route);
         }
 
         internal static Type GetRouteType(string route)
@@ -167,10 +121,8 @@ namespace Microsoft.Maui.Controls
         ShellContent _current;
 
         public static readonly BindableProperty NavBarIsVisibleProperty = BindableProperty.CreateAttached("NavBarIsVisible", typeof(bool), typeof(Shell), true);
-        public static readonly BindableProperty TabBarIsVisibleProperty = BindableProperty.CreateAttached("TabBarIsVisible", typeof(bool), typeof(Shell), true);
         public static readonly BindableProperty FlyoutItemIsVisibleProperty = BindableProperty.CreateAttached("FlyoutItemIsVisible", typeof(bool), typeof(Shell), true);
         public static readonly BindableProperty BackButtonBehaviorProperty = BindableProperty.CreateAttached("BackButtonBehavior", typeof(BackButtonBehavior), typeof(Shell), null);
-        public static readonly BindableProperty PresentationModeProperty = BindableProperty.CreateAttached("PresentationMode", typeof(PresentationMode), typeof(Shell), PresentationMode.Animated);
         public static readonly BindableProperty FlyoutBehaviorProperty = Bp.Create<Shell, FlyoutBehavior>(nameof(FlyoutBehavior), FlyoutBehavior.Flyout);
 
         public Shell() => Items = new ElementCollection<ShellItem>(this);
@@ -179,17 +131,6 @@ namespace Microsoft.Maui.Controls
 
         public IList<ShellItem> Items { get; }
         public FlyoutBehavior FlyoutBehavior { get => (FlyoutBehavior)GetValue(FlyoutBehaviorProperty); set => SetValue(FlyoutBehaviorProperty, value); }
-        public bool FlyoutIsPresented { get; set; }
-        public object FlyoutHeader { get; set; }
-        public object FlyoutFooter { get; set; }
-        public double FlyoutWidth { get; set; } = -1;
-        public Color FlyoutBackgroundColor { get; set; }
-        public FlyoutHeaderBehavior FlyoutHeaderBehavior { get; set; }
-
-        public ShellContent CurrentContent
-        {
-            get { lock (_navLock) return _current; }
-        }
 
         public Page CurrentPage
         {
@@ -206,29 +147,15 @@ namespace Microsoft.Maui.Controls
             }
         }
 
-        internal int NavigationStackCount
-        {
-            get { lock (_navLock) return _stack.Count; }
-        }
-
         internal IReadOnlyList<Page> NavigationStack
         {
             get { lock (_navLock) return new Page[] { _current?.Page }.Where(p => p != null).Concat(_stack.Select(s => s.Page)).ToList(); }
         }
-
-        public static bool GetNavBarIsVisible(BindableObject obj) => (bool)obj.GetValue(NavBarIsVisibleProperty);
         public static void SetNavBarIsVisible(BindableObject obj, bool value) => obj.SetValue(NavBarIsVisibleProperty, value);
-        public static bool GetTabBarIsVisible(BindableObject obj) => (bool)obj.GetValue(TabBarIsVisibleProperty);
-        public static void SetTabBarIsVisible(BindableObject obj, bool value) => obj.SetValue(TabBarIsVisibleProperty, value);
-        public static bool GetFlyoutItemIsVisible(BindableObject obj) => (bool)obj.GetValue(FlyoutItemIsVisibleProperty);
         public static void SetFlyoutItemIsVisible(BindableObject obj, bool isVisible) => obj.SetValue(FlyoutItemIsVisibleProperty, isVisible);
-        public static BackButtonBehavior GetBackButtonBehavior(BindableObject obj) => (BackButtonBehavior)obj.GetValue(BackButtonBehaviorProperty);
         public static void SetBackButtonBehavior(BindableObject obj, BackButtonBehavior behavior) => obj.SetValue(BackButtonBehaviorProperty, behavior);
-        public static PresentationMode GetPresentationMode(BindableObject obj) => (PresentationMode)obj.GetValue(PresentationModeProperty);
-        public static void SetPresentationMode(BindableObject obj, PresentationMode value) => obj.SetValue(PresentationModeProperty, value);
 
         public Task GoToAsync(ShellNavigationState state) => GoToAsync(state, true, null);
-        public Task GoToAsync(ShellNavigationState state, bool animate) => GoToAsync(state, animate, null);
         public Task GoToAsync(ShellNavigationState state, IDictionary<string, object> parameters) => GoToAsync(state, true, parameters);
 
         public Task GoToAsync(ShellNavigationState state, bool animate, IDictionary<string, object> parameters)
@@ -236,18 +163,6 @@ namespace Microsoft.Maui.Controls
             ArgumentNullException.ThrowIfNull(state);
             Navigate(state.Location.OriginalString, parameters);
             return Task.CompletedTask;
-        }
-
-        /// <summary>Pushes a page onto the stack (what INavigation.PushAsync does inside a shell).</summary>
-        internal void Push(Page page)
-        {
-            lock (_navLock)
-            {
-                var shown = CurrentPage;
-                page.Parent = this;
-                _stack.Add((page.GetType().Name, page));
-                Finish(shown, CurrentState.Location.OriginalString);
-            }
         }
 
         void Navigate(string location, IDictionary<string, object> parameters)
@@ -447,57 +362,5 @@ namespace Microsoft.Maui.Controls
             }
             return Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
         }
-    }
-
-    public partial interface INavigation
-    {
-        IReadOnlyList<Page> NavigationStack { get; }
-        IReadOnlyList<Page> ModalStack { get; }
-        Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
-        Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
-        Task PopToRootAsync();
-        Task PushModalAsync(Page page);
-        Task<Page> PopModalAsync();
-    }
-
-    /// <summary>A page's Navigation: pushes and pops on the current shell's stack.</summary>
-    internal sealed partial class ShellNavigation : INavigation
-    {
-        readonly Element _owner;
-
-        public ShellNavigation(Element owner) => _owner = owner;
-
-        static Shell Shell => Controls.Shell.Current ?? throw new InvalidOperationException("No shell is shown: nothing to navigate in.");
-
-        public IReadOnlyList<Page> NavigationStack => Controls.Shell.Current?.NavigationStack ?? Array.Empty<Page>();
-        public IReadOnlyList<Page> ModalStack => Array.Empty<Page>();
-
-        public Task PushAsync(Page page) => PushAsync(page, true);
-
-        public Task PushAsync(Page page, bool animated)
-        {
-            Shell.Push(page);
-            return Task.CompletedTask;
-        }
-
-        public Task<Page> PopAsync() => PopAsync(true);
-
-        public async Task<Page> PopAsync(bool animated)
-        {
-            var page = Shell.CurrentPage;
-            await Shell.GoToAsync("..");
-            return page;
-        }
-
-        public async Task PopToRootAsync()
-        {
-            while (Shell.NavigationStackCount > 0)
-                await Shell.GoToAsync("..");
-        }
-
-        public Task PushModalAsync(Page page) => PushAsync(page, true);
-        public Task<Page> PopModalAsync() => PopAsync(true);
     }
 }

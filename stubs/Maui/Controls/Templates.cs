@@ -1,7 +1,6 @@
 // Stand-in for Microsoft.Maui.Controls: DataTemplate / DataTemplateSelector, BindableLayout (makes a layout's
-// children from its items and template), ResourceDictionary (with merged dictionaries), Behavior, Command,
-// gesture recognisers and their event args, attached accessibility properties, triggers and menu flyouts
-// (kept as plain objects), and MessagingCenter.
+// children from its items and template), ResourceDictionary, Behavior, Command, gesture recognisers and their
+// event args, SemanticProperties.Description, the setter and trigger types the XAML names, ContentProperty.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Windows.Input;
@@ -12,8 +11,6 @@ namespace Microsoft.Maui.Controls
     {
         public DataTemplate() { }
         public DataTemplate(Func<object> loadTemplate) => LoadTemplate = loadTemplate;
-        /// <summary>Content of the type, made through the app's services where the type is registered.</summary>
-        public DataTemplate(Type type) => LoadTemplate = () => Routing.Create(type);
 
         public Func<object> LoadTemplate { get; set; }
 
@@ -47,7 +44,6 @@ namespace Microsoft.Maui.Controls
         public static DataTemplate GetItemTemplate(BindableObject b) => (DataTemplate)b.GetValue(ItemTemplateProperty);
         public static void SetItemTemplate(BindableObject b, DataTemplate value) => b.SetValue(ItemTemplateProperty, value);
         public static DataTemplateSelector GetItemTemplateSelector(BindableObject b) => (DataTemplateSelector)b.GetValue(ItemTemplateSelectorProperty);
-        public static void SetItemTemplateSelector(BindableObject b, DataTemplateSelector value) => b.SetValue(ItemTemplateSelectorProperty, value);
 
         static void OnItemsSourceChanged(Layout layout, IEnumerable oldSource, IEnumerable newSource)
         {
@@ -84,14 +80,10 @@ namespace Microsoft.Maui.Controls
         }
     }
 
-    /// <summary>Keyed resources; a key not found here is looked up in the merged dictionaries (last merged first).</summary>
+    /// <summary>Keyed resources (the XAML step adds the entries of merged dictionaries here too).</summary>
     public partial class ResourceDictionary : IDictionary<string, object>
     {
         readonly Dictionary<string, object> _inner = new();
-        readonly List<ResourceDictionary> _merged = new();
-
-        public ICollection<ResourceDictionary> MergedDictionaries => _merged;
-        public Uri Source { get; set; }
 
         public object this[string key]
         {
@@ -99,18 +91,9 @@ namespace Microsoft.Maui.Controls
             set => _inner[key] = value;
         }
 
-        public bool TryGetValue(string key, out object value)
-        {
-            if (_inner.TryGetValue(key, out value))
-                return true;
-            for (int i = _merged.Count - 1; i >= 0; i--)
-                if (_merged[i].TryGetValue(key, out value))
-                    return true;
-            return false;
-        }
+        public bool TryGetValue(string key, out object value) => _inner.TryGetValue(key, out value);
 
         public void Add(string key, object value) => _inner.Add(key, value);
-        public void Add(ResourceDictionary mergedResourceDictionary) => _merged.Add(mergedResourceDictionary);
         public bool ContainsKey(string key) => _inner.ContainsKey(key);
         public bool Remove(string key) => _inner.Remove(key);
         public void Clear() => _inner.Clear();
@@ -127,42 +110,11 @@ namespace Microsoft.Maui.Controls
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public abstract partial class Behavior : BindableObject
-    {
-        protected Behavior() : this(typeof(BindableObject)) { }
-        internal Behavior(Type associatedType) => AssociatedType = associatedType;
-
-        protected Type AssociatedType { get; }
-
-        internal void AttachTo(BindableObject bindable)
-        {
-            if (!AssociatedType.IsInstanceOfType(bindable))
-                throw new InvalidOperationException($"{GetType().Name} cannot be attached to {bindable.GetType().Name}");
-            OnAttachedTo(bindable);
-        }
-
-        internal void DetachFrom(BindableObject bindable) => OnDetachingFrom(bindable);
-
-        protected virtual void OnAttachedTo(BindableObject bindable) { }
-        protected virtual void OnDetachingFrom(BindableObject bindable) { }
-    }
+    /// <summary>A behavior: the app overrides its hooks; nothing attaches one here (XAML is not applied at run time).</summary>
+    public abstract partial class Behavior : BindableObject { }
 
     public abstract partial class Behavior<T> : Behavior where T : BindableObject
     {
-        protected Behavior() : base(typeof(T)) { }
-
-        protected override void OnAttachedTo(BindableObject bindable)
-        {
-            base.OnAttachedTo(bindable);
-            OnAttachedTo((T)bindable);
-        }
-
-        protected override void OnDetachingFrom(BindableObject bindable)
-        {
-            OnDetachingFrom((T)bindable);
-            base.OnDetachingFrom(bindable);
-        }
-
         protected virtual void OnAttachedTo(T bindable) { }
         protected virtual void OnDetachingFrom(T bindable) { }
     }
@@ -171,10 +123,7 @@ namespace Microsoft.Maui.Controls
     {
         readonly Action<object> _execute;
         readonly Func<object, bool> _canExecute;
-
-        public Command(Action<object> execute) : this(execute, null) { }
         public Command(Action execute) : this(_ => execute(), null) { }
-        public Command(Action execute, Func<bool> canExecute) : this(_ => execute(), _ => canExecute()) { }
         public Command(Action<object> execute, Func<object, bool> canExecute)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
@@ -185,13 +134,6 @@ namespace Microsoft.Maui.Controls
 
         public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
         public void Execute(object parameter) => _execute(parameter);
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-    }
-
-    public sealed partial class Command<T> : Command
-    {
-        public Command(Action<T> execute) : base(o => execute((T)o)) { }
-        public Command(Action<T> execute, Func<T, bool> canExecute) : base(o => execute((T)o), o => canExecute((T)o)) { }
     }
 
     public partial interface IGestureRecognizer { }
@@ -203,7 +145,6 @@ namespace Microsoft.Maui.Controls
         public TappedEventArgs(object parameter) => Parameter = parameter;
 
         public object Parameter { get; }
-        public bool Handled { get; set; }
     }
 
     /// <summary>A tap: SendTapped raises Tapped and runs Command (what the user's tap would do).</summary>
@@ -216,7 +157,6 @@ namespace Microsoft.Maui.Controls
 
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public int NumberOfTapsRequired { get; set; } = 1;
 
         public void SendTapped(View sender)
         {
@@ -230,144 +170,22 @@ namespace Microsoft.Maui.Controls
 
     public partial class PanUpdatedEventArgs : EventArgs
     {
-        public PanUpdatedEventArgs(GestureStatus type, int gestureId, double totalx = 0, double totaly = 0)
-        {
-            StatusType = type; GestureId = gestureId; TotalX = totalx; TotalY = totaly;
-        }
-
         public GestureStatus StatusType { get; }
-        public int GestureId { get; }
-        public double TotalX { get; }
         public double TotalY { get; }
     }
 
-    public partial class PanGestureRecognizer : GestureRecognizer
-    {
-        public event EventHandler<PanUpdatedEventArgs> PanUpdated;
-
-        public void SendPan(View sender, GestureStatus status, double totalX, double totalY)
-            => PanUpdated?.Invoke(sender, new PanUpdatedEventArgs(status, 0, totalX, totalY));
-    }
+    public partial class PanGestureRecognizer : GestureRecognizer { }
 
     public partial class SemanticProperties
     {
         public static readonly BindableProperty DescriptionProperty = BindableProperty.CreateAttached("Description", typeof(string), typeof(SemanticProperties), null);
-        public static readonly BindableProperty HintProperty = BindableProperty.CreateAttached("Hint", typeof(string), typeof(SemanticProperties), null);
-
-        public static string GetDescription(BindableObject b) => (string)b.GetValue(DescriptionProperty);
-        public static void SetDescription(BindableObject b, string value) => b.SetValue(DescriptionProperty, value);
     }
 
-    public partial class AutomationProperties
-    {
-        public static readonly BindableProperty IsInAccessibleTreeProperty = BindableProperty.CreateAttached("IsInAccessibleTree", typeof(bool?), typeof(AutomationProperties), null);
-    }
+    public sealed partial class Setter { }
 
-    public sealed partial class Setter
-    {
-        public BindableProperty Property { get; set; }
-        public object Value { get; set; }
-    }
+    public abstract partial class TriggerBase : BindableObject { }
 
-    public abstract partial class TriggerBase : BindableObject
-    {
-        protected TriggerBase(Type targetType) => TargetType = targetType;
-        public Type TargetType { get; }
-        public IList<Setter> Setters { get; } = new List<Setter>();
-    }
-
-    public sealed partial class DataTrigger : TriggerBase
-    {
-        public DataTrigger(Type targetType) : base(targetType) { }
-        public BindingBase Binding { get; set; }
-        public object Value { get; set; }
-    }
-
-    public partial class MenuFlyout : Element
-    {
-        public IList<Element> Items { get; } = new List<Element>();
-    }
-
-    public partial class MenuFlyoutItem : Element
-    {
-        public string Text { get; set; }
-        public ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
-        public bool IsEnabled { get; set; } = true;
-    }
-
-    public partial class MenuFlyoutSubItem : MenuFlyoutItem
-    {
-        public IList<MenuFlyoutItem> Items { get; } = new List<MenuFlyoutItem>();
-    }
-
-    public partial class FlyoutBase
-    {
-        public static readonly BindableProperty ContextFlyoutProperty = BindableProperty.CreateAttached("ContextFlyout", typeof(MenuFlyout), typeof(FlyoutBase), null);
-    }
-
-    public partial class On
-    {
-        public IList<string> Platform { get; set; }
-        public object Value { get; set; }
-    }
-
-    /// <summary>The value for the platform the app runs on (this stand-in plays the Windows host: WinUI).</summary>
-    public partial class OnPlatform<T>
-    {
-        public IList<On> Platforms { get; } = new List<On>();
-        public T Default { get; set; }
-
-        public static implicit operator T(OnPlatform<T> onPlatform)
-        {
-            var on = onPlatform.Platforms.FirstOrDefault(p => p.Platform?.Contains("WinUI") == true);
-            return on != null ? (T)on.Value : onPlatform.Default;
-        }
-    }
-
-    public partial class OnIdiom<T>
-    {
-        public T Default { get; set; }
-        public T Phone { get; set; }
-        public T Tablet { get; set; }
-        T _desktop;
-        bool _hasDesktop;
-
-        public T Desktop { get => _desktop; set { _desktop = value; _hasDesktop = true; } }
-
-        public static implicit operator T(OnIdiom<T> onIdiom) => onIdiom._hasDesktop ? onIdiom._desktop : onIdiom.Default;
-    }
-
-    /// <summary>Named messages between objects (the code subscribes with a sender type and a message name).</summary>
-    public static partial class MessagingCenter
-    {
-        static readonly List<(WeakReference Subscriber, string Message, Type SenderType, object Source, Action<object> Callback)> Subscriptions = new();
-
-        public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback, TSender source = null) where TSender : class
-        {
-            lock (Subscriptions)
-                Subscriptions.Add((new WeakReference(subscriber), message, typeof(TSender), source, o => callback((TSender)o)));
-        }
-
-        public static void Send<TSender>(TSender sender, string message) where TSender : class
-        {
-            List<Action<object>> targets;
-            lock (Subscriptions)
-            {
-                Subscriptions.RemoveAll(s => !s.Subscriber.IsAlive);
-                targets = Subscriptions.Where(s => s.Message == message && s.SenderType.IsAssignableFrom(typeof(TSender)) && (s.Source == null || s.Source == sender))
-                    .Select(s => s.Callback).ToList();
-            }
-            foreach (var t in targets)
-                t(sender);
-        }
-
-        public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
-        {
-            lock (Subscriptions)
-                Subscriptions.RemoveAll(s => s.Subscriber.Target == subscriber && s.Message == message && s.SenderType == typeof(TSender));
-        }
-    }
+    public sealed partial class DataTrigger : TriggerBase { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed partial class ContentPropertyAttribute : Attribute

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Maui.Controls: VisualElement and View (visibility, sizes, colours, focus,
-// loaded/size events, behaviours, gesture recognisers, resources). Nothing is laid out or drawn:
+// loaded/size events, gesture recognisers, resources). Nothing is laid out or drawn:
 // Width/Height stay -1 until a page is shown in a window, which gives the page the window's size.
 using System.Collections.ObjectModel;
 using Microsoft.Maui.Graphics;

@@ -5,6 +5,10 @@ namespace Microsoft.Maui.Networking;
 
 public enum NetworkAccess
 {
+    Unknown,
+    None,
+    Local,
+    ConstrainedInternet,
     Internet
 }
 

@@ -5,6 +5,8 @@ namespace Microsoft.Maui.Devices;
 
 public enum DisplayOrientation
 {
+    Unknown,
+    Portrait,
     Landscape
 }
 

@@ -4,7 +4,12 @@ namespace Microsoft.Maui.ApplicationModel;
 
 public enum PermissionStatus
 {
-    Granted
+    Unknown,
+    Denied,
+    Disabled,
+    Granted,
+    Restricted,
+    Limited
 }
 
 public static partial class Permissions

@@ -28,6 +28,9 @@ public partial class DependencyObject
 
 public enum FocusState
 {
+    Unfocused,
+    Pointer,
+    Keyboard,
     Programmatic
 }
 

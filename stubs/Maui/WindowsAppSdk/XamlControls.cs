@@ -20,12 +20,17 @@ namespace Microsoft.UI.Xaml.Controls
 
     public enum ScrollBarVisibility
     {
+        Disabled,
+        Auto,
+        Hidden,
         Visible
     }
 
     public enum ScrollMode
     {
-        Enabled
+        Disabled,
+        Enabled,
+        Auto
     }
 
     public partial class ScrollViewer : Control

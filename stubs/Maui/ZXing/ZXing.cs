@@ -2,7 +2,6 @@
 // environment variable OBLEVEX_BARCODE_TEXT, read when detection starts), the barcode generator view,
 // reader options, formats and the detection results, and UseBarcodeReader.
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Hosting;
 
 namespace ZXing.Net.Maui
@@ -81,9 +80,7 @@ namespace ZXing.Net.Maui
 
 namespace ZXing.Net.Maui.Controls
 {
-    public partial class BarcodeGeneratorView : View
-    {
-    }
+    public partial class BarcodeGeneratorView : View { }
 
     public static partial class AppHostBuilderExtensions
     {
