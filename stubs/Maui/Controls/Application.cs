@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls: Application (Current, resources, theme, windows, OnStart/OnResume),
+// Stand-in for Microsoft.Maui.Controls: Application (Current, resources, theme, windows, OnStart),
 // Window (its page is shown: the old page disappears, the new one appears; Created/Activated as the host opens it;
 // the WinUI window as its handler's PlatformView) and TitleBar.
 using Microsoft.Maui.ApplicationModel;
@@ -56,7 +56,6 @@ namespace Microsoft.Maui.Controls
         }
 
         protected virtual void OnStart() { }
-        protected virtual void OnSleep() { }
         protected virtual void OnResume() { }
 
         protected virtual Window CreateWindow(IActivationState activationState)
@@ -92,9 +91,6 @@ namespace Microsoft.Maui.Controls
             _started = true;
             OnStart();
         }
-
-        internal void SendSleep() => OnSleep();
-        internal void SendResume() => OnResume();
     }
 
     public partial class Window : NavigableElement, IWindow
@@ -102,20 +98,12 @@ namespace Microsoft.Maui.Controls
         Page _page;
 
         public Window() { }
-        public Window(Page page) => Page = page;
 
         public event EventHandler Created;
         public event EventHandler Activated;
-        public event EventHandler Deactivated;
-        public event EventHandler Stopped;
-        public event EventHandler Resumed;
         public event EventHandler Destroying;
         public event EventHandler SizeChanged;
-
-        public string Title { get; set; }
         public TitleBar TitleBar { get; set; }
-        public double X { get; set; }
-        public double Y { get; set; }
         public double Width { get; private set; } = 1280;
         public double Height { get; private set; } = 800;
         public bool IsCreated { get; private set; }
@@ -166,27 +154,12 @@ namespace Microsoft.Maui.Controls
             Activated?.Invoke(this, EventArgs.Empty);
         }
 
-        void IWindow.Deactivated() => Deactivated?.Invoke(this, EventArgs.Empty);
-
-        void IWindow.Stopped()
-        {
-            Stopped?.Invoke(this, EventArgs.Empty);
-            (Parent as Application)?.SendSleep();
-        }
-
-        void IWindow.Resumed()
-        {
-            Resumed?.Invoke(this, EventArgs.Empty);
-            (Parent as Application)?.SendResume();
-        }
-
         void IWindow.Destroying() => Destroying?.Invoke(this, EventArgs.Empty);
     }
 
     public partial class TitleBar : ContentView
     {
         public string Title { get; set; }
-        public string Subtitle { get; set; }
         public Color ForegroundColor { get; set; }
     }
 }

@@ -34,8 +34,6 @@ public static partial class Connectivity
         get => _current ??= new ConnectivityImplementation();
         set => _current = value;
     }
-
-    public static NetworkAccess NetworkAccess => Current.NetworkAccess;
 }
 
 public partial class ConnectivityImplementation : IConnectivity
