@@ -95,12 +95,20 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty IsPasswordProperty = Bp.Create<Entry, bool>(nameof(IsPassword));
 
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
+
+#pragma warning disable CS0067 // named by the XAML's handlers (the XAML step checks them); nothing raises it here
+        public event EventHandler Completed;
+#pragma warning restore CS0067
     }
 
     public partial class Editor : InputView { }
 
     public partial class Button : View
     {
+#pragma warning disable CS0067 // named by the XAML's handlers (the XAML step checks them); nothing raises it here
+        public event EventHandler Clicked;
+#pragma warning restore CS0067
+
         public static readonly BindableProperty TextProperty = Bp.Create<Button, string>(nameof(Text));
         public static readonly BindableProperty TextColorProperty = Bp.Create<Button, Color>(nameof(TextColor));
         public static readonly BindableProperty CommandProperty = Bp.Create<Button, ICommand>(nameof(Command));

@@ -174,7 +174,12 @@ namespace Microsoft.Maui.Controls
         public double TotalY { get; }
     }
 
-    public partial class PanGestureRecognizer : GestureRecognizer { }
+    public partial class PanGestureRecognizer : GestureRecognizer
+    {
+#pragma warning disable CS0067 // named by the XAML's handlers (the XAML step checks them); nothing raises it here
+        public event EventHandler<PanUpdatedEventArgs> PanUpdated;
+#pragma warning restore CS0067
+    }
 
     public partial class SemanticProperties
     {
