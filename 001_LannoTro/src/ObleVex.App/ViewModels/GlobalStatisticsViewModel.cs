@@ -132,17 +132,16 @@ public partial class GlobalStatisticsViewModel : ObservableObject
         }
     }
 
-    private async Task<List<IDonutChartItem>> FetchCategoriesAsync()
-    {
-        var response = await _statisticsService.GetUserCategoryStatisticsAsync(new StatsRequest { Keyauth = _sessionService.UniqueId });
-        if (await _errorHandler.HandleTechnicalErrorAsync(response))
-            return new();
-        return response is { RetCode: 1, Data: not null } ? response.Data.Cast<IDonutChartItem>().ToList() : new();
-    }
+    private Task<List<IDonutChartItem>> FetchCategoriesAsync() =>
+        ItemsAsync(_statisticsService.GetUserCategoryStatisticsAsync(new StatsRequest { Keyauth = _sessionService.UniqueId }));
 
-    private async Task<List<IDonutChartItem>> FetchExtensionsAsync(string category)
+    private Task<List<IDonutChartItem>> FetchExtensionsAsync(string category) =>
+        ItemsAsync(_statisticsService.GetExtensionStatsByCategory(new CategoryStatsRequest { Keyauth = _sessionService.UniqueId, CategoryName = category }));
+
+    /// <summary>The donut items of a statistics answer; none after a technical error (already reported) or a refusal.</summary>
+    private async Task<List<IDonutChartItem>> ItemsAsync<T>(Task<ServiceListResult<T>> call)
     {
-        var response = await _statisticsService.GetExtensionStatsByCategory(new CategoryStatsRequest { Keyauth = _sessionService.UniqueId, CategoryName = category });
+        var response = await call;
         if (await _errorHandler.HandleTechnicalErrorAsync(response))
             return new();
         return response is { RetCode: 1, Data: not null } ? response.Data.Cast<IDonutChartItem>().ToList() : new();
