@@ -80,7 +80,8 @@ public sealed class UploadTests(AppFixture app) : IAsyncLifetime
     {
         app.Get<UploadSettings>().SimultaneousFilesTransfer = true;
         string photo = Png("beach.png");
-        var vm = await app.UploadAsync("holiday sea", photo, Text("notes.txt"));
+        UploadViewModel vm = null; // the parallel transfers hand their UI work to one UI thread, as on Windows
+        await AppFixture.OnUiThread(async () => vm = await app.UploadAsync("holiday sea", photo, Text("notes.txt")));
         app.Get<UploadSettings>().SimultaneousFilesTransfer = false;
 
         Assert.Empty(vm.SelectedFiles);
@@ -96,6 +97,9 @@ public sealed class UploadTests(AppFixture app) : IAsyncLifetime
         Environment.SetEnvironmentVariable("OBLEVEX_PICK_FILES", string.Join(Path.PathSeparator, photo, Text("list.txt")));
         await vm.RestartCycleAsync();
         Assert.Equal("Duplicate", vm.SelectedFiles.Single(f => f.FileName == "beach.png").UploadStep);
+        vm.EntryText = "draft"; // typed, then removed: no tag left, the action is disabled until new tags come
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        vm.RemoveTagCommand.Execute("draft");
         Environment.SetEnvironmentVariable("OBLEVEX_SPEECH_TEXT", "mountain trip");
         await vm.StartListeningCommand.ExecuteAsync(null);
         await vm.StopListeningCommand.ExecuteAsync(null);

@@ -967,6 +967,8 @@ namespace LannoTro.ViewModels
                 };
                 Messages.Add(_currentActionMessage);
             }
+            else if (_currentActionMessage != null && !_actionConsumed)
+                _currentActionMessage.IsActionEnabled = _currentTagsMessage.Tags.Count > 0;
         }
 
         [RelayCommand]
