@@ -1,3 +1,4 @@
+using System.Reflection;
 using LannoTro.Services;
 using LannoTro.ViewModels;
 using LannoTro.Views;
@@ -124,6 +125,20 @@ public class RegistrationTests(AppFixture app)
         var (taken, _, takenPhone) = await app.RegisterAsync();
         var vm = await FillRegistrationAsync("ok" + Guid.NewGuid().ToString("N")[..8], NewPhone());
         Assert.True(vm.IsFormValid);
+
+        // A matching confirmation typed, then the password edited: the confirmation field shows the mismatch.
+        var page = (RegistrationView)Current;
+        void Typed(string entry, string text)
+        {
+            Field<Entry>(page, entry + "Entry").Text = text;
+            typeof(RegistrationView).GetMethod($"On{entry}TextChanged", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(page, [null, new TextChangedEventArgs(null, text)]);
+        }
+        Typed("ConfirmationPassword", "Secret99");
+        vm.Password = "Secret98";
+        Typed("Password", "Secret98");
+        Assert.False(Field<bool>(page, "_isConfirmationValid"));
+        Assert.Equal(Application.Current.Resources["WarningLight"], Field<Label>(page, "ConfirmationToggleIcon").TextColor);
+        vm.Password = "Secret99";
 
         // Empty or invalid fields: the form is not valid and the command does not run.
         foreach (var (field, value) in new[] { ("Username", ""), ("Username", "ab"), ("Username", "bad name"), ("Password", "pa$$word"),

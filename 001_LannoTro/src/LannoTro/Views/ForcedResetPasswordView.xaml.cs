@@ -73,6 +73,9 @@ public partial class ForcedResetPasswordView : AppContentPage
     {
         SetPasswordState();
         _isPasswordValid = _viewModel.IsPasswordLocalValid;
+        // The confirmation's match depends on the password too.
+        SetConfirmationPasswordState();
+        _isConfirmationValid = _viewModel.IsConfirmationPasswordLocalValid && _viewModel.IsPasswordMatching;
         RecomputeResetFormValidity();
     }
 

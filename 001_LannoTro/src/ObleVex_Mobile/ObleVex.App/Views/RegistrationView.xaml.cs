@@ -189,6 +189,10 @@ public partial class RegistrationView : AppContentPage
     {
         SetPasswordState();
         _isPasswordValid = _viewModel.IsPasswordLocalValid;
+        // The confirmation's match depends on the password too.
+        SetConfirmationPasswordState();
+        _isConfirmationValid = _viewModel.IsConfirmationPasswordLocalValid
+            && _viewModel.IsPasswordMatching;
         RecomputeFormValidity();
     }
 

@@ -181,6 +181,8 @@ public partial class ChangePasswordView : AppContentPage
     private void OnPasswordTextChanged(object? sender, TextChangedEventArgs e)
     {
         SetPasswordState();
+        // The confirmation's match depends on the password too.
+        SetConfirmationPasswordState();
         RecomputePrimaryButtonValidity();
     }
 
