@@ -1,9 +1,12 @@
+using System.Reflection;
 using LannoTro.Controls;
 using LannoTro.Models;
 using LannoTro.Services;
 using LannoTro.ViewModels;
 using LannoTro.Views;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using ObleVex.Core.Graphics.Extensions;
 using ObleVex.Core.Models;
 using ObleVex.Core.Services;
 using SkiaSharp;
@@ -173,6 +176,32 @@ public sealed class ContentTests(AppFixture app) : IAsyncLifetime
         Environment.SetEnvironmentVariable("OBLEVEX_SAVE_DIR", null);
         Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(saveDir, "mountain.png")));
         Assert.Equal(1d, item.DownloadProgress);
+
+        // The card's download icon, unloaded and loaded again (list recycling), still follows a download: its ring
+        // at a quarter is a quarter arc, drawn clockwise from the top.
+        var icon = new DownloadIconView { Result = item };
+        foreach (var loaded in new[] { true, false, true })
+            typeof(VisualElement).GetMethod("SetLoaded", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(icon, [loaded]);
+        (item.IsDownloading, item.DownloadProgress) = (true, 0.25);
+        var ring = AppFixture.Field<CircularProgressDrawable>(icon, "_drawable");
+        await AppFixture.Until(() => ring.Progress == 0.25);
+        var canvas = DispatchProxy.Create<ICanvas, ArcCanvas>();
+        ring.Draw(canvas, new RectF(0, 0, 32, 32));
+        var arc = ((ArcCanvas)(object)canvas).Arcs.Single();
+        Assert.Equal(90f, GeometryUtil.GetSweep((float)arc[4], (float)arc[5], (bool)arc[6]));
+    }
+
+    /// <summary>A canvas that keeps the arguments of each arc drawn on it and draws nothing.</summary>
+    public class ArcCanvas : DispatchProxy
+    {
+        public List<object[]> Arcs { get; } = [];
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name == nameof(ICanvas.DrawArc))
+                Arcs.Add(args);
+            return null;
+        }
     }
 
     [Fact]
@@ -205,6 +234,16 @@ public sealed class ContentTests(AppFixture app) : IAsyncLifetime
         Assert.Empty(await SearchAsync("concert 2001"));
         Assert.True(Said("UI_ChatContentNotFoundText"));
         Assert.Single(Vm.Messages, m => m.Kind == ChatMessageKind.SearchFilterPills);
+
+        // The page left while the query is read (the chat is cleared): the search ends there, without a fault.
+        await AppFixture.OnUiThread(async () =>
+        {
+            Vm.EntryText = "concert 2001";
+            var send = Vm.SendMessageCommand.ExecuteAsync(null);
+            await Shell.Current.GoToAsync("//Upload");
+            await send;
+        });
+        Assert.Empty(Vm.Messages);
 
         // Preview of a file deleted meanwhile: no preview (the overlay closes), image and media alike.
         var found = await SearchAsync("concert");

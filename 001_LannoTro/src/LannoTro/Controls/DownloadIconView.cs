@@ -74,6 +74,18 @@ public class DownloadIconView : ContentView
         Content = grid;
 
         Application.Current.RequestedThemeChanged += OnRequestedThemeChanged;
+        Loaded += (s, e) =>
+        {
+            // Loaded again after an unload (list recycling, back navigation): the subscriptions come back.
+            if (Result is not null)
+            {
+                Result.PropertyChanged -= OnResultPropertyChanged;
+                Result.PropertyChanged += OnResultPropertyChanged;
+            }
+            Application.Current.RequestedThemeChanged -= OnRequestedThemeChanged;
+            Application.Current.RequestedThemeChanged += OnRequestedThemeChanged;
+            Refresh();
+        };
         Unloaded += (s, e) =>
         {
             if (Result is not null)

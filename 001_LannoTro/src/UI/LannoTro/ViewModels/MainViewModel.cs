@@ -507,7 +507,11 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
                 pinnedMessage.Tags.Add(filterText);
             }
 
-            Messages.Insert(Messages.IndexOf(searchingMessage), pinnedMessage);
+            int searchingIndex = Messages.IndexOf(searchingMessage);
+            if (searchingIndex < 0)
+                return; // The chat was cleared meanwhile (page left, logout): the search ends with it.
+
+            Messages.Insert(searchingIndex, pinnedMessage);
         }
 
         List<ContentInfo>? contentItems;

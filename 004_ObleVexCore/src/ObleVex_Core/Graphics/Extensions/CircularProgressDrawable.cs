@@ -72,7 +72,7 @@ public class CircularProgressDrawable : IDrawable
                 if (Progress >= 1.0)
                     canvas.DrawEllipse(x, y, radius, radius);
                 else if (!float.IsNaN(endAngle) && !float.IsInfinity(endAngle))
-                    canvas.DrawArc(x, y, radius, radius, startAngle, endAngle, false, false);
+                    canvas.DrawArc(x, y, radius, radius, startAngle, endAngle, true, false);
 
                 int percent = (int)Math.Round((Math.Clamp(Progress, 0.0, 1.0) * 100.0));
                 canvas.FontColor = RingColor;
