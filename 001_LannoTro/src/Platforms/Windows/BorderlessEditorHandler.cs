@@ -27,14 +27,15 @@ namespace LannoTro.Controls
                     var transparentColor = Microsoft.UI.Colors.Transparent;
 
                     platformView.BorderThickness = new Microsoft.UI.Xaml.Thickness(0);
-                    platformView.Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(transparentColor);
+                    var transparentBrush = new Microsoft.UI.Xaml.Media.SolidColorBrush(transparentColor);
+                    platformView.Background = transparentBrush;
 
                     // Target the specific brushes WinUI checks during state changes
-                    platformView.Resources["TextControlBorderBrushFocused"] = transparentColor;
-                    platformView.Resources["TextControlBorderBrushPointerOver"] = transparentColor;
-                    platformView.Resources["TextControlBackgroundFocused"] = transparentColor;
-                    platformView.Resources["TextControlBackgroundPointerOver"] = transparentColor;
-                    platformView.Resources["TextControlBorderBrushFocusedBottom"] = transparentColor;
+                    platformView.Resources["TextControlBorderBrushFocused"] = transparentBrush;
+                    platformView.Resources["TextControlBorderBrushPointerOver"] = transparentBrush;
+                    platformView.Resources["TextControlBackgroundFocused"] = transparentBrush;
+                    platformView.Resources["TextControlBackgroundPointerOver"] = transparentBrush;
+                    platformView.Resources["TextControlBorderBrushFocusedBottom"] = transparentBrush;
 
                     Microsoft.UI.Xaml.Controls.ScrollViewer.SetVerticalScrollBarVisibility(platformView, Microsoft.UI.Xaml.Controls.ScrollBarVisibility.Visible);
                     Microsoft.UI.Xaml.Controls.ScrollViewer.SetVerticalScrollMode(platformView, Microsoft.UI.Xaml.Controls.ScrollMode.Enabled);
