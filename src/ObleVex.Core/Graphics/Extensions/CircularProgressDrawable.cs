@@ -51,13 +51,13 @@ public class CircularProgressDrawable : IDrawable
                 return;
 
             float strokeThickness = 3f;
-            float radius = Math.Min(dirtyRect.Width, dirtyRect.Height) - (strokeThickness * 2);
-            float x = (dirtyRect.Width - radius) / 2f;
-            float y = (dirtyRect.Height - radius) / 2f;
+            float diameter = Math.Min(dirtyRect.Width, dirtyRect.Height) - (strokeThickness * 2);
+            float x = (dirtyRect.Width - diameter) / 2f;
+            float y = (dirtyRect.Height - diameter) / 2f;
 
             canvas.StrokeColor = Color.FromArgb("#F0F0F0");
             canvas.StrokeSize = strokeThickness;
-            canvas.DrawEllipse(x, y, radius, radius);
+            canvas.DrawEllipse(x, y, diameter, diameter);
 
             if (Progress > 0)
             {
@@ -70,13 +70,13 @@ public class CircularProgressDrawable : IDrawable
                 float endAngle = startAngle - sweepAngle;
 
                 if (Progress >= 1.0)
-                    canvas.DrawEllipse(x, y, radius, radius);
+                    canvas.DrawEllipse(x, y, diameter, diameter);
                 else if (!float.IsNaN(endAngle) && !float.IsInfinity(endAngle))
-                    canvas.DrawArc(x, y, radius, radius, startAngle, endAngle, true, false);
+                    canvas.DrawArc(x, y, diameter, diameter, startAngle, endAngle, true, false);
 
                 int percent = (int)Math.Round((Math.Clamp(Progress, 0.0, 1.0) * 100.0));
                 canvas.FontColor = RingColor;
-                canvas.FontSize = Math.Max(8f, radius * 0.28f);
+                canvas.FontSize = Math.Max(8f, diameter * 0.28f);
                 canvas.DrawString($"{percent}%", dirtyRect, HorizontalAlignment.Center, VerticalAlignment.Center);
             }
 
