@@ -47,7 +47,7 @@ public class SegmentedBarDrawable : IDrawable
     /// <param name="dirtyRect">The available drawing bounds.</param>
     public void Draw(ICanvas canvas, RectF dirtyRect)
     {
-        if (Statistics == null || Statistics.Count == 0 || System.Linq.Enumerable.All(Statistics, s => s.AbsoluteValue <= 0))
+        if (Statistics == null || Statistics.Count == 0 || Statistics.All(s => s.AbsoluteValue <= 0))
         {
             DrawEmptyState(canvas, dirtyRect);
             return;
