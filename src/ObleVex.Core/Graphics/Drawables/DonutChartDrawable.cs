@@ -83,9 +83,9 @@ public class DonutChartDrawable : IDrawable
                 for (int i = 1; i <= segments; i++)
                 {
                     double t = (double)i / segments;
-                    double currentT = currentAngle + (sweepAngle * t);
-                    float px = centerX + (radius * (float)Math.Cos(currentT));
-                    float py = centerY + (radius * (float)Math.Sin(currentT));
+                    double pointAngle = currentAngle + (sweepAngle * t);
+                    float px = centerX + (radius * (float)Math.Cos(pointAngle));
+                    float py = centerY + (radius * (float)Math.Sin(pointAngle));
                     path.LineTo(px, py);
                 }
                 canvas.DrawPath(path);
