@@ -73,8 +73,8 @@ public class LineChartDrawable : IDrawable
 
         if (maxDataValue <= 0) maxDataValue = 1f;
 
-        var wallTarget = maxDataValue / 4f;
-        var niceStep = NiceNumber(wallTarget);
+        var targetStep = maxDataValue / 4f;
+        var niceStep = NiceNumber(targetStep);
         var niceMax = (float)(Math.Ceiling(maxDataValue / niceStep) * niceStep);
         int yStepsNum = (int)Math.Round(niceMax / niceStep);
 
@@ -174,7 +174,7 @@ public class LineChartDrawable : IDrawable
     /// <summary>
     /// Resolves a 1-2-5-10 pattern step value that divides the space into four evenly spaced intervals.
     /// </summary>
-    /// <param name="value">The calculated theoretical wall step linear value.</param>
+    /// <param name="value">The calculated theoretical grid step linear value.</param>
     /// <returns>A clean human-readable grid step value.</returns>
     private float NiceNumber(float value)
     {
@@ -190,7 +190,7 @@ public class LineChartDrawable : IDrawable
     /// <summary>
     /// Converts a float byte coordinate to a compact human-readable string label.
     /// </summary>
-    /// <param name="value">The numeric wall coordinate to format.</param>
+    /// <param name="value">The numeric grid coordinate to format.</param>
     /// <returns>A compact abbreviated metric string (e.g. "1K+", "3M+", "4B+").</returns>
     private string FormatAxisValue(float value) => FormatAxisValue((long)value);
 
