@@ -39,7 +39,7 @@ public class DonutChartDrawable : IDrawable
     /// <param name="dirtyRect">The available drawing bounds.</param>
     public void Draw(ICanvas canvas, RectF dirtyRect)
     {
-        if (Statistics == null || Statistics.Count == 0 || System.Linq.Enumerable.All(Statistics, s => s.AbsoluteValue <= 0))
+        if (Statistics == null || Statistics.Count == 0 || Statistics.All(s => s.AbsoluteValue <= 0))
         {
             DrawEmptyState(canvas, dirtyRect);
             return;
@@ -83,9 +83,9 @@ public class DonutChartDrawable : IDrawable
                 for (int i = 1; i <= segments; i++)
                 {
                     double t = (double)i / segments;
-                    double currentT = currentAngle + (sweepAngle * t);
-                    float px = centerX + (radius * (float)Math.Cos(currentT));
-                    float py = centerY + (radius * (float)Math.Sin(currentT));
+                    double pointAngle = currentAngle + (sweepAngle * t);
+                    float px = centerX + (radius * (float)Math.Cos(pointAngle));
+                    float py = centerY + (radius * (float)Math.Sin(pointAngle));
                     path.LineTo(px, py);
                 }
                 canvas.DrawPath(path);
