@@ -21,7 +21,7 @@ public interface ILoginService
     Task<ServiceSingleResult<User>> ReqOtp(
         string keyauth,
         string uid,
-        string country,
+        string smsLang,
         string optype,
         short requests);
 

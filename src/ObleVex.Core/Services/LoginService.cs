@@ -33,10 +33,10 @@ namespace ObleVex.Core.Services
             return await SendPostRequestAsync<ValOtpRequest, ServiceSingleResult<User>>("User/ValOtp", request, -4, -6);
         }
 
-        public async Task<ServiceSingleResult<User>> ReqOtp(string keyauth, string uid, string country, string optype, short requests)
+        public async Task<ServiceSingleResult<User>> ReqOtp(string keyauth, string uid, string smsLang, string optype, short requests)
         {
             Tracer.Log(LogLevel.Information, LogCategory.Service, _logContext, $"ReqOtp START - Uid: {uid}");
-            var request = new ReqOtpRequest { Keyauth = keyauth, Uid = uid, SmsLang = country, OpType = optype, Requests = requests };
+            var request = new ReqOtpRequest { Keyauth = keyauth, Uid = uid, SmsLang = smsLang, OpType = optype, Requests = requests };
             return await SendPostRequestAsync<ReqOtpRequest, ServiceSingleResult<User>>("User/ReqOtp", request, -7, -9);
         }
 
