@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-
 namespace ObleVex.Core.Services;
 
 public interface IDownloadFileWriter

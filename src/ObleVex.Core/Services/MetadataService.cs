@@ -1,10 +1,8 @@
 using MetadataExtractor;
 using MetadataExtractor.Formats.Exif;
-using MetadataExtractor.Formats.Png;
 using MetadataExtractor.Formats.Xmp;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
-using SharpCompress.Archives;
 using SharpCompress.Readers;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +12,6 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Xml;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Classification;
 using ObleVex.Core.Helpers.Logging;

@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace ObleVex.Core.Models.Responses;
 
 public enum ServiceErrorKind

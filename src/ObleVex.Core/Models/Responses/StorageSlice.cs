@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ObleVex.Core.Interfaces;
-using ObleVex.Core.Languages;
 
 namespace ObleVex.Core.Models.Responses;
 
