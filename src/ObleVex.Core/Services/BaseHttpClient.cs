@@ -101,7 +101,7 @@ namespace ObleVex.Core.Services
 
                     Tracer.Log(LogLevel.Error, LogCategory.Service, _baseLogContext, $"{methodName} - HTTP Transmission Failure: {statusCode}");
                     if (statusCode == 429)
-                        return Error<TResponse>(ServiceErrorKind.RateLimited, (short)-429, "RATE_LIMITED", "Too many requests.");
+                        return Error<TResponse>(ServiceErrorKind.RateLimited, -429, "RATE_LIMITED", "Too many requests.");
 
                     var failure = Error<TResponse>(MapHttpStatus(statusCode), (short)statusCode, "ERROR_HTTP_GENERIC", $"HTTP Error: {statusCode}");
 

@@ -99,7 +99,7 @@ namespace ObleVex.Core.Services
             {
                 var content = JsonContent.Create(request, mediaType: null, options: null);
 
-                var httpRequest = new HttpRequestMessage(HttpMethod.Post, $"Content/Download")
+                var httpRequest = new HttpRequestMessage(HttpMethod.Post, "Content/Download")
                 {
                     Content = content
                 };
@@ -134,7 +134,7 @@ namespace ObleVex.Core.Services
                     Tracer.Log(LogLevel.Error, LogCategory.Service, _logContext, $"{methodName} - HTTP Transmission Failure: {statusCode}");
                     response.Dispose();
                     if (statusCode == 429)
-                        return Error<DownloadContentResult>(ServiceErrorKind.RateLimited, (short)-429, "RATE_LIMITED", "Too many requests.");
+                        return Error<DownloadContentResult>(ServiceErrorKind.RateLimited, -429, "RATE_LIMITED", "Too many requests.");
                     return Error<DownloadContentResult>(MapHttpStatus(statusCode), (short)statusCode, "ERROR_HTTP_GENERIC", $"HTTP Error: {statusCode}");
                 }
             }
