@@ -49,21 +49,21 @@ namespace ObleVex.Core.Services
             // 2. Tiny Display Thumbnail Part (Optional)
             if (item.TinyThumbnail?.ThumbnailData != null)
             {
-                var smallThumbContent = new ByteArrayContent(item.TinyThumbnail.ThumbnailData);
-                smallThumbContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(item.TinyThumbnail.MimeType);
-                smallThumbContent.Headers.Add("X-Width", item.TinyThumbnail.Width.ToString());
-                smallThumbContent.Headers.Add("X-Height", item.TinyThumbnail.Height.ToString());
-                content.Add(smallThumbContent, "tinyThumb");
+                var tinyThumbContent = new ByteArrayContent(item.TinyThumbnail.ThumbnailData);
+                tinyThumbContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(item.TinyThumbnail.MimeType);
+                tinyThumbContent.Headers.Add("X-Width", item.TinyThumbnail.Width.ToString());
+                tinyThumbContent.Headers.Add("X-Height", item.TinyThumbnail.Height.ToString());
+                content.Add(tinyThumbContent, "tinyThumb");
             }
 
             // 3. Fullscreen Layout Preview Part (Optional)
             if (item.FullScreenPreview?.ThumbnailData != null)
             {
-                var mediumThumbContent = new ByteArrayContent(item.FullScreenPreview.ThumbnailData);
-                mediumThumbContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(item.FullScreenPreview.MimeType);
-                mediumThumbContent.Headers.Add("X-Width", item.FullScreenPreview.Width.ToString());
-                mediumThumbContent.Headers.Add("X-Height", item.FullScreenPreview.Height.ToString());
-                content.Add(mediumThumbContent, "fullThumb");
+                var fullThumbContent = new ByteArrayContent(item.FullScreenPreview.ThumbnailData);
+                fullThumbContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(item.FullScreenPreview.MimeType);
+                fullThumbContent.Headers.Add("X-Width", item.FullScreenPreview.Width.ToString());
+                fullThumbContent.Headers.Add("X-Height", item.FullScreenPreview.Height.ToString());
+                content.Add(fullThumbContent, "fullThumb");
             }
 
             // 4. Raw File Stream Part (Progress Wrapper Integrated)
