@@ -1,5 +1,6 @@
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
+using ObleVex.Core.Models.Responses;
 
 namespace ObleVex.Core.Services;
 
@@ -28,7 +29,7 @@ public class AlertsCountService : IAlertsCountService
     {
         Tracer.Log(LogLevel.Information, LogCategory.Service, _logContext, "RefreshAsync START");
         var result = await _loginService.GetAlertsCount(_sessionService.UniqueId);
-        if (result.IsTechnicalError || result.RetCode != 1)
+        if (result.IsTechnicalError || result.RetCode != ReturnCode.OPERATION_OK)
         {
             Tracer.Log(LogLevel.Warning, LogCategory.Service, _logContext, $"RefreshAsync failed: {result.ErrorKind} {result.RetCode}");
             return;

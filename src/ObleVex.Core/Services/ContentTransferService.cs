@@ -123,7 +123,7 @@ namespace ObleVex.Core.Services
 
                     return new DownloadContentResult
                     {
-                        RetCode = 1,
+                        RetCode = ReturnCode.OPERATION_OK,
                         FileStream = httpResponseStream,
                         FileName = actualFileName
                     };
