@@ -5,6 +5,7 @@ using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Interfaces;
 using ObleVex.Core.Models;
+using ObleVex.Core.Models.Constants;
 using ObleVex.Core.Models.Responses;
 
 namespace ObleVex.Core.Services
@@ -86,7 +87,7 @@ namespace ObleVex.Core.Services
             return new AppBaseInfo
             {
                 UniqueId = Guid.Empty.ToString(),
-                SmsLang = "en",
+                SmsLang = AppConstants.SMS_LANG_DEFAULT,
                 MobilePrefixes = string.Empty,
                 LangCount = 0,
                 CouponCode = string.Empty,
