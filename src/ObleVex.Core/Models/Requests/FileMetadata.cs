@@ -34,7 +34,7 @@ public class FileMetadata
     #region File Metadata
     /// <summary>
     /// Key-value dictionary storing specific metadata properties (Width, Height, Duration, Bitrate, Latitude, Longitude,
-    /// etc) read asynchronously via MetadataReaderService.
+    /// etc) read asynchronously via MetadataService.
     /// </summary>
     public Dictionary<string, object> ExtendedMetadata { get; set; } = [];
     #endregion
