@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
@@ -50,21 +49,21 @@ namespace ObleVex.Core.Services
             // 2. Tiny Display Thumbnail Part (Optional)
             if (item.TinyThumbnail?.ThumbnailData != null)
             {
-                var smallThumbContent = new ByteArrayContent(item.TinyThumbnail.ThumbnailData);
-                smallThumbContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(item.TinyThumbnail.MimeType);
-                smallThumbContent.Headers.Add("X-Width", item.TinyThumbnail.Width.ToString());
-                smallThumbContent.Headers.Add("X-Height", item.TinyThumbnail.Height.ToString());
-                content.Add(smallThumbContent, "tinyThumb");
+                var tinyThumbContent = new ByteArrayContent(item.TinyThumbnail.ThumbnailData);
+                tinyThumbContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(item.TinyThumbnail.MimeType);
+                tinyThumbContent.Headers.Add("X-Width", item.TinyThumbnail.Width.ToString());
+                tinyThumbContent.Headers.Add("X-Height", item.TinyThumbnail.Height.ToString());
+                content.Add(tinyThumbContent, "tinyThumb");
             }
 
             // 3. Fullscreen Layout Preview Part (Optional)
             if (item.FullScreenPreview?.ThumbnailData != null)
             {
-                var mediumThumbContent = new ByteArrayContent(item.FullScreenPreview.ThumbnailData);
-                mediumThumbContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(item.FullScreenPreview.MimeType);
-                mediumThumbContent.Headers.Add("X-Width", item.FullScreenPreview.Width.ToString());
-                mediumThumbContent.Headers.Add("X-Height", item.FullScreenPreview.Height.ToString());
-                content.Add(mediumThumbContent, "fullThumb");
+                var fullThumbContent = new ByteArrayContent(item.FullScreenPreview.ThumbnailData);
+                fullThumbContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(item.FullScreenPreview.MimeType);
+                fullThumbContent.Headers.Add("X-Width", item.FullScreenPreview.Width.ToString());
+                fullThumbContent.Headers.Add("X-Height", item.FullScreenPreview.Height.ToString());
+                content.Add(fullThumbContent, "fullThumb");
             }
 
             // 4. Raw File Stream Part (Progress Wrapper Integrated)
@@ -100,7 +99,7 @@ namespace ObleVex.Core.Services
             {
                 var content = JsonContent.Create(request, mediaType: null, options: null);
 
-                var httpRequest = new HttpRequestMessage(HttpMethod.Post, $"Content/Download")
+                var httpRequest = new HttpRequestMessage(HttpMethod.Post, "Content/Download")
                 {
                     Content = content
                 };
@@ -124,7 +123,7 @@ namespace ObleVex.Core.Services
 
                     return new DownloadContentResult
                     {
-                        RetCode = 1,
+                        RetCode = ReturnCode.OPERATION_OK,
                         FileStream = httpResponseStream,
                         FileName = actualFileName
                     };
@@ -135,7 +134,7 @@ namespace ObleVex.Core.Services
                     Tracer.Log(LogLevel.Error, LogCategory.Service, _logContext, $"{methodName} - HTTP Transmission Failure: {statusCode}");
                     response.Dispose();
                     if (statusCode == 429)
-                        return Error<DownloadContentResult>(ServiceErrorKind.RateLimited, (short)-429, "RATE_LIMITED", "Too many requests.");
+                        return Error<DownloadContentResult>(ServiceErrorKind.RateLimited, -429, "RATE_LIMITED", "Too many requests.");
                     return Error<DownloadContentResult>(MapHttpStatus(statusCode), (short)statusCode, "ERROR_HTTP_GENERIC", $"HTTP Error: {statusCode}");
                 }
             }
