@@ -304,7 +304,7 @@ namespace LannoTro.Views
          PukEntry.IsEnabled = !isBusy;
 
          CreateAccountTapArea.IsEnabled = !isBusy;
-         CreateAccountSpan2.TextColor = isBusy ? Token("TextMutedLight", "TextMutedDark") : Token("AccentStrongLight", "AccentStrongDark");
+         CreateAccountLinkSpan.TextColor = isBusy ? Token("TextMutedLight", "TextMutedDark") : Token("AccentStrongLight", "AccentStrongDark");
 
          BackToLoginTapArea.IsEnabled = !isBusy;
          BackToLoginLabel.TextColor = isBusy ? Token("TextMutedLight", "TextMutedDark") : Token("AccentStrongLight", "AccentStrongDark");
