@@ -94,9 +94,9 @@ public partial class OtpValidationView : AppContentPage
 	private void UpdateOtpBoxSizes()
 	{
 		if (Width <= 0 || _charBoxes.Length == 0) return;
-		var cw = Math.Min(Width - 10, 420) - 56; // Largeur de contenu réelle.
+		var contentWidth = Math.Min(Width - 10, 420) - 56; // Largeur de contenu réelle.
 		const double interSpacing = OtpBoxSpacing * 7;
-		var boxWidth = (cw - interSpacing) / 8;
+		var boxWidth = (contentWidth - interSpacing) / OtpBoxCount;
 		boxWidth = Math.Clamp(boxWidth, MinOtpBoxWidth, MaxOtpBoxWidth);
 		foreach (var box in _charBoxes)
 		{
