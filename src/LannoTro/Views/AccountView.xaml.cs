@@ -380,7 +380,7 @@ public partial class AccountView : AppContentPage
     private BindingBase Translate(string key)
     {
         var extension = new TranslateExtension { Key = key };
-        return ((IMarkupExtension<BindingBase>)extension).ProvideValue(new XamlServiceProvider(this));
+        return extension.ProvideValue(new XamlServiceProvider(this));
     }
 
     private object Resource(string key)

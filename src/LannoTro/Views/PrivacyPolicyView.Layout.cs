@@ -4,7 +4,6 @@ using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Controls.Xaml;
 using LannoTro.ViewModels;
 using LannoTro.Controls;
-using CommunityToolkit.Maui.Views;
 
 namespace LannoTro.Views;
 
@@ -198,7 +197,7 @@ public partial class PrivacyPolicyView : AppContentPage
 
     private static BindingBase Translate(string key)
     {
-        return ((IMarkupExtension<BindingBase>)new TranslateExtension { Key = key }).ProvideValue(null!);
+        return new TranslateExtension { Key = key }.ProvideValue(null!);
     }
 
     private void SetThemeResource(BindableObject target, BindableProperty property, string lightKey, string darkKey)
