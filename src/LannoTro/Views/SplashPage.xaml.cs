@@ -35,7 +35,7 @@ namespace LannoTro.Views
             if (_showLogo)
             {
                 // Same inset as the native splash window: icon occupies 75% of its 256dp layout pass.
-                const double iconSide = 192;
+                const double iconSide = NativeSplashBaseSize * NativeSplashIconSafeZoneRatio;
                 SplashIcon.WidthRequest = iconSide;
                 SplashIcon.HeightRequest = iconSide;
                 SplashIcon.IsVisible = true;
