@@ -77,7 +77,7 @@ public partial class TagsOverlay : ContentView
     {
         foreach (string word in words)
         {
-            Label? label = new Label
+            Label label = new Label
             {
                 Text = removable ? $"{word}  ×" : word,
                 FontSize = 13,
@@ -86,7 +86,7 @@ public partial class TagsOverlay : ContentView
                 Padding = new Thickness(10, 4)
             };
 
-            Border? chip = new Border
+            Border chip = new Border
             {
                 StrokeThickness = 0,
                 StrokeShape = new RoundRectangle { CornerRadius = 12 },
@@ -96,9 +96,9 @@ public partial class TagsOverlay : ContentView
                 Content = label
             };
 
-            if (removable == true)
+            if (removable)
             {
-                TapGestureRecognizer? tap = new TapGestureRecognizer();
+                TapGestureRecognizer tap = new TapGestureRecognizer();
                 tap.Tapped += (_, _) => RemoveUserTag(word);
                 chip.GestureRecognizers.Add(tap);
             }
@@ -118,17 +118,17 @@ public partial class TagsOverlay : ContentView
         string? input = NewTagEntry.Text;
         NewTagEntry.Text = string.Empty;
 
-        if (string.IsNullOrWhiteSpace(input) == true || _content == null)
+        if (string.IsNullOrWhiteSpace(input) || _content == null)
         {
             return;
         }
 
-        string[]? words = input.Split(WordSeparators, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        string[] words = input.Split(WordSeparators, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         bool changed = false;
 
-        foreach (string? candidate in words)
+        foreach (string candidate in words)
         {
-            if (_currentUserTags.Any(w => string.Equals(w, candidate, StringComparison.OrdinalIgnoreCase)) == true)
+            if (_currentUserTags.Any(w => string.Equals(w, candidate, StringComparison.OrdinalIgnoreCase)))
             {
                 continue;
             }
@@ -137,7 +137,7 @@ public partial class TagsOverlay : ContentView
             changed = true;
         }
 
-        if (changed == true)
+        if (changed)
         {
             RefreshUserTagsLayout();
         }
@@ -172,7 +172,7 @@ public partial class TagsOverlay : ContentView
         LoadingIndicator.IsRunning = false;
         LoadingIndicator.IsVisible = false;
 
-        if (success == true)
+        if (success)
         {
             Hide();
         }
