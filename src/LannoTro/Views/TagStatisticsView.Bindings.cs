@@ -98,7 +98,7 @@ public partial class TagStatisticsView : global::LannoTro.Controls.AppContentPag
     internal static global::Microsoft.Maui.Controls.BindingBase CreateOpenPickerCommandBinding(global::Microsoft.Maui.Controls.Xaml.BindingExtension extension)
     {
         global::System.Action<global::LannoTro.ViewModels.TagStatisticsViewModel, global::System.Windows.Input.ICommand> set = null;
-        global::System.Func<global::LannoTro.ViewModels.TagStatisticsViewModel, (global::System.Windows.Input.ICommand Value, bool Success)> get = source => ((global::System.Windows.Input.ICommand)source.OpenPickerCommand, true);
+        global::System.Func<global::LannoTro.ViewModels.TagStatisticsViewModel, (global::System.Windows.Input.ICommand Value, bool Success)> get = source => (source.OpenPickerCommand, true);
 
         return
             new global::Microsoft.Maui.Controls.Internals.TypedBinding
