@@ -8,7 +8,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Services;
-using LannoTro.Controls;
 using LannoTro.Services;
 using LannoTro.Views;
 

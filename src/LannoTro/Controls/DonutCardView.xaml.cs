@@ -1,5 +1,4 @@
 using System.Collections.Specialized;
-using ObleVex.Core.Graphics.Drawables;
 using LannoTro.Helpers;
 using LannoTro.ViewModels.Components;
 

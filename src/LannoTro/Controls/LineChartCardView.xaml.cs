@@ -1,4 +1,3 @@
-using ObleVex.Core.Graphics.Drawables;
 using LannoTro.Helpers;
 using LannoTro.ViewModels.Components;
 

@@ -1,4 +1,3 @@
-using Microsoft.Maui.Controls.Shapes;
 
 namespace LannoTro.Controls;
 

@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls;
 using System;
-using LannoTro.Models;
 
 
 namespace LannoTro.Controls;

@@ -2,7 +2,6 @@ using Microsoft.Maui.Controls;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Classification;
 using ObleVex.Core.Models;
-using LannoTro.Helpers;
 
 namespace LannoTro.Controls;
 

@@ -1,7 +1,5 @@
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using LannoTro.Controls;
-using LannoTro.ViewModels;
 
 namespace LannoTro.Views;
 

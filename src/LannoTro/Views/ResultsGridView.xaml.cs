@@ -1,6 +1,5 @@
 using ObleVex.Core.Languages;
 using LannoTro.Controls;
-using LannoTro.Models;
 using LannoTro.ViewModels;
 
 namespace LannoTro.Views;

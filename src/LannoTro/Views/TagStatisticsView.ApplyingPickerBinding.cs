@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls;
 using LannoTro.Controls;
-using LannoTro.Helpers;
 using LannoTro.ViewModels;
 
 namespace LannoTro.Views;

@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Converters;
-using CommunityToolkit.Mvvm.Messaging;
 using LannoTro.ViewModels;
 using LannoTro.Controls;
 

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Maui.Controls;
 using LannoTro.Controls;
-using LannoTro.ViewModels;
 
 namespace LannoTro.Views;
 

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-using Microsoft.Extensions.Logging;
 using CommunityToolkit.Maui.Converters;
 using LannoTro.Controls;
 using LannoTro.Models;
