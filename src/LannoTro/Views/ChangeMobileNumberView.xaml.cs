@@ -138,13 +138,13 @@ public partial class ChangeMobileNumberView : AppContentPage
     private void SetCurrentPasswordState(bool isFocused)
     {
         var isCompleted = !string.IsNullOrEmpty(CurrentPasswordEntry.Text);
-        var state = UpdateEntryState(
+        var stateColor = UpdateEntryState(
             CurrentPasswordEntry,
             CurrentPasswordBorder,
             isValid: isCompleted,
             isTouched: isCompleted,
             isFocused: isFocused);
-        ToggleIcon.TextColor = state;
+        ToggleIcon.TextColor = stateColor;
     }
 
     private void OnPasswordEntry_Completed(object? sender, EventArgs e)
