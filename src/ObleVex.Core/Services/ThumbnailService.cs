@@ -1,8 +1,5 @@
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Models.Requests;
-using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.Storage;
-using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Platform;
 using SkiaSharp;
 
