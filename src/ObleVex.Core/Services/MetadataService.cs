@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Classification;
 using ObleVex.Core.Helpers.Logging;
-using ObleVex.Core.Interfaces;
 using ObleVex.Core.Models.Requests;
 using static ObleVex.Core.Languages.Language;
 

@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
-using ObleVex.Core.Interfaces;
 using ObleVex.Core.Models.Requests;
 using ObleVex.Core.Models.Responses;
 

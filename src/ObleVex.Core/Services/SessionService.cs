@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
-using ObleVex.Core.Interfaces;
 using ObleVex.Core.Models;
 using ObleVex.Core.Models.Constants;
 using ObleVex.Core.Models.Responses;

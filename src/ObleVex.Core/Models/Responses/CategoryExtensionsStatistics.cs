@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ObleVex.Core.Interfaces;
 using ObleVex.Core.Languages;
 
 namespace ObleVex.Core.Models.Responses;

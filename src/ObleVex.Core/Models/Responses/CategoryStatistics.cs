@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ObleVex.Core.Languages;
-using ObleVex.Core.Interfaces;
 
 namespace ObleVex.Core.Models.Responses;
 

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ObleVex.Core.Interfaces;
 
 namespace ObleVex.Core.Models.Responses;
 

@@ -2,7 +2,6 @@ using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Models;
 
 using ObleVex.Core.Enumerations;
-using ObleVex.Core.Resources.Constants;
 
 namespace ObleVex.Core.Platforms.Services
 {

@@ -1,5 +1,4 @@
 using ObleVex.Core.Helpers.Logging;
-using ObleVex.Core.Resources.Constants;
 using ObleVex.Core.Services;
 
 namespace ObleVex.Core.Platforms.Services
