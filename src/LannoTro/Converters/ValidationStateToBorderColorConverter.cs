@@ -6,9 +6,9 @@ public class ValidationStateToBorderColorConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        bool isError = value is bool b && b;
+        bool isValid = value is bool b && b;
         bool isDark = Application.Current?.RequestedTheme == AppTheme.Dark;
-        string resourceKey = isError
+        string resourceKey = isValid
             ? (isDark ? "BorderStrongDark" : "BorderStrongLight")
             : (isDark ? "DangerDark" : "DangerLight");
         return Application.Current!.Resources[resourceKey];
