@@ -158,14 +158,14 @@ namespace LannoTro.ViewModels
                 return;
             }
 
-            var resultRegion = await _loginService.CheckUsernameAvailability("00000000-0000-0000-0000-000000000000", Username);
-            if (await _errorHandler.HandleTechnicalErrorAsync(resultRegion))
+            var result = await _loginService.CheckUsernameAvailability("00000000-0000-0000-0000-000000000000", Username);
+            if (await _errorHandler.HandleTechnicalErrorAsync(result))
             {
                 IsUsernameValidInDb = true;
                 return;
             }
 
-            IsUsernameValidInDb = (resultRegion.RetCode != 0);
+            IsUsernameValidInDb = (result.RetCode != 0);
 
             if (!IsUsernameValidInDb)
             {
@@ -199,18 +199,18 @@ namespace LannoTro.ViewModels
                 return;
             }
 
-            var resultRegion = await _loginService.CheckMobileNumberAvailability("00000000-0000-0000-0000-000000000000", SelectedCountryCode.InternationalCode + Mobile);
+            var result = await _loginService.CheckMobileNumberAvailability("00000000-0000-0000-0000-000000000000", SelectedCountryCode.InternationalCode + Mobile);
 
             // --- VÉRIFICATION DE SÉQUENCE AVANT DE METTRE À JOUR L'ÉTAT GRAPHIQUE ---
             if (sequence != _mobileCheckSequence) return;
 
-            if (await _errorHandler.HandleTechnicalErrorAsync(resultRegion))
+            if (await _errorHandler.HandleTechnicalErrorAsync(result))
             {
                 IsMobileNumberValidInDb = true;
                 return;
             }
 
-            IsMobileNumberValidInDb = (resultRegion.RetCode != 0);
+            IsMobileNumberValidInDb = (result.RetCode != 0);
 
             if (!IsMobileNumberValidInDb)
             {
