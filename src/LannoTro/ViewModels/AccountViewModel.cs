@@ -11,10 +11,10 @@ public partial class AccountViewModel : ObservableObject
     private readonly ILoginService _loginService;
     private readonly ISessionService _sessionService;
     private readonly IAlertService _alertService;
-    private readonly LannoTro.Services.IAuthSessionService _authSessionService;
+    private readonly IAuthSessionService _authSessionService;
     private readonly IServiceErrorHandler _errorHandler;
 
-    public AccountViewModel(IServiceErrorHandler errorHandler, ILoginService loginService, ISessionService sessionService, IAlertService alertService, LannoTro.Services.IAuthSessionService authSessionService)
+    public AccountViewModel(IServiceErrorHandler errorHandler, ILoginService loginService, ISessionService sessionService, IAlertService alertService, IAuthSessionService authSessionService)
     {
         _errorHandler = errorHandler;
         _loginService = loginService;

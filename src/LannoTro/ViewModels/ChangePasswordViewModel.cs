@@ -10,8 +10,8 @@ namespace LannoTro.ViewModels;
 
 public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionViewModel
 {
-    private readonly ObleVex.Core.Services.ILoginService _loginService;
-    private readonly ObleVex.Core.Services.ISessionService _sessionService;
+    private readonly ILoginService _loginService;
+    private readonly ISessionService _sessionService;
     private readonly IAlertService _alertService;
     private readonly IServiceErrorHandler _errorHandler;
 
@@ -19,8 +19,8 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
     private CancellationTokenSource? _comparisonCts;
     private IDispatcherTimer? _lockoutTimer;
 
-    public ChangePasswordViewModel(IServiceErrorHandler errorHandler, ObleVex.Core.Services.ILoginService loginService,
-        ObleVex.Core.Services.ISessionService sessionService, IAlertService alertService)
+    public ChangePasswordViewModel(IServiceErrorHandler errorHandler, ILoginService loginService,
+        ISessionService sessionService, IAlertService alertService)
     {
         _errorHandler = errorHandler;
         _loginService = loginService;

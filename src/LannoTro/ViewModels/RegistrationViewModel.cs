@@ -108,12 +108,12 @@ namespace LannoTro.ViewModels
             // Toujours initialiser SelectedCountryCode (le placeholder si le cache est vide)
             SelectedCountryCode = CountryCodes[0];
 
-            WeakReferenceMessenger.Default.Register<LannoTro.Core.Messages.CountrySelectedMessage>(this, (recipient, message) =>
+            WeakReferenceMessenger.Default.Register<CountrySelectedMessage>(this, (recipient, message) =>
             {
                 SelectedCountryCode = message.Value;
             });
 
-            WeakReferenceMessenger.Default.Register<LannoTro.Core.Messages.RegistrationFlowAdvancedMessage>(this, (recipient, message) =>
+            WeakReferenceMessenger.Default.Register<RegistrationFlowAdvancedMessage>(this, (recipient, message) =>
             {
                 _skipNextFormReset = false;
             });
@@ -181,7 +181,7 @@ namespace LannoTro.ViewModels
 
             if (SelectedCountryCode.Id <= 0)
             {
-                await _alertService.ShowWarningSnackbar(ObleVex.Core.Languages.Language.UI_InternationalPhoneCodeNotSelectedText, null, null, 15);
+                await _alertService.ShowWarningSnackbar(Language.UI_InternationalPhoneCodeNotSelectedText, null, null, 15);
                 if (sequence == _mobileCheckSequence) IsMobileNumberValidInDb = false;
                 return;
             }
@@ -194,7 +194,7 @@ namespace LannoTro.ViewModels
 
             if (!IsMobileLocalValid)
             {
-                await _alertService.ShowWarningSnackbar(ObleVex.Core.Languages.Language.UI_MobileNumberFormatInvalidText, null, null, 15);
+                await _alertService.ShowWarningSnackbar(Language.UI_MobileNumberFormatInvalidText, null, null, 15);
                 if (sequence == _mobileCheckSequence) IsMobileNumberValidInDb = true;
                 return;
             }
@@ -236,7 +236,7 @@ namespace LannoTro.ViewModels
                     {
                         await MainThread.InvokeOnMainThreadAsync(async () =>
                         {
-                            await _alertService.ShowWarningSnackbar(ObleVex.Core.Languages.Language.UI_PasswordComparisonMismatchText, null, null, 15);
+                            await _alertService.ShowWarningSnackbar(Language.UI_PasswordComparisonMismatchText, null, null, 15);
                         });
                     }
                 }
@@ -321,10 +321,10 @@ namespace LannoTro.ViewModels
             try
             {
                 bool hasCoupon = await Shell.Current.DisplayAlertAsync(
-                    ObleVex.Core.Languages.Language.UI_CouponQuestionTitleText,
-                    ObleVex.Core.Languages.Language.UI_CouponQuestionText,
-                    ObleVex.Core.Languages.Language.UI_YesNormalText,
-                    ObleVex.Core.Languages.Language.UI_NoNormalText);
+                    Language.UI_CouponQuestionTitleText,
+                    Language.UI_CouponQuestionText,
+                    Language.UI_YesNormalText,
+                    Language.UI_NoNormalText);
 
                 var navParams = new Dictionary<string, object>
                 {
@@ -368,7 +368,7 @@ namespace LannoTro.ViewModels
             {
                 var navParams = new Dictionary<string, object>
                 {
-                    ["Countries"] = new System.Collections.ObjectModel.ObservableCollection<ObleVex.Core.Models.CountrySelection>(this.CountryCodes.Where(c => c.Id > 0))
+                    ["Countries"] = new ObservableCollection<CountrySelection>(this.CountryCodes.Where(c => c.Id > 0))
                 };
                 await Shell.Current.GoToAsync("CountryPicker", navParams);
             }
