@@ -68,38 +68,38 @@ public class ServiceErrorHandler : IServiceErrorHandler
         switch (kind)
         {
             case ServiceErrorKind.Connectivity:
-                await _alertService.ShowWarningSnackbar(Language.UI_ErrorNoInternetText, duration: WarningSeconds);
+                await _alertService.ShowWarningSnackbar(Language.UI_ErrorNoInternetText, durationSeconds: WarningSeconds);
                 break;
 
             case ServiceErrorKind.Busy:
-                await _alertService.ShowWarningSnackbar(Language.UI_TooManyRequestsText, duration: WarningSeconds);
+                await _alertService.ShowWarningSnackbar(Language.UI_TooManyRequestsText, durationSeconds: WarningSeconds);
                 break;
 
             case ServiceErrorKind.Timeout:
-                await _alertService.ShowWarningSnackbar(Language.UI_ErrorTimeoutText, duration: WarningSeconds);
+                await _alertService.ShowWarningSnackbar(Language.UI_ErrorTimeoutText, durationSeconds: WarningSeconds);
                 break;
 
 
             case ServiceErrorKind.ServiceUnavailable:
-                await _alertService.ShowWarningSnackbar(Language.UI_ErrorServerUnreachableText, duration: WarningSeconds);
+                await _alertService.ShowWarningSnackbar(Language.UI_ErrorServerUnreachableText, durationSeconds: WarningSeconds);
                 break;
 
             case ServiceErrorKind.RequestRejected:
-                await _alertService.ShowErrorSnackbar(Language.UI_ErrorServerText, duration: ErrorSeconds);
+                await _alertService.ShowErrorSnackbar(Language.UI_ErrorServerText, durationSeconds: ErrorSeconds);
                 break;
 
             case ServiceErrorKind.InvalidResponse:
-                await _alertService.ShowErrorSnackbar(Language.UI_ErrorInvalidResponseText, duration: ErrorSeconds);
+                await _alertService.ShowErrorSnackbar(Language.UI_ErrorInvalidResponseText, durationSeconds: ErrorSeconds);
                 break;
 
             case ServiceErrorKind.AuthenticationRequired:
                 // Session invalid: clear it and tell the user why.
                 await _authSessionService.LogoutAsync(false);
-                await _alertService.ShowWarningSnackbar(GetSessionEndText(result?.RetCodeConstant), duration: WarningSeconds);
+                await _alertService.ShowWarningSnackbar(GetSessionEndText(result?.RetCodeConstant), durationSeconds: WarningSeconds);
                 break;
 
             default:
-                await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, duration: ErrorSeconds);
+                await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, durationSeconds: ErrorSeconds);
                 break;
         }
 

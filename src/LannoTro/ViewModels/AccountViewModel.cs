@@ -92,7 +92,7 @@ public partial class AccountViewModel : ObservableObject
         }
         else
         {
-            await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, duration: 30);
+            await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, durationSeconds: 30);
         }
     }
 
@@ -122,12 +122,12 @@ public partial class AccountViewModel : ObservableObject
 
             if (result.RetCode == 1)
             {
-                await _alertService.ShowWarningSnackbar(Language.UI_AccountDeletedWarningText, duration: 15);
+                await _alertService.ShowWarningSnackbar(Language.UI_AccountDeletedWarningText, durationSeconds: 15);
                 await _authSessionService.LogoutAsync(false);
             }
             else
             {
-                await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, duration: 30);
+                await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, durationSeconds: 30);
             }
         }
         finally

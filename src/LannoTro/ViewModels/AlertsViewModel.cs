@@ -65,7 +65,7 @@ public partial class AlertsViewModel : ObservableObject
         {
             Tracer.Log(LogLevel.Error, LogCategory.UI, LogCtx, $"Error loading alerts: {ex.Message}");
             Alerts.Clear();
-            await _alertService.ShowErrorSnackbar(Language.UI_ErrorServerText, duration: 30);
+            await _alertService.ShowErrorSnackbar(Language.UI_ErrorServerText, durationSeconds: 30);
         }
     }
 
