@@ -12,7 +12,6 @@ using LannoTro.ViewModels.Components;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Helpers;
 
-using LannoTro.Services;
 using Microsoft.Maui.ApplicationModel;
 using MAUI = Microsoft.Maui.Controls;
 
@@ -195,8 +194,8 @@ public partial class ConsumptionViewModel : ObservableObject
 
             await _alertService.ShowErrorSnackbar(
                         Language.UI_ErrorServerText,
-                        null, // onTapped
-                        null, // actionCallback
+                        null, // actionText
+                        null, // action
                         30
                         );
         }
