@@ -14,13 +14,13 @@ public partial class BarCardViewModel : ObservableObject
     public SegmentedBarDrawable Drawable { get; } = new();
     public ObservableCollection<IDonutChartItem> Items { get; } = new();
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string freeValueDisplay = string.Empty;
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string freeValueLabel = string.Empty;
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private decimal freePercValue;
 
     public void ReplaceItems(IEnumerable<IDonutChartItem> items)

@@ -13,10 +13,10 @@ public partial class DonutCardViewModel : ObservableObject
     public DonutChartDrawable Drawable { get; } = new();
     public ObservableCollection<IDonutChartItem> Items { get; } = new();
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string centerValueDisplay = string.Empty;
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string centerValueLabel = string.Empty;
 
     /// <summary>
@@ -32,6 +32,6 @@ public partial class DonutCardViewModel : ObservableObject
         HasData = Items.Count > 0 && Items.Any(i => i.AbsoluteValue > 0);
     }
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private bool hasData = true;
 }

@@ -9,16 +9,16 @@ public partial class LineChartCardViewModel : ObservableObject
 {
     public ObleVex.Core.Graphics.Drawables.LineChartDrawable Drawable { get; } = new();
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string uploadLabel = string.Empty;
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string downloadLabel = string.Empty;
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string uploadColorHex = string.Empty;
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string downloadColorHex = string.Empty;
 
     /// <summary>
