@@ -10,7 +10,7 @@ namespace LannoTro.ViewModels;
 
 public partial class UploadFileGridViewModel : ObservableObject, IResettableViewModel
 {
-    private const string LogCtx = $"{nameof(UploadFileGridViewModel)}";
+    private const string LogCtx = nameof(UploadFileGridViewModel);
 
     private readonly ISessionService _sessionService;
 
@@ -36,7 +36,7 @@ public partial class UploadFileGridViewModel : ObservableObject, IResettableView
     {
         _sessionService = sessionService;
 
-        Tracer.Log(LogLevel.Debug, LogCategory.UI, "UploadFileGridViewModel", "Initialized");
+        Tracer.Log(LogLevel.Debug, LogCategory.UI, LogCtx, "Initialized");
     }
 
     public void Initialize()
