@@ -1,5 +1,5 @@
-using LannoTro.Models ;
- 
+using LannoTro.Models;
+
 namespace LannoTro.Services;
 
 public interface IAboutInfoProvider
