@@ -52,12 +52,12 @@ public partial class LevelInfoViewModel : ObservableObject
 
     public void Refresh()
     {
-        var l = Math.Min((int)_sessionService.Level, LevelCount - 1);
-        CurrentLevel    = l;
-        MarkerText      = string.Format(Language.UI_LevelMarkerText, l + 1);
-        SummaryTitle    = GetLevelName(l) + " · " + LevelSizes[l];
-        SummaryExtra    = l > 0 ? string.Format(Language.UI_LevelFreeSpaceExtraText, LevelSizes[0]) : string.Empty;
-        SummarySubtitle = string.Format(Language.UI_LevelPositionText, l + 1, LevelCount);
+        var level = Math.Min((int)_sessionService.Level, LevelCount - 1);
+        CurrentLevel    = level;
+        MarkerText      = string.Format(Language.UI_LevelMarkerText, level + 1);
+        SummaryTitle    = GetLevelName(level) + " · " + LevelSizes[level];
+        SummaryExtra    = level > 0 ? string.Format(Language.UI_LevelFreeSpaceExtraText, LevelSizes[0]) : string.Empty;
+        SummarySubtitle = string.Format(Language.UI_LevelPositionText, level + 1, LevelCount);
     }
 
     public async Task<bool> RefreshFromServerAsync()
