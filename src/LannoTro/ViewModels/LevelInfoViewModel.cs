@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ObleVex.Core.Languages;
+using ObleVex.Core.Models.Constants;
 using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 
@@ -43,12 +44,12 @@ public partial class LevelInfoViewModel : ObservableObject
     public partial string SummaryExtra { get; set; } = string.Empty;
 
     public bool HasSummaryExtra  => !string.IsNullOrEmpty(SummaryExtra);
-    public bool IsFreeCurrent    => CurrentLevel == 0;
-    public bool IsBasicCurrent   => CurrentLevel == 1;
-    public bool IsAdvancedCurrent => CurrentLevel == 2;
-    public bool IsTopCurrent     => CurrentLevel == 3;
-    public bool IsUltraCurrent   => CurrentLevel == 4;
-    public bool IsMaxCurrent     => CurrentLevel == 5;
+    public bool IsFreeCurrent    => CurrentLevel == AppConstants.FREE;
+    public bool IsBasicCurrent   => CurrentLevel == AppConstants.BASIC;
+    public bool IsAdvancedCurrent => CurrentLevel == AppConstants.ADVANCED;
+    public bool IsTopCurrent     => CurrentLevel == AppConstants.TOP;
+    public bool IsUltraCurrent   => CurrentLevel == AppConstants.ULTRA;
+    public bool IsMaxCurrent     => CurrentLevel == AppConstants.MAX;
 
     public void Refresh()
     {
@@ -86,11 +87,11 @@ public partial class LevelInfoViewModel : ObservableObject
 
     private static string GetLevelName(int level) => level switch
     {
-        1 => Language.UI_LevelBasicText,
-        2 => Language.UI_LevelAdvancedText,
-        3 => Language.UI_LevelTopText,
-        4 => Language.UI_LevelUltraText,
-        5 => Language.UI_LevelMaxText,
+        AppConstants.BASIC => Language.UI_LevelBasicText,
+        AppConstants.ADVANCED => Language.UI_LevelAdvancedText,
+        AppConstants.TOP => Language.UI_LevelTopText,
+        AppConstants.ULTRA => Language.UI_LevelUltraText,
+        AppConstants.MAX => Language.UI_LevelMaxText,
         _ => Language.UI_LevelFreeText,
     };
 
