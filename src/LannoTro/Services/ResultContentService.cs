@@ -62,7 +62,7 @@ public class ResultContentService : IResultContentService
                     return null;
                 }
 
-                if (result.RetCode == 1)
+                if (result.RetCode == ReturnCode.OPERATION_OK)
                 {
                     var imageData = result.Data?.ImageData;
                     if (imageData != null && imageData.Length > 0)
@@ -100,7 +100,7 @@ public class ResultContentService : IResultContentService
                     return null;
                 }
 
-                if (result.RetCode == 1)
+                if (result.RetCode == ReturnCode.OPERATION_OK)
                 {
                     var mediaData = result.Data?.MediaData;
                     if (mediaData != null && mediaData.Length > 0)
@@ -237,7 +237,7 @@ public class ResultContentService : IResultContentService
                 return null;
             }
 
-            if (result.RetCode != 1 || result.Data == null)
+            if (result.RetCode != ReturnCode.OPERATION_OK || result.Data == null)
             {
                 await _alertService.ShowErrorSnackbar(Language.UI_ErrorServerText);
                 return null;
@@ -288,7 +288,7 @@ public class ResultContentService : IResultContentService
                 return false;
             }
 
-            if (result.RetCode == 1)
+            if (result.RetCode == ReturnCode.OPERATION_OK)
             {
                 await _alertService.ShowSuccessSnackbar(Language.SUCCESS_TAGS_UPDATED);
                 return true;
@@ -462,7 +462,7 @@ public class ResultContentService : IResultContentService
                 return false;
             }
 
-            if (result.RetCode == 1)
+            if (result.RetCode == ReturnCode.OPERATION_OK)
             {
                 await _alertService.ShowSuccessSnackbar(Language.SUCCESS_CONTENT_DELETED);
                 return true;

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Languages;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Services;
 
@@ -78,7 +79,7 @@ public partial class AccountViewModel : ObservableObject
         if (await _errorHandler.HandleTechnicalErrorAsync(result))
             return;
 
-        if (result.RetCode == 1)
+        if (result.RetCode == ReturnCode.OPERATION_OK)
         {
             var user = result.Data;
             Username = user?.Username ?? string.Empty;
@@ -120,7 +121,7 @@ public partial class AccountViewModel : ObservableObject
             if (await _errorHandler.HandleTechnicalErrorAsync(result))
                 return;
 
-            if (result.RetCode == 1)
+            if (result.RetCode == ReturnCode.OPERATION_OK)
             {
                 await _alertService.ShowWarningSnackbar(Language.UI_AccountDeletedWarningText, durationSeconds: 15);
                 await _authSessionService.LogoutAsync(false);

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Models;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Core.Messages;
 using LannoTro.Services;
@@ -161,19 +162,19 @@ public partial class ChangeMobileNumberViewModel : ObservableObject, IDefaultAct
 
             switch (passwordCheck.RetCode)
             {
-                case 0: // Invalid password, but under threshold
+                case ReturnCode.INVALID_PASSWORD: // Invalid password, but under threshold
                     CurrentPassword = string.Empty;
                     await _alertService.ShowWarningSnackbar(Language.UI_InvalidPasswordText);
                     break;
                 
-                case -3: // Temporary lock (ISLOCKED)
+                case ReturnCode.ACCOUNT_LOCKED: // Temporary lock (ISLOCKED)
                     CurrentPassword = string.Empty;
                     double rawSeconds = Convert.ToDouble(passwordCheck.ReturnedNumericValue);
 
                     StartLockoutTimer((int)Math.Max(1, rawSeconds));
                     break;
 
-                case -2: // Suspended account (ISSUSPENDED)
+                case ReturnCode.PUK_BLOCKED: // Suspended account (ISSUSPENDED)
                     await _alertService.ShowErrorSnackbar(Language.UI_AccountLockedText);
                     
                     if (Shell.Current is not null)
@@ -182,7 +183,7 @@ public partial class ChangeMobileNumberViewModel : ObservableObject, IDefaultAct
                     ResetForm();
                     break;
 
-                case 1: // Success - Proceed to send SMS endpoint
+                case ReturnCode.OPERATION_OK: // Success - Proceed to send SMS endpoint
                     // STEP B: Send the mobile modification request to SMS server
                     var updateResult = await _loginService.ChangeMobileNumber(
                         _sessionService.UniqueId, 
@@ -194,7 +195,7 @@ public partial class ChangeMobileNumberViewModel : ObservableObject, IDefaultAct
 
                     switch (updateResult.RetCode)
                     {
-                        case 1: // Success, SMS sent
+                        case ReturnCode.OPERATION_OK: // Success, SMS sent
                             _sessionService.PendingSmsLang = SelectedCountryCode.CultureCode ?? "en";
                             _sessionService.NavigationCaller = "CN";
                             
@@ -212,7 +213,7 @@ public partial class ChangeMobileNumberViewModel : ObservableObject, IDefaultAct
                             UnregisterCountryMessages();
                             ResetForm();
                             break;
-                        case -90: // SMS sending failed
+                        case ReturnCode.SMS_FAILURE: // SMS sending failed
                             await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                             break;
                         case -429: // Daily mobile change limit reached

@@ -3,6 +3,7 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Languages;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Services;
 
@@ -105,13 +106,13 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
 
             switch (checkResult.RetCode)
             {
-                case 1:
+                case ReturnCode.OPERATION_OK:
                     ObleVex.Core.Models.Responses.ServiceSingleResult<ObleVex.Core.Models.Responses.User> result = await _loginService.ChangePassword(_sessionService.UniqueId, Password, _sessionService.SmsLang);
                     if (await _errorHandler.HandleTechnicalErrorAsync(result)) return;
 
                     switch (result.RetCode)
                     {
-                        case 1: // Passé en phase OTP
+                        case ReturnCode.OPERATION_OK: // Passé en phase OTP
                             _sessionService.NavigationCaller = "CP";
                             if (Shell.Current != null) await Shell.Current.GoToAsync("///OtpValidation");
                             ResetForm();
@@ -121,7 +122,7 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
                             ConfirmationPassword = string.Empty;
                             await _alertService.ShowWarningSnackbar(Language.UI_NewPasswordSameAsCurrentText);
                             break;
-                        case -90:
+                        case ReturnCode.SMS_FAILURE:
                             await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                             break;
                         case -7: // Compte de démonstration
@@ -142,17 +143,17 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
                     }
                     break;
 
-                case 0: // Mot de passe actuel erroné
+                case ReturnCode.INVALID_PASSWORD: // Mot de passe actuel erroné
                     CurrentPassword = string.Empty;
                     await _alertService.ShowWarningSnackbar(Language.UI_InvalidPasswordText);
                     break;
 
-                case -3: // Lockout tentatives
+                case ReturnCode.ACCOUNT_LOCKED: // Lockout tentatives
                     CurrentPassword = string.Empty;
                     StartLockoutTimer(Math.Max(1, (int)Convert.ToDouble(checkResult.ReturnedNumericValue.GetValueOrDefault())));
                     break;
 
-                case -2:
+                case ReturnCode.PUK_BLOCKED:
                     await _alertService.ShowErrorSnackbar(Language.UI_AccountLockedText);
                     if (Shell.Current != null) await Shell.Current.GoToAsync("//Profile");
                     ResetForm();

@@ -83,7 +83,7 @@ public partial class ConsumptionViewModel : ObservableObject
             if (await _errorHandler.HandleTechnicalErrorAsync(response))
                 return;
 
-            if (response is not null && response.RetCode == 1 && response.Data is not null)
+            if (response is not null && response.RetCode == ReturnCode.OPERATION_OK && response.Data is not null)
             {
                 StorageSummary data = response.Data;
                 bool highContrast = MAUI.Application.Current!.RequestedTheme == AppTheme.Dark;

@@ -96,7 +96,7 @@ namespace LannoTro.ViewModels
 
                 switch (result.RetCode)
                 {
-                    case 1:
+                    case ReturnCode.OPERATION_OK:
                         WeakReferenceMessenger.Default.Send(new RegistrationFlowAdvancedMessage());
                         if (Shell.Current != null)
                             await Shell.Current.GoToAsync("EndUserInformations", new Dictionary<string, object>

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Languages;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Services;
 
@@ -70,15 +71,15 @@ public partial class ForcedResetPasswordViewModel : ObservableObject
 
             switch (result.RetCode)
             {
-                case 1: // Password set, new PUK sent
+                case ReturnCode.OPERATION_OK: // Password set, new PUK sent
                 case 2: // Password set, new PUK not sent
-                    if (result.RetCode == 1)
+                    if (result.RetCode == ReturnCode.OPERATION_OK)
                         await _alertService.ShowSuccessSnackbar(Language.UI_ResetPasswordSuccessText);
                     else
                         await _alertService.ShowWarningSnackbar(Language.UI_ResetPasswordPukNotSentText);
                     await ReturnToLoginAsync();
                     break;
-                case -90:
+                case ReturnCode.SMS_FAILURE:
                     await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                     break;
                 default:

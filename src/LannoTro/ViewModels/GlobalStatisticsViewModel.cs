@@ -144,7 +144,7 @@ public partial class GlobalStatisticsViewModel : ObservableObject
         var response = await call;
         if (await _errorHandler.HandleTechnicalErrorAsync(response))
             return new();
-        return response is { RetCode: 1, Data: not null } ? response.Data.Cast<IDonutChartItem>().ToList() : new();
+        return response is { RetCode: ReturnCode.OPERATION_OK, Data: not null } ? response.Data.Cast<IDonutChartItem>().ToList() : new();
     }
 
     [RelayCommand] private void SelectGlobal() => Select(0);

@@ -136,7 +136,7 @@ public partial class LoginViewModel : ObservableObject, IDefaultActionViewModel
 
             switch (result.RetCode)
             {
-                case 1:
+                case ReturnCode.OPERATION_OK:
                     _sessionService.UniqueId = result.ReturnedTextValue ?? "00000000-0000-0000-0000-000000000000";
                     _sessionService.NavigationCaller = "LP";
 
@@ -173,7 +173,7 @@ public partial class LoginViewModel : ObservableObject, IDefaultActionViewModel
                     await _alertService.ShowWarningSnackbar(Language.UI_AccountSuspendedText);
                     break;
 
-                case -90: // SMS error
+                case ReturnCode.SMS_FAILURE: // SMS error
                     await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                     break;
 
@@ -200,7 +200,7 @@ public partial class LoginViewModel : ObservableObject, IDefaultActionViewModel
 
         switch (result.RetCode)
         {
-            case 1: // PUK Valid
+            case ReturnCode.OPERATION_OK: // PUK Valid
                 var user = result.Data;
                 if (user is null || string.IsNullOrEmpty(user.UniqueId))
                 {
@@ -233,7 +233,7 @@ public partial class LoginViewModel : ObservableObject, IDefaultActionViewModel
                 await _alertService.ShowWarningSnackbar(Language.UI_RecoveryTooSoonText);
                 break;
 
-            case -90: // SMS error
+            case ReturnCode.SMS_FAILURE: // SMS error
                 await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                 break;
 

@@ -271,7 +271,7 @@ public partial class LostPhoneViewModel : ObservableObject, IDefaultActionViewMo
             switch (result.RetCode)
             {
                 // Success - SMS sent, go to OTP validation
-                case 1:
+                case ReturnCode.OPERATION_OK:
                     _sessionService.PendingSmsLang = SelectedCountryCode!.CultureCode ?? "en";
                     _sessionService.NavigationCaller = IsForgotPasswordMode ? "VH" : "LH";
                     if (Shell.Current is not null)
@@ -334,7 +334,7 @@ public partial class LostPhoneViewModel : ObservableObject, IDefaultActionViewMo
                     break;
 
                 // SMS provider unavailable—show and stay on page
-                case -90:
+                case ReturnCode.SMS_FAILURE:
                     await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                     break;
 

@@ -139,7 +139,7 @@ public partial class OtpValidationViewModel : ObservableObject
             if (await _errorHandler.HandleTechnicalErrorAsync(result))
                 return;
 
-            if (result.RetCode == -90)
+            if (result.RetCode == ReturnCode.SMS_FAILURE)
             {
                 await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                 return;
@@ -147,7 +147,7 @@ public partial class OtpValidationViewModel : ObservableObject
 
             switch (result.RetCode)
             {
-                case 1:
+                case ReturnCode.OPERATION_OK:
                 case 2:
                     if (result.RetCode == 2 && Caller != "KP")
                     {
@@ -181,7 +181,7 @@ public partial class OtpValidationViewModel : ObservableObject
 
                         if (Caller == "KP")
                         {
-                            if (result.RetCode == 1)
+                            if (result.RetCode == ReturnCode.OPERATION_OK)
                             {
                                 await _alertService.ShowSuccessSnackbar(Language.UI_PukReissuedText);
                             }
@@ -401,7 +401,7 @@ public partial class OtpValidationViewModel : ObservableObject
             if (await _errorHandler.HandleTechnicalErrorAsync(result))
                 return;
 
-            if (result.RetCode == -90)
+            if (result.RetCode == ReturnCode.SMS_FAILURE)
             {
                 await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                 return;
@@ -409,7 +409,7 @@ public partial class OtpValidationViewModel : ObservableObject
 
             switch (result.RetCode)
             {
-                case 1:
+                case ReturnCode.OPERATION_OK:
                     await _alertService.ShowSuccessSnackbar(Language.UI_OtpNewCodeSentText);
                     RequestCount++;
                     StartCountdown();

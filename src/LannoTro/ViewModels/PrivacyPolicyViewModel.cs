@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Controls;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Models;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Services;
 
@@ -83,7 +84,7 @@ namespace LannoTro.ViewModels
 
                 switch (result.RetCode)
                 {
-                    case 1:
+                    case ReturnCode.OPERATION_OK:
                         _sessionService.UniqueId = result.ReturnedTextValue ?? EmptyUniqueId;
                         _sessionService.SmsLang = SelectedCountryCode.CultureCode ?? "en";
                         _sessionService.NavigationCaller = "RP";
@@ -93,7 +94,7 @@ namespace LannoTro.ViewModels
                         }
                         break;
 
-                    case -90:
+                    case ReturnCode.SMS_FAILURE:
                     case -1:
                         await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR, null, null, 15);
                         break;

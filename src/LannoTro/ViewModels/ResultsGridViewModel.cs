@@ -8,6 +8,7 @@ using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Models;
 using ObleVex.Core.Models.Requests;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Models;
 using LannoTro.Services;
@@ -135,7 +136,7 @@ public partial class ResultsGridViewModel : ObservableObject, IResettableViewMod
             if (await _errorHandler.HandleTechnicalErrorAsync(result))
                 return;
 
-            if (result.RetCode != 1 || result.Data == null)
+            if (result.RetCode != ReturnCode.OPERATION_OK || result.Data == null)
             {
                 HasMoreResults = false;
                 if (_currentSkip == 0)

@@ -470,7 +470,7 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
                 return;
             }
 
-            if (searchQuery.RetCode != 1 || searchQuery.Data is null)
+            if (searchQuery.RetCode != ReturnCode.OPERATION_OK || searchQuery.Data is null)
             {
                 ShowQueryNotUnderstood(searchingMessage);
                 return;
@@ -535,7 +535,7 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
                 return;
             }
 
-            contentItems = contentsResult.RetCode == 1 ? contentsResult.Data : null;
+            contentItems = contentsResult.RetCode == ReturnCode.OPERATION_OK ? contentsResult.Data : null;
         }
         catch (Exception ex)
         {

@@ -3,6 +3,7 @@ using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Models.Requests;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Services;
 using Windows.Media.Playback;
@@ -123,7 +124,7 @@ public partial class SplashPageViewModel : ObservableObject
                 return false;
             }
 
-            if (result is { RetCode: 1, Data: not null })
+            if (result is { RetCode: ReturnCode.OPERATION_OK, Data: not null })
             {
                 _sessionService.CachedCountries = result.Data;
                 Tracer.Log(LogLevel.DEBUG, LogCategory.LOG_WSERRORS, LogCtx, $"Countries loaded: {result.Data.Count} items");

@@ -513,7 +513,7 @@ public partial class TagStatisticsViewModel : ObservableObject
         if (await _errorHandler.HandleTechnicalErrorAsync(response))
             return (null, string.Empty);
 
-        if (response == null || response.RetCode != 1 || response.Data == null)
+        if (response == null || response.RetCode != ReturnCode.OPERATION_OK || response.Data == null)
             return (null, string.Empty);
 
         string label = grain switch

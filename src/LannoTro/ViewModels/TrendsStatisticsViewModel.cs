@@ -543,7 +543,7 @@ public partial class TrendsStatisticsViewModel : ObservableObject
         var response = await _statisticsService.GetUserActivityTrend(request);
         if (await _errorHandler.HandleTechnicalErrorAsync(response))
             return null;
-        return response is { RetCode: 1, Data: not null } ? response.Data : null;
+        return response is { RetCode: ReturnCode.OPERATION_OK, Data: not null } ? response.Data : null;
     }
 
     private static int GetCurrentQuarter(DateTime dt)

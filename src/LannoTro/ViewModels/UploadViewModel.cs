@@ -927,7 +927,7 @@ namespace LannoTro.ViewModels
                     Text = text
                 });
 
-                if (result.RetCode == 1 && result.Data != null && result.Data.Count > 0)
+                if (result.RetCode == ReturnCode.OPERATION_OK && result.Data != null && result.Data.Count > 0)
                     extracted = result.Data;
             }
             catch (Exception ex)
@@ -1251,7 +1251,7 @@ namespace LannoTro.ViewModels
                     Keyauth = _sessionService.UniqueId
                 });
 
-                if (summary == null || summary.RetCode != 1 || summary.Data == null)
+                if (summary == null || summary.RetCode != ReturnCode.OPERATION_OK || summary.Data == null)
                     return true;
 
                 long pendingBytes = (_currentUploadItems ?? new List<UploadFileItem>())
@@ -1403,7 +1403,7 @@ namespace LannoTro.ViewModels
                         return UploadOutcome.Failed;
                     }
 
-                    if (result.RetCode == 1)
+                    if (result.RetCode == ReturnCode.OPERATION_OK)
                     {
                         MainThread.BeginInvokeOnMainThread(() => SelectedFiles.Remove(item));
                         return UploadOutcome.Success;
