@@ -101,13 +101,13 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
         try
         {
             // Verify current identity password first
-            ObleVex.Core.Models.Responses.ServiceOperationResult checkResult = await _loginService.CheckPasswordValidity(_sessionService.UniqueId, CurrentPassword, "CP");
+            ServiceOperationResult checkResult = await _loginService.CheckPasswordValidity(_sessionService.UniqueId, CurrentPassword, "CP");
             if (await _errorHandler.HandleTechnicalErrorAsync(checkResult)) return;
 
             switch (checkResult.RetCode)
             {
                 case ReturnCode.OPERATION_OK:
-                    ObleVex.Core.Models.Responses.ServiceSingleResult<ObleVex.Core.Models.Responses.User> result = await _loginService.ChangePassword(_sessionService.UniqueId, Password, _sessionService.SmsLang);
+                    ServiceSingleResult<User> result = await _loginService.ChangePassword(_sessionService.UniqueId, Password, _sessionService.SmsLang);
                     if (await _errorHandler.HandleTechnicalErrorAsync(result)) return;
 
                     switch (result.RetCode)
