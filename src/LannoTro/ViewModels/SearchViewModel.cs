@@ -501,17 +501,17 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
         // the search produces — and is still shown when nothing matches.
         if (filtersApplied.Count > 0)
         {
-            var pinnedMessage = new ChatMessage { Kind = ChatMessageKind.SearchFilterPills };
+            var filterPillsMessage = new ChatMessage { Kind = ChatMessageKind.SearchFilterPills };
             foreach (var filterText in filtersApplied)
             {
-                pinnedMessage.Tags.Add(filterText);
+                filterPillsMessage.Tags.Add(filterText);
             }
 
             int searchingIndex = Messages.IndexOf(searchingMessage);
             if (searchingIndex < 0)
                 return; // The chat was cleared meanwhile (page left, logout): the search ends with it.
 
-            Messages.Insert(searchingIndex, pinnedMessage);
+            Messages.Insert(searchingIndex, filterPillsMessage);
         }
 
         List<ContentInfo>? contentItems;
