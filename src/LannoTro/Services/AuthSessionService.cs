@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging;
-using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Messages;
 using ObleVex.Core.Services;

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Languages;

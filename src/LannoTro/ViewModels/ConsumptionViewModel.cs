@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Models.Requests;
 using ObleVex.Core.Services;
 using LannoTro.Services;

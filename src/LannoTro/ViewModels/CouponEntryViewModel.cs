@@ -9,7 +9,6 @@ using Microsoft.Maui.Media;
 using ObleVex.Core.Helpers;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Models;
-using ObleVex.Core.Models.Requests;
 using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Core.Messages;

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Services;
 using ObleVex.Core.Models.Responses;
-using ObleVex.Core.Languages;
 using LannoTro.Services;
 using AppLanguage = ObleVex.Core.Languages.Language;
 

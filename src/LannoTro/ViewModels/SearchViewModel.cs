@@ -10,7 +10,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
 using ObleVex.Core.Enumerations;
-using ObleVex.Core.Helpers;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Messages;

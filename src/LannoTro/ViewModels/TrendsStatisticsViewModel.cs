@@ -7,7 +7,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Controls;
 using ObleVex.Core.Enumerations;
-using ObleVex.Core.Helpers;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Models.Requests;
@@ -15,7 +14,6 @@ using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Services;
 using LannoTro.ViewModels.Components;
-using LannoTro.Views;
 
 namespace LannoTro.ViewModels;
 
