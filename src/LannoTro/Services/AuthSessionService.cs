@@ -1,6 +1,4 @@
-using 
-CommunityToolkit.Mvvm.Messaging;
-using ObleVex.Core.Enumerations;
+using CommunityToolkit.Mvvm.Messaging;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Messages;
 using ObleVex.Core.Services;

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using ObleVex.Core.Enumerations;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Languages;
@@ -62,7 +61,7 @@ public class ResultContentService : IResultContentService
                     return null;
                 }
 
-                if (result.RetCode == 1)
+                if (result.RetCode == ReturnCode.OPERATION_OK)
                 {
                     var imageData = result.Data?.ImageData;
                     if (imageData != null && imageData.Length > 0)
@@ -100,7 +99,7 @@ public class ResultContentService : IResultContentService
                     return null;
                 }
 
-                if (result.RetCode == 1)
+                if (result.RetCode == ReturnCode.OPERATION_OK)
                 {
                     var mediaData = result.Data?.MediaData;
                     if (mediaData != null && mediaData.Length > 0)
@@ -237,7 +236,7 @@ public class ResultContentService : IResultContentService
                 return null;
             }
 
-            if (result.RetCode != 1 || result.Data == null)
+            if (result.RetCode != ReturnCode.OPERATION_OK || result.Data == null)
             {
                 await _alertService.ShowErrorSnackbar(Language.UI_ErrorServerText);
                 return null;
@@ -288,7 +287,7 @@ public class ResultContentService : IResultContentService
                 return false;
             }
 
-            if (result.RetCode == 1)
+            if (result.RetCode == ReturnCode.OPERATION_OK)
             {
                 await _alertService.ShowSuccessSnackbar(Language.SUCCESS_TAGS_UPDATED);
                 return true;
@@ -462,7 +461,7 @@ public class ResultContentService : IResultContentService
                 return false;
             }
 
-            if (result.RetCode == 1)
+            if (result.RetCode == ReturnCode.OPERATION_OK)
             {
                 await _alertService.ShowSuccessSnackbar(Language.SUCCESS_CONTENT_DELETED);
                 return true;

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Languages;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Services;
 
@@ -11,10 +12,10 @@ public partial class AccountViewModel : ObservableObject
     private readonly ILoginService _loginService;
     private readonly ISessionService _sessionService;
     private readonly IAlertService _alertService;
-    private readonly LannoTro.Services.IAuthSessionService _authSessionService;
+    private readonly IAuthSessionService _authSessionService;
     private readonly IServiceErrorHandler _errorHandler;
 
-    public AccountViewModel(IServiceErrorHandler errorHandler, ILoginService loginService, ISessionService sessionService, IAlertService alertService, LannoTro.Services.IAuthSessionService authSessionService)
+    public AccountViewModel(IServiceErrorHandler errorHandler, ILoginService loginService, ISessionService sessionService, IAlertService alertService, IAuthSessionService authSessionService)
     {
         _errorHandler = errorHandler;
         _loginService = loginService;
@@ -78,7 +79,7 @@ public partial class AccountViewModel : ObservableObject
         if (await _errorHandler.HandleTechnicalErrorAsync(result))
             return;
 
-        if (result.RetCode == 1)
+        if (result.RetCode == ReturnCode.OPERATION_OK)
         {
             var user = result.Data;
             Username = user?.Username ?? string.Empty;
@@ -92,7 +93,7 @@ public partial class AccountViewModel : ObservableObject
         }
         else
         {
-            await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, duration: 30);
+            await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, durationSeconds: 30);
         }
     }
 
@@ -120,14 +121,14 @@ public partial class AccountViewModel : ObservableObject
             if (await _errorHandler.HandleTechnicalErrorAsync(result))
                 return;
 
-            if (result.RetCode == 1)
+            if (result.RetCode == ReturnCode.OPERATION_OK)
             {
-                await _alertService.ShowWarningSnackbar(Language.UI_AccountDeletedWarningText, duration: 15);
+                await _alertService.ShowWarningSnackbar(Language.UI_AccountDeletedWarningText, durationSeconds: 15);
                 await _authSessionService.LogoutAsync(false);
             }
             else
             {
-                await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, duration: 30);
+                await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText, durationSeconds: 30);
             }
         }
         finally

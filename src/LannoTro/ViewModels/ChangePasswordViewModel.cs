@@ -3,6 +3,7 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Languages;
+using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Services;
 
@@ -10,8 +11,8 @@ namespace LannoTro.ViewModels;
 
 public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionViewModel
 {
-    private readonly ObleVex.Core.Services.ILoginService _loginService;
-    private readonly ObleVex.Core.Services.ISessionService _sessionService;
+    private readonly ILoginService _loginService;
+    private readonly ISessionService _sessionService;
     private readonly IAlertService _alertService;
     private readonly IServiceErrorHandler _errorHandler;
 
@@ -19,8 +20,8 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
     private CancellationTokenSource? _comparisonCts;
     private IDispatcherTimer? _lockoutTimer;
 
-    public ChangePasswordViewModel(IServiceErrorHandler errorHandler, ObleVex.Core.Services.ILoginService loginService,
-        ObleVex.Core.Services.ISessionService sessionService, IAlertService alertService)
+    public ChangePasswordViewModel(IServiceErrorHandler errorHandler, ILoginService loginService,
+        ISessionService sessionService, IAlertService alertService)
     {
         _errorHandler = errorHandler;
         _loginService = loginService;
@@ -100,18 +101,18 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
         try
         {
             // Verify current identity password first
-            ObleVex.Core.Models.Responses.ServiceOperationResult checkResult = await _loginService.CheckPasswordValidity(_sessionService.UniqueId, CurrentPassword, "CP");
+            ServiceOperationResult checkResult = await _loginService.CheckPasswordValidity(_sessionService.UniqueId, CurrentPassword, "CP");
             if (await _errorHandler.HandleTechnicalErrorAsync(checkResult)) return;
 
             switch (checkResult.RetCode)
             {
-                case 1:
-                    ObleVex.Core.Models.Responses.ServiceSingleResult<ObleVex.Core.Models.Responses.User> result = await _loginService.ChangePassword(_sessionService.UniqueId, Password, _sessionService.SmsLang);
+                case ReturnCode.OPERATION_OK:
+                    ServiceSingleResult<User> result = await _loginService.ChangePassword(_sessionService.UniqueId, Password, _sessionService.SmsLang);
                     if (await _errorHandler.HandleTechnicalErrorAsync(result)) return;
 
                     switch (result.RetCode)
                     {
-                        case 1: // Passé en phase OTP
+                        case ReturnCode.OPERATION_OK: // Passé en phase OTP
                             _sessionService.NavigationCaller = "CP";
                             if (Shell.Current != null) await Shell.Current.GoToAsync("///OtpValidation");
                             ResetForm();
@@ -121,7 +122,7 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
                             ConfirmationPassword = string.Empty;
                             await _alertService.ShowWarningSnackbar(Language.UI_NewPasswordSameAsCurrentText);
                             break;
-                        case -90:
+                        case ReturnCode.SMS_FAILURE:
                             await _alertService.ShowWarningSnackbar(Language.DATABASE_SMS_ERROR);
                             break;
                         case -7: // Compte de démonstration
@@ -142,17 +143,17 @@ public partial class ChangePasswordViewModel : ObservableObject, IDefaultActionV
                     }
                     break;
 
-                case 0: // Mot de passe actuel erroné
+                case ReturnCode.INVALID_PASSWORD: // Mot de passe actuel erroné
                     CurrentPassword = string.Empty;
                     await _alertService.ShowWarningSnackbar(Language.UI_InvalidPasswordText);
                     break;
 
-                case -3: // Lockout tentatives
+                case ReturnCode.ACCOUNT_LOCKED: // Lockout tentatives
                     CurrentPassword = string.Empty;
                     StartLockoutTimer(Math.Max(1, (int)Convert.ToDouble(checkResult.ReturnedNumericValue.GetValueOrDefault())));
                     break;
 
-                case -2:
+                case ReturnCode.PUK_BLOCKED:
                     await _alertService.ShowErrorSnackbar(Language.UI_AccountLockedText);
                     if (Shell.Current != null) await Shell.Current.GoToAsync("//Profile");
                     ResetForm();

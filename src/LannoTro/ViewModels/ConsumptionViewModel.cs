@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
 using ObleVex.Core.Models.Requests;
 using ObleVex.Core.Services;
 using LannoTro.Services;
@@ -12,7 +11,6 @@ using LannoTro.ViewModels.Components;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Helpers;
 
-using LannoTro.Services;
 using Microsoft.Maui.ApplicationModel;
 using MAUI = Microsoft.Maui.Controls;
 
@@ -84,7 +82,7 @@ public partial class ConsumptionViewModel : ObservableObject
             if (await _errorHandler.HandleTechnicalErrorAsync(response))
                 return;
 
-            if (response is not null && response.RetCode == 1 && response.Data is not null)
+            if (response is not null && response.RetCode == ReturnCode.OPERATION_OK && response.Data is not null)
             {
                 StorageSummary data = response.Data;
                 bool highContrast = MAUI.Application.Current!.RequestedTheme == AppTheme.Dark;
@@ -195,8 +193,8 @@ public partial class ConsumptionViewModel : ObservableObject
 
             await _alertService.ShowErrorSnackbar(
                         Language.UI_ErrorServerText,
-                        null, // onTapped
-                        null, // actionCallback
+                        null, // actionText
+                        null, // action
                         30
                         );
         }

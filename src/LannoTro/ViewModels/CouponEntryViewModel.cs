@@ -9,7 +9,6 @@ using Microsoft.Maui.Media;
 using ObleVex.Core.Helpers;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Models;
-using ObleVex.Core.Models.Requests;
 using ObleVex.Core.Models.Responses;
 using ObleVex.Core.Services;
 using LannoTro.Core.Messages;
@@ -96,7 +95,7 @@ namespace LannoTro.ViewModels
 
                 switch (result.RetCode)
                 {
-                    case 1:
+                    case ReturnCode.OPERATION_OK:
                         WeakReferenceMessenger.Default.Send(new RegistrationFlowAdvancedMessage());
                         if (Shell.Current != null)
                             await Shell.Current.GoToAsync("EndUserInformations", new Dictionary<string, object>

@@ -108,12 +108,12 @@ namespace LannoTro.ViewModels
             // Toujours initialiser SelectedCountryCode (le placeholder si le cache est vide)
             SelectedCountryCode = CountryCodes[0];
 
-            WeakReferenceMessenger.Default.Register<LannoTro.Core.Messages.CountrySelectedMessage>(this, (recipient, message) =>
+            WeakReferenceMessenger.Default.Register<CountrySelectedMessage>(this, (recipient, message) =>
             {
                 SelectedCountryCode = message.Value;
             });
 
-            WeakReferenceMessenger.Default.Register<LannoTro.Core.Messages.RegistrationFlowAdvancedMessage>(this, (recipient, message) =>
+            WeakReferenceMessenger.Default.Register<RegistrationFlowAdvancedMessage>(this, (recipient, message) =>
             {
                 _skipNextFormReset = false;
             });
@@ -158,14 +158,14 @@ namespace LannoTro.ViewModels
                 return;
             }
 
-            var resultRegion = await _loginService.CheckUsernameAvailability("00000000-0000-0000-0000-000000000000", Username);
-            if (await _errorHandler.HandleTechnicalErrorAsync(resultRegion))
+            var result = await _loginService.CheckUsernameAvailability("00000000-0000-0000-0000-000000000000", Username);
+            if (await _errorHandler.HandleTechnicalErrorAsync(result))
             {
                 IsUsernameValidInDb = true;
                 return;
             }
 
-            IsUsernameValidInDb = (resultRegion.RetCode != 0);
+            IsUsernameValidInDb = (result.RetCode != 0);
 
             if (!IsUsernameValidInDb)
             {
@@ -181,7 +181,7 @@ namespace LannoTro.ViewModels
 
             if (SelectedCountryCode.Id <= 0)
             {
-                await _alertService.ShowWarningSnackbar(ObleVex.Core.Languages.Language.UI_InternationalPhoneCodeNotSelectedText, null, null, 15);
+                await _alertService.ShowWarningSnackbar(Language.UI_InternationalPhoneCodeNotSelectedText, null, null, 15);
                 if (sequence == _mobileCheckSequence) IsMobileNumberValidInDb = false;
                 return;
             }
@@ -194,23 +194,23 @@ namespace LannoTro.ViewModels
 
             if (!IsMobileLocalValid)
             {
-                await _alertService.ShowWarningSnackbar(ObleVex.Core.Languages.Language.UI_MobileNumberFormatInvalidText, null, null, 15);
+                await _alertService.ShowWarningSnackbar(Language.UI_MobileNumberFormatInvalidText, null, null, 15);
                 if (sequence == _mobileCheckSequence) IsMobileNumberValidInDb = true;
                 return;
             }
 
-            var resultRegion = await _loginService.CheckMobileNumberAvailability("00000000-0000-0000-0000-000000000000", SelectedCountryCode.InternationalCode + Mobile);
+            var result = await _loginService.CheckMobileNumberAvailability("00000000-0000-0000-0000-000000000000", SelectedCountryCode.InternationalCode + Mobile);
 
             // --- VÉRIFICATION DE SÉQUENCE AVANT DE METTRE À JOUR L'ÉTAT GRAPHIQUE ---
             if (sequence != _mobileCheckSequence) return;
 
-            if (await _errorHandler.HandleTechnicalErrorAsync(resultRegion))
+            if (await _errorHandler.HandleTechnicalErrorAsync(result))
             {
                 IsMobileNumberValidInDb = true;
                 return;
             }
 
-            IsMobileNumberValidInDb = (resultRegion.RetCode != 0);
+            IsMobileNumberValidInDb = (result.RetCode != 0);
 
             if (!IsMobileNumberValidInDb)
             {
@@ -236,7 +236,7 @@ namespace LannoTro.ViewModels
                     {
                         await MainThread.InvokeOnMainThreadAsync(async () =>
                         {
-                            await _alertService.ShowWarningSnackbar(ObleVex.Core.Languages.Language.UI_PasswordComparisonMismatchText, null, null, 15);
+                            await _alertService.ShowWarningSnackbar(Language.UI_PasswordComparisonMismatchText, null, null, 15);
                         });
                     }
                 }
@@ -321,10 +321,10 @@ namespace LannoTro.ViewModels
             try
             {
                 bool hasCoupon = await Shell.Current.DisplayAlertAsync(
-                    ObleVex.Core.Languages.Language.UI_CouponQuestionTitleText,
-                    ObleVex.Core.Languages.Language.UI_CouponQuestionText,
-                    ObleVex.Core.Languages.Language.UI_YesNormalText,
-                    ObleVex.Core.Languages.Language.UI_NoNormalText);
+                    Language.UI_CouponQuestionTitleText,
+                    Language.UI_CouponQuestionText,
+                    Language.UI_YesNormalText,
+                    Language.UI_NoNormalText);
 
                 var navParams = new Dictionary<string, object>
                 {
@@ -368,7 +368,7 @@ namespace LannoTro.ViewModels
             {
                 var navParams = new Dictionary<string, object>
                 {
-                    ["Countries"] = new System.Collections.ObjectModel.ObservableCollection<ObleVex.Core.Models.CountrySelection>(this.CountryCodes.Where(c => c.Id > 0))
+                    ["Countries"] = new ObservableCollection<CountrySelection>(this.CountryCodes.Where(c => c.Id > 0))
                 };
                 await Shell.Current.GoToAsync("CountryPicker", navParams);
             }

@@ -10,7 +10,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
 using ObleVex.Core.Enumerations;
-using ObleVex.Core.Helpers;
 using ObleVex.Core.Helpers.Logging;
 using ObleVex.Core.Languages;
 using ObleVex.Core.Messages;
@@ -470,7 +469,7 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
                 return;
             }
 
-            if (searchQuery.RetCode != 1 || searchQuery.Data is null)
+            if (searchQuery.RetCode != ReturnCode.OPERATION_OK || searchQuery.Data is null)
             {
                 ShowQueryNotUnderstood(searchingMessage);
                 return;
@@ -501,17 +500,17 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
         // the search produces — and is still shown when nothing matches.
         if (filtersApplied.Count > 0)
         {
-            var pinnedMessage = new ChatMessage { Kind = ChatMessageKind.SearchFilterPills };
+            var filterPillsMessage = new ChatMessage { Kind = ChatMessageKind.SearchFilterPills };
             foreach (var filterText in filtersApplied)
             {
-                pinnedMessage.Tags.Add(filterText);
+                filterPillsMessage.Tags.Add(filterText);
             }
 
             int searchingIndex = Messages.IndexOf(searchingMessage);
             if (searchingIndex < 0)
                 return; // The chat was cleared meanwhile (page left, logout): the search ends with it.
 
-            Messages.Insert(searchingIndex, pinnedMessage);
+            Messages.Insert(searchingIndex, filterPillsMessage);
         }
 
         List<ContentInfo>? contentItems;
@@ -535,7 +534,7 @@ public partial class SearchViewModel : ObservableObject, IDefaultActionViewModel
                 return;
             }
 
-            contentItems = contentsResult.RetCode == 1 ? contentsResult.Data : null;
+            contentItems = contentsResult.RetCode == ReturnCode.OPERATION_OK ? contentsResult.Data : null;
         }
         catch (Exception ex)
         {
