@@ -1,5 +1,7 @@
 using ObleVex.Core.Models.Responses;
 
+namespace LannoTro.Services;
+
 public interface IServiceErrorHandler
 {
     bool IsTechnicalError(ServiceOperationResult result);

@@ -7,6 +7,7 @@ using ObleVex.Core.Models;
 using ObleVex.Core.Models.Requests;
 using ObleVex.Core.Services;
 using LannoTro.Core.Messages;
+using LannoTro.Services;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 using CommunityToolkit.Maui.Core.Extensions;
