@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls.Xaml (and .Xaml.Internals / .Xaml.Diagnostics): the markup-extension
+// Stand-in for Microsoft.Maui.Controls.Xaml (and .Xaml.Internals): the markup-extension
 // contract, the extensions the XAML files name (checked by the XAML step, not evaluated at run time except
 // where code calls ProvideValue), XamlCompilation/XamlFilePath attributes and the service provider.
 namespace Microsoft.Maui.Controls.Xaml
@@ -76,10 +76,4 @@ namespace Microsoft.Maui.Controls.Xaml.Internals
         public object RootObject { get; }
         public object GetService(Type serviceType) => null;
     }
-}
-
-namespace Microsoft.Maui.Controls.Xaml.Diagnostics
-{
-    /// <summary>Namespace placeholder: the app names this namespace in a using.</summary>
-    public static partial class VisualDiagnostics { }
 }
