@@ -32,6 +32,7 @@ public partial class ResultsGridViewModel : ObservableObject, IResettableViewMod
     private readonly IServiceErrorHandler _errorHandler;
 
     private int _currentSkip;
+    private int _pageLoadSequence;
     private bool _suppressToggleGuard;
 
     /// <summary>Collection of results loaded so far (for incremental loading).</summary>
@@ -95,6 +96,7 @@ public partial class ResultsGridViewModel : ObservableObject, IResettableViewMod
     public async Task InitializeAsync()
     {
         _currentSkip = 0;
+        _pageLoadSequence++;
         HasMoreResults = true;
         VisibleResults.Clear();
         IsLoadingFiles = true;
@@ -132,7 +134,11 @@ public partial class ResultsGridViewModel : ObservableObject, IResettableViewMod
                 Extensions = filters?.Extensions,
             };
 
+            int sequence = _pageLoadSequence;
             var result = await _contentInfoService.GetContentAsync(request);
+            // A page of a query that has since been reset (filters applied) is dropped.
+            if (sequence != _pageLoadSequence)
+                return;
             if (await _errorHandler.HandleTechnicalErrorAsync(result))
                 return;
 
@@ -262,7 +268,11 @@ public partial class ResultsGridViewModel : ObservableObject, IResettableViewMod
     {
         var deleted = await _resultContentService.DeleteContentAsync(item);
         if (deleted)
+        {
             VisibleResults.Remove(item);
+            // The server's later results move up by one.
+            _currentSkip--;
+        }
         return deleted;
     }
 }
