@@ -224,15 +224,15 @@ public partial class TagStatisticsViewModel : ObservableObject
             IsDataReady    = false;
             _cache.Clear();
 
-            DateTime utc = DateTime.UtcNow;
-            YearGrainYear = utc.Year;
-            QuarterGrainYear = utc.Year;
-            QuarterGrainQuarter = GetCurrentQuarter(utc);
-            MonthGrainYear = utc.Year;
-            MonthGrainMonth = utc.Month;
-            WeekGrainYear = utc.Year;
-            WeekGrainWeek = GetIsoWeekNumber(utc);
-            DayGrainDate = utc.Date;
+            DateTime now = DateTime.Now;
+            YearGrainYear = now.Year;
+            QuarterGrainYear = now.Year;
+            QuarterGrainQuarter = GetCurrentQuarter(now);
+            MonthGrainYear = now.Year;
+            MonthGrainMonth = now.Month;
+            WeekGrainYear = ISOWeek.GetYear(now);
+            WeekGrainWeek = GetIsoWeekNumber(now);
+            DayGrainDate = now.Date;
 
             var year      = PreloadGrainAsync("year");
             var quarter   = PreloadGrainAsync("quarter");
@@ -269,6 +269,13 @@ public partial class TagStatisticsViewModel : ObservableObject
         {
             Drawable.SetData(entry.Data!, GetPalette());
             PeriodLabel = entry.Label;
+            RaiseRedrawRequested();
+        }
+        else
+        {
+            // Nothing loaded for this grain: the previous grain's cloud is not left on show.
+            Drawable.SetData(null, GetPalette());
+            PeriodLabel = string.Empty;
             RaiseRedrawRequested();
         }
     }
@@ -326,7 +333,7 @@ public partial class TagStatisticsViewModel : ObservableObject
 
             case "week":
                 PickerTitle = Language.UI_TrendPickerTitleWeekText;
-                PickerYear = WeekGrainYear > 0 ? WeekGrainYear : DateTime.Now.Year;
+                PickerYear = WeekGrainYear > 0 ? WeekGrainYear : ISOWeek.GetYear(DateTime.Now);
                 PickerWeek = WeekGrainWeek > 0 ? WeekGrainWeek : GetIsoWeekNumber(DateTime.Now);
                 RecomputeAvailableWeeks();
                 RecomputeWeekRangeLabel();
@@ -350,6 +357,7 @@ public partial class TagStatisticsViewModel : ObservableObject
     {
         if (IsApplyingPicker) return;
         IsApplyingPicker = true;
+        var shownPeriods = (YearGrainYear, QuarterGrainYear, QuarterGrainQuarter, MonthGrainYear, MonthGrainMonth, WeekGrainYear, WeekGrainWeek, DayGrainDate);
         try
         {
             string grain = CurrentGrain();
@@ -381,6 +389,8 @@ public partial class TagStatisticsViewModel : ObservableObject
                 (List<TagUsageStat>? data, string label) = await FetchAsync(grain);
                 if (data == null)
                 {
+                    // The grain keeps the period still on show.
+                    (YearGrainYear, QuarterGrainYear, QuarterGrainQuarter, MonthGrainYear, MonthGrainMonth, WeekGrainYear, WeekGrainWeek, DayGrainDate) = shownPeriods;
                     await _alertService.ShowErrorSnackbar(Language.UI_ErrorServerText);
                     return;
                 }
@@ -443,8 +453,8 @@ public partial class TagStatisticsViewModel : ObservableObject
 
     private void RecomputeAvailableWeeks()
     {
-        int accountYear = _sessionService.Creation.Year;
-        int currentYear = DateTime.Now.Year;
+        int accountYear = ISOWeek.GetYear(_sessionService.Creation);
+        int currentYear = ISOWeek.GetYear(DateTime.Now);
         int minW = 1;
         int maxW = ISOWeek.GetWeeksInYear(PickerYear);
         if (PickerYear == accountYear) minW = GetIsoWeekNumber(_sessionService.Creation);
@@ -531,8 +541,7 @@ public partial class TagStatisticsViewModel : ObservableObject
 
     private static int GetCurrentQuarter(DateTime dt) => (dt.Month - 1) / 3 + 1;
 
-    private static int GetIsoWeekNumber(DateTime dt) =>
-        CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(dt, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+    private static int GetIsoWeekNumber(DateTime dt) => ISOWeek.GetWeekOfYear(dt);
 
     [RelayCommand]
     private async Task GoBack() => await Shell.Current.GoToAsync("..");

@@ -122,13 +122,13 @@ public partial class TrendsStatisticsViewModel : ObservableObject
             IsDataReady = false;
             _cache.Clear();
 
-            var now = DateTime.UtcNow;
+            var now = DateTime.Now;
             YearGrainYear = now.Year;
             QuarterGrainYear = now.Year;
             QuarterGrainQuarter = GetCurrentQuarter(now);
             MonthGrainYear = now.Year;
             MonthGrainMonth = now.Month;
-            WeekGrainYear = now.Year;
+            WeekGrainYear = ISOWeek.GetYear(now);
             WeekGrainWeek = GetIsoWeekNumber(now);
             DayGrainDate = now.Date;
 
@@ -162,8 +162,9 @@ public partial class TrendsStatisticsViewModel : ObservableObject
 
     private void ApplyFromCache(string grain)
     {
+        // Nothing loaded for this grain: an empty chart, not the previous grain's.
         if (!_cache.TryGetValue(BuildCacheKey(grain), out var data))
-            return;
+            data = (new(), string.Empty);
         LineChartCard.SetEntries(data.Entries);
         PeriodLabel = data.Period;
     }
@@ -226,7 +227,7 @@ public partial class TrendsStatisticsViewModel : ObservableObject
                 break;
             case "week":
                 PickerTitle = Language.UI_TrendPickerTitleWeekText;
-                PickerYear = WeekGrainYear > 0 ? WeekGrainYear : DateTime.Now.Year;
+                PickerYear = WeekGrainYear > 0 ? WeekGrainYear : ISOWeek.GetYear(DateTime.Now);
                 PickerWeek = WeekGrainWeek > 0 ? WeekGrainWeek : GetIsoWeekNumber(DateTime.Now);
                 RecomputeAvailableWeeks();
                 RecomputeWeekRangeLabel();
@@ -247,6 +248,7 @@ public partial class TrendsStatisticsViewModel : ObservableObject
     {
         if (IsApplyingPicker) return;
         IsApplyingPicker = true;
+        var shownPeriods = (YearGrainYear, QuarterGrainYear, QuarterGrainQuarter, MonthGrainYear, MonthGrainMonth, WeekGrainYear, WeekGrainWeek, DayGrainDate);
         try
         {
             string grain = CurrentGrain();
@@ -278,6 +280,8 @@ public partial class TrendsStatisticsViewModel : ObservableObject
                 var (entries, period) = await FetchAndBuildAsync(grain);
                 if (entries == null)
                 {
+                    // The grain keeps the period still on show.
+                    (YearGrainYear, QuarterGrainYear, QuarterGrainQuarter, MonthGrainYear, MonthGrainMonth, WeekGrainYear, WeekGrainWeek, DayGrainDate) = shownPeriods;
                     await _alertService.ShowErrorSnackbar(Language.UI_ErrorServerText);
                     return;
                 }
@@ -334,9 +338,9 @@ public partial class TrendsStatisticsViewModel : ObservableObject
     {
         int firstW = 1;
         int lastW = ISOWeek.GetWeeksInYear(PickerYear);
-        if (PickerYear == _sessionService.Creation.Year)
+        if (PickerYear == ISOWeek.GetYear(_sessionService.Creation))
             firstW = GetIsoWeekNumber(_sessionService.Creation);
-        if (PickerYear == DateTime.Now.Year)
+        if (PickerYear == ISOWeek.GetYear(DateTime.Now))
             lastW = GetIsoWeekNumber(DateTime.Now);
 
         AvailableWeeks = Enumerable.Range(firstW, Math.Max(1, lastW - firstW + 1)).ToList();
@@ -551,7 +555,7 @@ public partial class TrendsStatisticsViewModel : ObservableObject
 
     private static int GetIsoWeekNumber(DateTime dt)
     {
-        return CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(dt, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+        return ISOWeek.GetWeekOfYear(dt);
     }
 
     private class TrendDataValue
