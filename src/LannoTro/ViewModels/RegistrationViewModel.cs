@@ -38,6 +38,7 @@ namespace LannoTro.ViewModels
 
         // --- VERROU DE SÉQUENCE POUR LE NUMÉRO DE MOBILE  ---
         private int _mobileCheckSequence = 0;
+        private int _usernameCheckSequence = 0;
 
         public ObservableCollection<CountrySelection> CountryCodes { get; } = new();
 
@@ -152,6 +153,8 @@ namespace LannoTro.ViewModels
         [RelayCommand]
         private async Task CheckUsernameWhileFocused()
         {
+            int sequence = ++_usernameCheckSequence;
+
             if (string.IsNullOrWhiteSpace(Username) || Username.Length < 4)
             {
                 IsUsernameValidInDb = true;
@@ -159,6 +162,10 @@ namespace LannoTro.ViewModels
             }
 
             var result = await _loginService.CheckUsernameAvailability("00000000-0000-0000-0000-000000000000", Username);
+
+            // A reply for an earlier username is dropped, as for the mobile number.
+            if (sequence != _usernameCheckSequence) return;
+
             if (await _errorHandler.HandleTechnicalErrorAsync(result))
             {
                 IsUsernameValidInDb = true;

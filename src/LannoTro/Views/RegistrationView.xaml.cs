@@ -375,7 +375,7 @@ public partial class RegistrationView : AppContentPage
         RegistrationButton.IsEnabled = !isBusy;
 
         // While busy the button shows the disabled colours; once busy ends the
-        // colours are recomputed from the cached field validity.
+        // colours are recomputed from the cached field validity and the server's verdicts.
         if (isBusy)
         {
             RegistrationButton.BackgroundColor = Token("ButtonDisabledLight", "ButtonDisabledDark");
@@ -383,7 +383,8 @@ public partial class RegistrationView : AppContentPage
         }
         else
         {
-            UpdateRegistrationButtonColors(_isUsernameValid && _isPasswordValid && _isConfirmationValid && _isMobileValid);
+            UpdateRegistrationButtonColors(_isUsernameValid && _isPasswordValid && _isConfirmationValid && _isMobileValid
+                && _viewModel.IsUsernameValidInDb && _viewModel.IsMobileNumberValidInDb);
         }
 
         UsernameEntry.IsEnabled = !isBusy;
