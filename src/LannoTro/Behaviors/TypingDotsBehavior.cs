@@ -38,6 +38,8 @@ public class TypingDotsBehavior : Behavior<Label>
     {
         base.OnAttachedTo(bindable);
         _label = bindable;
+        if (IsAnimating)
+            StartAnimation();
         Render();
     }
 

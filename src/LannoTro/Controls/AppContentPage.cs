@@ -566,7 +566,7 @@ public abstract class AppContentPage : ContentPage
         else
         {
             _rotationLockOverlay.FadeToAsync(0, 150).ContinueWith(_ =>
-                MainThread.BeginInvokeOnMainThread(() => _rotationLockOverlay.IsVisible = false));
+                MainThread.BeginInvokeOnMainThread(() => _rotationLockOverlay.IsVisible = _isRotationLockVisible));
         }
     }
 

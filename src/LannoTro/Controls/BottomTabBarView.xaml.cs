@@ -34,6 +34,20 @@ public partial class BottomTabBarView : ContentView
         {
             Microsoft.Maui.Controls.Application.Current.RequestedThemeChanged += OnRequestedThemeChanged;
         }
+        // Off the page the bar stops following the theme, and follows it again when it comes back.
+        Loaded += (_, _) =>
+        {
+            if (Microsoft.Maui.Controls.Application.Current is null)
+                return;
+            Microsoft.Maui.Controls.Application.Current.RequestedThemeChanged -= OnRequestedThemeChanged;
+            Microsoft.Maui.Controls.Application.Current.RequestedThemeChanged += OnRequestedThemeChanged;
+            OnItemsChanged(this, null, Items);
+        };
+        Unloaded += (_, _) =>
+        {
+            if (Microsoft.Maui.Controls.Application.Current is not null)
+                Microsoft.Maui.Controls.Application.Current.RequestedThemeChanged -= OnRequestedThemeChanged;
+        };
     }
 
     private static void OnItemsChanged(BindableObject bindable, object? oldValue, object? newValue)

@@ -80,6 +80,11 @@ public partial class MediaPreviewOverlay : ContentView
                     MetadataSizeLabel.Text = content.Result.FileSizeDisplay;
                     MetadataDateLabel.Text = content.Result.UploadDate.ToString( "d", System.Globalization.CultureInfo.CurrentCulture );
                 }
+                else
+                {
+                    MetadataSizeLabel.Text = string.Empty;
+                    MetadataDateLabel.Text = string.Empty;
+                }
 
                 BindableLayout.SetItemsSource( MetadataItemsList, content.MetadataItems );
                 MetadataItemsList.IsVisible = content.MetadataItems.Count > 0;

@@ -152,6 +152,22 @@ public class UploadFileActionsView : ContentView
 
         ApplySizing();
         RefreshVisualState();
+
+        // While off the page the view stops listening to its item, and listens again when it comes back.
+        Loaded += (_, _) =>
+        {
+            if (_subscribedItem is not null)
+            {
+                _subscribedItem.PropertyChanged -= OnItemPropertyChanged;
+                _subscribedItem.PropertyChanged += OnItemPropertyChanged;
+            }
+            RefreshVisualState();
+        };
+        Unloaded += (_, _) =>
+        {
+            if (_subscribedItem is not null)
+                _subscribedItem.PropertyChanged -= OnItemPropertyChanged;
+        };
     }
 
     private static void OnItemChanged(BindableObject bindable, object? oldValue, object? newValue)
@@ -212,6 +228,9 @@ public class UploadFileActionsView : ContentView
         {
             _progressHost.IsVisible = false;
             _actionIcon.Text = ActionRemoveGlyph;
+            _statusIcon.Text = null;
+            _statusIcon.SetAppThemeColor(Label.TextColorProperty, (Color)Application.Current!.Resources["TextMutedLight"], (Color)Application.Current.Resources["TextMutedDark"]);
+            _actionIcon.SetAppThemeColor(Label.TextColorProperty, (Color)Application.Current.Resources["DangerLight"], (Color)Application.Current.Resources["DangerDark"]);
             return;
         }
 
