@@ -147,6 +147,7 @@ public partial class ConsumptionViewModel : ObservableObject
                             IsFreePortion = true
                         };
 
+                        _activeSlices.Add((residualSlice, ResidualPaletteIndex));
                         barSegments.Add(residualSlice);
                     }
                 }

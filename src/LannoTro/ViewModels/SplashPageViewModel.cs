@@ -116,6 +116,7 @@ public partial class SplashPageViewModel : ObservableObject
             _ = SimulateProgressWhileWaitingAsync(progress, from, to, simulationCts.Token);
 
             var result = await _countriesInfoService.GetCountriesAsync(request);
+            simulationCts.Cancel();
 
             if (await _errorHandler.HandleTechnicalErrorAsync(result))
             {
@@ -139,6 +140,7 @@ public partial class SplashPageViewModel : ObservableObject
         catch (Exception ex)
         {
             Tracer.Log(LogLevel.ERROR, LogCategory.LOG_WSERRORS, LogCtx, $"Exception during LoadCountries: {ex.Message}");
+            simulationCts.Cancel();
             progress.Report(0.0);
             await _alertService.ShowErrorSnackbar(Language.UI_ErrorUnexpectedText);
             return false;

@@ -462,7 +462,7 @@ namespace LannoTro.ViewModels
             {
                 Kind = ChatMessageKind.FileAnalysisProgress,
                 ProgressCurrent = 0,
-                ProgressTotal = newItems.Count
+                ProgressTotal = newItems.Count(i => i.IsValid)
             };
             Messages.Add(progressMessage);
 
