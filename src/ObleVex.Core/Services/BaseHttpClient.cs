@@ -31,11 +31,12 @@ namespace ObleVex.Core.Services
         /// <summary>
         /// Posts <paramref name="request"/> as JSON to <paramref name="endpoint"/> and reads the JSON result.
         /// </summary>
-        protected Task<TResponse> SendPostRequestAsync<TRequest, TResponse>(string endpoint, TRequest request, short noConnectionRetCode, short failureRetCode)
+        protected Task<TResponse> SendPostRequestAsync<TRequest, TResponse>(string endpoint, TRequest request, short noConnectionRetCode, short failureRetCode,
+            CancellationToken cancellationToken = default)
             where TResponse : ServiceOperationResult, new()
         {
             var message = new HttpRequestMessage(HttpMethod.Post, endpoint) { Content = JsonContent.Create(request) };
-            return SendAsync<TResponse>(endpoint, message, CancellationToken.None, noConnectionRetCode, failureRetCode);
+            return SendAsync<TResponse>(endpoint, message, cancellationToken, noConnectionRetCode, failureRetCode);
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ public class ContentInfoService : BaseHttpClient, IContentInfoService
     {
         Tracer.Log(LogLevel.Information, LogCategory.Service, _logContext, "AssociateFileAsync START");
         var request = new { Keyauth = keyauth, Tags = tags, Checksum = checksum };
-        return await SendPostRequestAsync<object, ServiceOperationResult>("Content/AssociateFile", request, -1, -3);
+        return await SendPostRequestAsync<object, ServiceOperationResult>("Content/AssociateFile", request, -1, -3, cancellationToken);
     }
 
     public async Task<ServiceListResult<ContentTagInfo>> GetContentTagsAsync(ContentTagsRequest request)

@@ -524,7 +524,7 @@ namespace ObleVex.Core.Services
             {
                 // Tentativo di rilevare un array di numeri mascherato da stringa lunga
                 int commaCount = value.Count(c => c == ' ' || c == ',');
-                if (commaCount > 10)
+                if (commaCount > 10 && value.All(c => char.IsDigit(c) || c == ' ' || c == ',' || c == '.' || c == '-'))
                 {
                     // È un array dati, salviamo solo l'indicatore
                     metadata[key] = $"[Complex Data: {commaCount} values]";

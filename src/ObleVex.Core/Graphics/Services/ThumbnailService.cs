@@ -87,7 +87,7 @@ public class ThumbnailService : IThumbnailService
                         try
                         {
                             using var streamSys = File.OpenRead(filePath);
-                            var nativeImage = PlatformImage.FromStream(streamSys);
+                            using var nativeImage = PlatformImage.FromStream(streamSys);
                             if (nativeImage != null)
                             {
                                 using var memStream = new MemoryStream();
